@@ -1,0 +1,20 @@
+namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
+{
+    /// <summary>
+    /// Gives the configuration read from the file, plus the default and user-selected database and
+    /// language.
+    /// </summary>
+    public interface IGarririaConfigurationProvider
+    {
+        IGarririaPluginConfiguration LoadAvailableConfiguration();
+
+        /// <summary>
+        /// Defaults are the first entries in the file; they return null when nothing exists.
+        /// </summary>
+        IGarririaPluginConfigurationDatabase GetDefaultDatabase();
+        IGarririaPluginConfigurationDatabaseLanguage GetDefaultLanguage();
+
+        IGarririaPluginConfigurationDatabase GetSelectedDatabase();
+        IGarririaPluginConfigurationDatabaseLanguage GetSelectedLanguage();
+    }
+}

@@ -1,0 +1,28 @@
+using Autodesk.Revit.DB;
+using Garriria.RevitPlugin.MVVM;
+using Garriria.RevitPlugin.Model.Rules.Configuration;
+using System.Collections.Generic;
+
+namespace Garriria.RevitPlugin.Model.Rules.Parser
+{
+	/// <summary>
+	/// Holds one rule's outcome, splitting the checked elements into those it passed and those it
+	/// failed.
+	/// </summary>
+	[ConcreteOf(typeof(IRuleEvaluationResult))]
+	public class RuleEvaluationResult : IRuleEvaluationResult
+	{
+		public IRule Rule { get; set; }
+		public List<ElementId> RuleEvalutedPositiveOnItems { get; set; }
+		public List<ElementId> RuleEvalutedNegativeOnItems { get; set; }
+
+		/// <summary>
+		/// Both lists start empty rather than null, so callers can add to them without checking.
+		/// </summary>
+		public RuleEvaluationResult()
+		{
+			RuleEvalutedNegativeOnItems = new List<ElementId>();
+			RuleEvalutedPositiveOnItems = new List<ElementId>();
+		}
+	}
+}

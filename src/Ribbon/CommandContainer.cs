@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Garriria.RevitPlugin.Resources;
+
+using Garriria.RevitPlugin.Utils;
+
+namespace Garriria.RevitPlugin.Ribbon
+{
+    /// <summary>
+    /// A container class for all of the ribbon items in the application.
+    /// </summary>
+    internal class CommandContainer : IDisposable
+    {
+        public CommandContainer(AddinBase addinbase)
+        {
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        public virtual void Dispose(bool disposing)
+        {
+
+        }
+
+
+
+        /// <summary>
+        /// Scans this assembly for classes with an IRibbonMetaData attribute. Only the first such
+        /// attribute on a class is used for grouping and ordering.
+        /// </summary>
+        public void BuildRibbon(UIControlledApplication application)
+        {
+            var asm = Assembly.GetAssembly(typeof(CommandContainer));
+            var classes = asm.GetTypes()
+                             .Where(X => X.GetCustomAttributes(true).OfType<IRibbonMetaData>().Count() > 0)
+                             .Select(X => new Tuple<Type, IRibbonMetaData>(X, X.GetCustomAttributes(true).OfType<IRibbonMetaData>().FirstOrDefault()))
+                             .ToList();
+
+            // Items are grouped by tab and panel. Within a panel they are added in ascending
+            // PanelIndex order, because the ribbon shows items in the order they are added.
+            foreach (var i in classes.GroupBy(X => $"{X.Item2.TabName}_{X.Item2.PanelName}"))
+            {
+                foreach (var cmdType in i.OrderBy(X => X.Item2.PanelIndex))
+                {
+                    // If a class carries several ribbon attributes, a button wins over a
+                    // separator, and a separator wins over a combo box.
+                    if (cmdType.Item1.GetCustomAttributes(true).OfType<ButtonAttribute>().Count() > 0)
+                    {
+                        var fetchAssembly = asm;
+                        var cmdType2 = cmdType.Item1;
+                        var cmd = cmdType2.GetCustomAttributes(true).OfType<ButtonAttribute>().FirstOrDefault();
+
+                        var panel = application.GetRibbonPanel(cmd.TabName, cmd.PanelName);
+                        var ResourceType = typeof(Garriria.RevitPlugin.Resources.Languages.Resources);
+
+
+                        // A non-public static resource property named after the button replaces
+                        // the attribute's Text, which gives a localized label. Without one, Text
+                        // is kept.
+                        var proprty = ResourceType.GetProperty(cmd.Name, BindingFlags.NonPublic | BindingFlags.Static);
+                        if (proprty != null)
+                        {
+                            cmd.Text = (string)proprty.GetValue(null, null);
+                        }
+
+                        // The button points to this assembly's file and the command class's full
+                        // name, which Revit uses to run the command.
+                        var button = panel.AddItem(new PushButtonData(cmd.Name, cmd.Text, fetchAssembly.Location, cmdType2.FullName)) as PushButton;
+
+                        // Only a command class that itself implements IExternalCommandAvailability
+                        // becomes its own availability class.
+                        if (cmdType2.GetInterfaces().Any(Z => Z.Equals(typeof(IExternalCommandAvailability))))
+                        {
+                            button.AvailabilityClassName = cmdType2.FullName;
+                        }
+
+                        if (button != null)
+                        {
+                            if (!string.IsNullOrEmpty(cmd.LargeImage))
+                            {
+                                button.LargeImage = ImageUtil.GetEmbeddedImageShortName(fetchAssembly, cmd.LargeImage);
+                            }
+                            if (!string.IsNullOrEmpty(cmd.Image))
+                            {
+                                button.Image = ImageUtil.GetEmbeddedImageShortName(fetchAssembly, cmd.Image);
+                            }
+
+                            button.Enabled = cmd.Enabled;
+                            button.Visible = cmd.Visible;
+                        }
+                    }
+                    else if (cmdType.Item1.GetCustomAttributes(true).OfType<RibbonSeperatorAttribute>().Count() > 0)
+                    {
+                        var panel = application.GetRibbonPanel(cmdType.Item2.TabName, cmdType.Item2.PanelName);
+                        panel.AddSeparator();
+                    }
+                    else if (cmdType.Item1.GetCustomAttributes(true).OfType<ComboBoxAttribute>().Count() > 0)
+                    {
+                        var combobox = application.GetRibbonPanel(cmdType.Item2.TabName, cmdType.Item2.PanelName);
+                        var cmdType2 = cmdType.Item1;
+                        var cmd = cmdType2.GetCustomAttributes(true).OfType<ComboBoxAttribute>().FirstOrDefault();
+                        var comboboxData = new ComboBoxData(cmd.Name)
+                        {
+                            LongDescription = cmd.LongDescription,
+                        };
+                        if (!string.IsNullOrEmpty(cmd.TooltipImage))
+                        {
+                            comboboxData.ToolTipImage = ImageUtil.GetEmbeddedImageShortName(asm, cmd.TooltipImage);
+                        }
+
+                        comboboxData.Name = cmd.Name;
+                        comboboxData.ToolTip = cmd.Tooltip;
+
+                        var comboBox = combobox.AddItem(comboboxData) as ComboBox;
+                        // CurrentChanged is looked up by name on every change. The class must
+                        // declare it as a public static method taking the sender and event args.
+                        comboBox.CurrentChanged += (a, e) => cmdType.Item1.GetMethod("CurrentChanged")
+                                                                    .Invoke(null, new object[] { a, e });
+
+                        // Options() must return a List<string>. Each entry serves as both the
+                        // member name and its displayed text.
+                        foreach (var i2 in cmdType.Item1.GetMethod("Options")
+                                       .Invoke(null, null) as List<string>)
+                        {
+                            var md = new ComboBoxMemberData(i2, i2);
+                            var member = comboBox.AddItem(md);
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

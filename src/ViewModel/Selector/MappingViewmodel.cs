@@ -1,0 +1,59 @@
+using Garriria.RevitPlugin.MVVM;
+using Garriria.RevitPlugin.Model;
+using Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Garriria.RevitPlugin.ViewModel.Selector
+{
+    /// <summary>
+    /// Builds one selector per available classification, pre-filled from the saved classification
+    /// selections in the settings.
+    /// </summary>
+    internal class MappingViewmodel : Observable
+    {
+        ClassificationSelectionGovernance governance = new ClassificationSelectionGovernance();
+
+        List<ClassificationTarget> possibleTargets = null!;
+        List<ClassificationSelectorViewModel> viewmodels = new List<ClassificationSelectorViewModel>();
+
+        public MappingViewmodel(List<ClassificationTarget> targets, List<AvailableClassification> availableClassifications, GarririaMainSettingsV2 settings)
+        {
+            this.possibleTargets = targets.ToList();
+
+            // Group join plus DefaultIfEmpty acts as a left join: a classification with no saved
+            // selection still gets a selector, with a null target and mapping inactive.
+            this.viewmodels = (from a in availableClassifications
+                                join tmp in settings.ClassificationSelections on a.PimPropertyKey equals tmp.ClassificationCodePim into u
+                                from c in u.DefaultIfEmpty()
+                                select new ClassificationSelectorViewModel(a.PimLabel, a.PimPropertyKey, a.PimValue, c?.TargetPropertyCode, (c?.IsActiveForMapping == true), y =>
+                                {
+                                    // Each selector reports its changes to the shared governance
+                                    // object for validation.
+                                    governance.Validate(y);
+                                })).ToList();
+
+            (from z in viewmodels
+             where !string.IsNullOrEmpty(z.TargetPropertyKey)
+             join a in targets on z.TargetPropertyKey equals a.Target into tmp
+             from c in tmp.DefaultIfEmpty()
+             where c == null
+             select z).Select(z =>
+             {
+                 // A saved target that is no longer among the given targets is cleared, so the
+                 // selector never shows a property the model lacks. The trailing ToList is what
+                 // forces this to run.
+                 z.TargetPropertyKey = string.Empty;
+                 return z;
+             }).ToList();
+
+            // Validates the whole set once after loading, with no single selector as the trigger.
+            governance.Validate(null);
+        }
+
+        public List<ClassificationTarget> Targets => possibleTargets;
+
+        public List<ClassificationSelectorViewModel> Viewmodels => viewmodels;
+    }
+
+}
