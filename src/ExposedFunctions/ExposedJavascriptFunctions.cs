@@ -60,7 +60,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
                 var eventmanager = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
                 // Fixed LOD 600 profile: frames and plate detail on, separate insulation off,
                 // insulation name carried on the frame instead.
-                var customLod = new GarririaDefinition.LOD
+                var customLod = new Model.GarririaApiDefinitions.GarririaDefinition.LOD
                 {
                     DisplayName = "LOD 600",
                     LodNumber = 600,

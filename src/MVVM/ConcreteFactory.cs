@@ -13,7 +13,7 @@ namespace Garriria.RevitPlugin.MVVM {
         public ConcreteFactory() {
             // Scans only this assembly. Each class marked with ConcreteOf is registered under the
             // interface named in its attribute.
-            Assembly.GetAssembly(GetType()).GetTypes().Where(X => X.GetCustomAttributes(true).OfType<ConcreteOfAttribute>().Count() > 0)
+            ServiceLocator.LoadableTypes(Assembly.GetAssembly(GetType())).Where(X => X.GetCustomAttributes(true).OfType<ConcreteOfAttribute>().Count() > 0)
                 .Select(X =>
                 {
                     // The class must implement that interface, otherwise this lookup gives null

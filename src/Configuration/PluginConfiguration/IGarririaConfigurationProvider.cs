@@ -4,6 +4,9 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
     /// Gives the configuration read from the file, plus the default and user-selected database and
     /// language.
     /// </summary>
+    /// <remarks>
+    /// Reads the available configuration and the database and language the user selected.
+    /// </remarks>
     public interface IGarririaConfigurationProvider
     {
         IGarririaPluginConfiguration LoadAvailableConfiguration();

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Garriria.RevitPlugin.Model.GarririaHistory;
 using Garriria.RevitPlugin.Utils.ExtStorage;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,6 +4,8 @@ using Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition;
 
 namespace Garriria.RevitPlugin.Model.SystemConstants
 {
+    using LOD = Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition.LOD;
+
     [AutoRegisterSingleton("ILodProvider")]
     internal class LodProvider : ILodProvider
     {

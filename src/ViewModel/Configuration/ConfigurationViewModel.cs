@@ -8,7 +8,6 @@ using Autodesk.Revit.UI;
 using Garriria.RevitPlugin.Configuration.PluginConfiguration;
 using Garriria.RevitPlugin.Model.Translations;
 using Garriria.RevitPlugin.MVVM;
-using Garriria.RevitPlugin.StaticSettings;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Diagnostics;

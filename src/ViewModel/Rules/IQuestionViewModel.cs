@@ -9,6 +9,8 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
     {
         string Label { get; }
 
+        bool IsPropertyTarget { get; }
+
         IQuestion Question { get; }
 
         bool HasSelection { get; }

@@ -6,14 +6,6 @@ using System.Linq;
 
 namespace Garriria.RevitPlugin.ViewModel.Rules
 {
-    internal interface IQuestionViewModel
-    {
-        string Label { get; }
-        bool IsPropertyTarget { get; }
-        IQuestion Question { get; }
-        bool HasSelection { get; }
-    }
-
     /// <summary>
     /// Question answered by choosing a model parameter; each tuple is read as (property name, id).
     /// </summary>

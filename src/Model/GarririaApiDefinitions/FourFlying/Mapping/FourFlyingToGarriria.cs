@@ -1,12 +1,7 @@
 using System.Globalization;
 using System.Net;
-using Garriria.RevitPlugin.Commands.ConvertInsulationToFraming;
-using Garriria.RevitPlugin.Model.DataAccess.Manifest;
-using Garriria.RevitPlugin.Model.DataAccess.UIFraming;
 using Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition;
-using Garriria.RevitPlugin.Model.URLs;
 using Garriria.RevitPlugin.MVVM;
-using Garriria.RevitPlugin.View.Revit.Creation.UIFraming.Enums;
 
 namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying.Mapping;
 

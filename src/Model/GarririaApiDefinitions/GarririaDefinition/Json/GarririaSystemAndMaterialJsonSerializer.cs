@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Garriria.RevitPlugin.MVVM;
+using Garriria.RevitPlugin.Model.Rules.Configuration.Json;
 using Newtonsoft.Json;
 
 namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition.Json;
