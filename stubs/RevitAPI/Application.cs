@@ -7,7 +7,7 @@ namespace Autodesk.Revit.ApplicationServices;
 // The session. The host raises document events through the Raise methods.
 public class Application
 {
-    public string VersionNumber { get; set; } = "2024";
+    public string VersionNumber { get; set; } = "2025";
 
     public string SharedParametersFilename { get; set; } = "";
 

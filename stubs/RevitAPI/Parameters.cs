@@ -85,7 +85,7 @@ public class Parameter
 
     public ForgeTypeId GetTypeId() => Definition.ParameterTypeId;
 
-    internal Parameter Store(object initialValue)
+    public Parameter Store(object initialValue)
     {
         value = initialValue;
         return this;
