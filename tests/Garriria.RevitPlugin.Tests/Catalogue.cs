@@ -18,6 +18,7 @@ internal static class Catalogue
 
     public static CatalogueHost Start()
     {
+        _ = RevitHost.UiApp; // the add-in's services registered
         Settings.Default.DatabaseCode = "LOCAL";
         Settings.Default.Language = "nl_NL";
         return host.Value;
