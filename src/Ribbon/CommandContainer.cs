@@ -63,10 +63,10 @@ namespace Garriria.RevitPlugin.Ribbon
                         var ResourceType = typeof(Garriria.RevitPlugin.Resources.Languages.Resources);
 
 
-                        // A non-public static resource property named after the button replaces
-                        // the attribute's Text, which gives a localized label. Without one, Text
-                        // is kept.
-                        var proprty = ResourceType.GetProperty(cmd.Name, BindingFlags.NonPublic | BindingFlags.Static);
+                        // A static resource property named after the button replaces the
+                        // attribute's Text, which gives a localized label. Without one, Text is
+                        // kept.
+                        var proprty = ResourceType.GetProperty(cmd.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
                         if (proprty != null)
                         {
                             cmd.Text = (string)proprty.GetValue(null, null);
