@@ -5,6 +5,7 @@ using System.IO;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
+using Garriria.RevitPlugin.Commands;
 using Garriria.RevitPlugin.Configuration;
 using Garriria.RevitPlugin.Configuration.PluginConfiguration;
 using Garriria.RevitPlugin.Controllers;
@@ -42,6 +43,7 @@ namespace Garriria.RevitPlugin
 
             commands = new CommandContainer(this);
             commands.BuildRibbon(application);
+            application.ViewActivated += GarririaLodComboBox.ViewActivated;
             application.EnableDisableNeutral(ServiceLocator.Instance.GetInstance<IGarririaConfigurationProvider>().GetSelectedDatabase()?.SupportsNeutral == true);
             return Result.Succeeded;
         }
@@ -75,6 +77,7 @@ namespace Garriria.RevitPlugin
         public Result OnShutdown(UIControlledApplication application)
         {
             ServiceLocator.Instance.GetInstance<IBaseLogicController>().CloseSocket();
+            application.ViewActivated -= GarririaLodComboBox.ViewActivated;
             commands?.Dispose();
             started.ForEach(X => X.Dispose());
             started.Clear();
