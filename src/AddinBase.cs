@@ -11,6 +11,7 @@ using Garriria.RevitPlugin.Controllers;
 using Garriria.RevitPlugin.EventManager;
 using Garriria.RevitPlugin.Model;
 using Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying;
+using Garriria.RevitPlugin.Model.Materials;
 using Garriria.RevitPlugin.Model.SharedParameters;
 using Garriria.RevitPlugin.Ribbon;
 using Garriria.RevitPlugin.Utils;
@@ -70,6 +71,7 @@ namespace Garriria.RevitPlugin
             ServiceLocator.Instance.RegisterServiceByInstance<IGarririaConfigurationProvider>(new GarririaConfigurationProvider());
             ServiceLocator.Instance.RegisterServiceByInstance<IGarririaParameterMappingProvider>(new GarririaParameterMappingProvider());
             ServiceLocator.Instance.RegisterServiceByInstance<IFourFlyingInterface>(new FourFylingInterface());
+            application.ViewActivated += (s, e) => { if (e.PreviousActiveView?.Document != e.Document) ServiceLocator.Instance.GetInstance<IMaterialLib>().ClearCache(); };
         }
 
         public Result OnShutdown(UIControlledApplication application)

@@ -158,6 +158,13 @@ public class HostObjAttributes : ElementType
 {
     private CompoundStructure structure;
 
+    // The identity data text parameters every host type carries.
+    public HostObjAttributes()
+    {
+        foreach (var id in new[] { BuiltInParameter.ALL_MODEL_MODEL, BuiltInParameter.ALL_MODEL_MANUFACTURER, BuiltInParameter.ALL_MODEL_URL, BuiltInParameter.ALL_MODEL_DESCRIPTION })
+            AddParameter(id, StorageType.String, SpecTypeId.String.Text);
+    }
+
     public CompoundStructure GetCompoundStructure() => structure?.Copy();
 
     public void SetCompoundStructure(CompoundStructure value)
@@ -179,13 +186,23 @@ public class HostObjAttributes : ElementType
 
 public class WallType : HostObjAttributes
 {
-    public WallType() => AddParameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM, StorageType.String, SpecTypeId.String.Text, true).Store("Basic Wall");
+    public WallType()
+    {
+        AddParameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM, StorageType.String, SpecTypeId.String.Text, true).Store("Basic Wall");
+        AddParameter(BuiltInParameter.FIRE_RATING, StorageType.String, SpecTypeId.String.Text);
+    }
+
     protected internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Walls;
 }
 
 public class FloorType : HostObjAttributes
 {
-    public FloorType() => AddParameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM, StorageType.String, SpecTypeId.String.Text, true).Store("Floor");
+    public FloorType()
+    {
+        AddParameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM, StorageType.String, SpecTypeId.String.Text, true).Store("Floor");
+        AddParameter(BuiltInParameter.FIRE_RATING, StorageType.String, SpecTypeId.String.Text);
+    }
+
     protected internal override BuiltInCategory DefaultCategory => BuiltInCategory.OST_Floors;
 }
 

@@ -8,7 +8,8 @@ namespace Garriria.RevitPlugin.Model.Materials
 {
     /// <summary>
     /// Registered as a singleton. The caches therefore outlive a single document, and ElementIds
-    /// are only valid for the document they came from. Call ClearCache when the document changes.
+    /// are only valid for the document they came from; AddinBase clears them when another document
+    /// becomes active.
     /// </summary>
     [AutoRegisterSingleton("IMaterialLib")]
     internal class MaterialLib : IMaterialLib
