@@ -92,12 +92,15 @@ public class LinkingTests
     }
 
     [Fact]
-    public void LinkToANonHostTypeReturnsMinusOneAndLeavesItAlone()
+    public void LinkToAnInstanceOrANonHostTypeReturnsMinusOneAndStoresNothing()
     {
         var doc = RevitHost.OpenDocument();
         var symbol = doc.AddElement(new FamilySymbol(doc.AddElement(new Family())), BuiltInCategory.OST_Walls);
 
+        var wall = new FilteredElementCollector(doc).OfClass(typeof(Wall)).First();
+
         Assert.Equal(-1, Systems.Link(doc, Systems.Load("W111"), symbol, 300));
+        Assert.Equal(-1, Systems.Write(doc, () => Systems.Load("W111").LinkGarririaSystemToRevitTypeAndReturnTypeId(wall.Id.IntegerValue, Systems.Lod(300), doc)));
         Assert.False(symbol.IsExtended<GarririaElementStorage>());
     }
 }
@@ -156,7 +159,9 @@ public class NeutralTests
     {
         var doc = RevitHost.OpenDocument();
         var wallType = Systems.WallType(doc);
+        var ceilingType = new FilteredElementCollector(doc).OfClass(typeof(CeilingType)).Cast<CeilingType>().First();
         Systems.Link(doc, Systems.Load("W111"), wallType, 300);
+        Systems.Link(doc, Systems.Load("D112"), ceilingType, 100);
         var previous = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
         try
@@ -165,15 +170,34 @@ public class NeutralTests
             Assert.Equal("", Systems.Text(wallType, BuiltInParameter.ALL_MODEL_MANUFACTURER));
             Assert.Equal("", Systems.Text(wallType, BuiltInParameter.ALL_MODEL_URL));
             Assert.Equal("W111", Systems.Text(wallType, BuiltInParameter.ALL_MODEL_MODEL));
+            Assert.Equal("", Systems.Text(ceilingType, BuiltInParameter.ALL_MODEL_MANUFACTURER));
 
             new NeutralViewModel(false);
             Assert.Equal("Garriria", Systems.Text(wallType, BuiltInParameter.ALL_MODEL_MANUFACTURER));
             Assert.Equal("https://catalogue.garriria.example/systems/W111", Systems.Text(wallType, BuiltInParameter.ALL_MODEL_URL));
+            Assert.Equal("https://catalogue.garriria.example/systems/D112", Systems.Text(ceilingType, BuiltInParameter.ALL_MODEL_URL));
         }
         finally
         {
             SynchronizationContext.SetSynchronizationContext(previous);
         }
+    }
+
+    [Fact]
+    public void InNeutralModeLinkingAndRaisingTheLodLeaveTheNonNeutralCodesOut()
+    {
+        var doc = RevitHost.OpenDocument();
+        var wallType = Systems.WallType(doc);
+        var guard = ServiceLocator.Instance.GetInstance<IEntityGuard<GarririaMainSettings>>();
+        Systems.Write(doc, () => { guard.SetEntity(new GarririaMainSettings { DisplayNonNeutral = false }, doc); return 0; });
+
+        Systems.Link(doc, Systems.Load("W111"), wallType, 100);
+        Assert.True(string.IsNullOrEmpty(Systems.Text(wallType, BuiltInParameter.ALL_MODEL_MANUFACTURER)));
+        Systems.Lod(300).ChangeAllToLod(doc);
+
+        Assert.True(string.IsNullOrEmpty(Systems.Text(wallType, BuiltInParameter.ALL_MODEL_URL)));
+        Assert.Equal("W111", Systems.Text(wallType, BuiltInParameter.ALL_MODEL_MODEL));
+        Assert.False(guard.GetEntity(doc).DisplayNonNeutral);
     }
 }
 
