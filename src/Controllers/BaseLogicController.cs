@@ -124,7 +124,7 @@ namespace Garriria.RevitPlugin.Controllers
                 logger.Information($"Relay ID {applicationIDForWebSocket}");
                 // Registration must succeed before the site opens, otherwise the site would post
                 // to a channel that does not exist.
-                var baseResult = httpClient.PostAsync($"https://relayservice.example/Relay/{applicationIDForWebSocket}/GypData", null).Result;
+                var baseResult = httpClient.PostAsync($"{Settings.Default.RelayServiceUrl}/Relay/{applicationIDForWebSocket}/GypData", null).Result;
                 if (baseResult.IsSuccessStatusCode == false)
                 {
                     logger.Information("Failed to register on relay service");
@@ -135,7 +135,7 @@ namespace Garriria.RevitPlugin.Controllers
                 var token = cancelSource.Token;
                 while (!token.IsCancellationRequested)
                 {
-                    var result = httpClient.GetAsync($"https://relayservice.example/Relay/{applicationIDForWebSocket}/GypData", token).Result;
+                    var result = httpClient.GetAsync($"{Settings.Default.RelayServiceUrl}/Relay/{applicationIDForWebSocket}/GypData", token).Result;
                     if (result.IsSuccessStatusCode)
                     {
                         logger.Information("Got Message from site by relay");
@@ -160,7 +160,7 @@ namespace Garriria.RevitPlugin.Controllers
                         {
                             // The reply is sent even when the download failed, so the site
                             // receives ok=false and the message.
-                            httpClient.PostAsync($"https://relayservice.example/Relay/{applicationIDForWebSocket}/GypData/{requestData.dataKey}", new StringContent(JsonConvert.SerializeObject(dataToRespondWith), Encoding.UTF8, "application/json")).Wait(token);
+                            httpClient.PostAsync($"{Settings.Default.RelayServiceUrl}/Relay/{applicationIDForWebSocket}/GypData/{requestData.dataKey}", new StringContent(JsonConvert.SerializeObject(dataToRespondWith), Encoding.UTF8, "application/json")).Wait(token);
                             logger.Information("Response sent back to UI");
                             // After handling a message, polling resumes at once without the
                             // one-second delay.

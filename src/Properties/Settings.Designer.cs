@@ -48,5 +48,17 @@ namespace Garriria.RevitPlugin.Properties {
                 this["Language"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://relayservice.example")]
+        public string RelayServiceUrl {
+            get {
+                return ((string)(this["RelayServiceUrl"]));
+            }
+            set {
+                this["RelayServiceUrl"] = value;
+            }
+        }
     }
 }
