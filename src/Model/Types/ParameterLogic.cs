@@ -231,9 +231,9 @@ internal static class ParameterLogic
                         toSet = propertyValueMapping.Internal;
                 }
 
-                // The lookup key is the translated value, not the local parameter name. On a
-                // clone, FirstOrDefault then Value throws if no property there has the same Code.
-                var valueToSet = objectType.GetParameterValue(toSet,
+                // On a clone, FirstOrDefault then Value throws if no property there has the same
+                // Code.
+                var valueToSet = objectType.GetParameterValue(property.Mapping.LocalParameter,
                     property.GarririaProperty.Unit);
 
                 clone.Properties.FirstOrDefault(X => X.Code == property.GarririaProperty.Code)

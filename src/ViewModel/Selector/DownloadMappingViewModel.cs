@@ -143,12 +143,17 @@ namespace Garriria.RevitPlugin.ViewModel.Selector
             }
             catch (Exception e)
             {
-                ServiceLocator.Instance.Resolve<ILogger>().Error(e, "Mapping the downloaded system failed");
-                MessageBox.Show(e.Message, Resources.Languages.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowError(e);
                 return;
             }
             ServiceLocator.Instance.Resolve<IWindowController>().ShowWindow(new NotificationViewModel(successMessage));
             OnCloseRequested();
+        }
+
+        private static void ShowError(Exception e)
+        {
+            ServiceLocator.Instance.Resolve<ILogger>().Error(e, "Mapping the downloaded system failed");
+            MessageBox.Show(e.Message, Resources.Languages.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>
