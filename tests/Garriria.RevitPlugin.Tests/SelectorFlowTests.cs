@@ -27,12 +27,12 @@ public class SelectorFlowTests
     {
         var host = Catalogue.Start();
         RevitHost.OpenDocument();
-        var windows = new Windows();
+        var windows = new RecordingWindows();
         var controller = (BaseLogicController)ServiceLocator.Instance.GetInstance<IBaseLogicController>();
         var channel = typeof(BaseLogicController).GetField("applicationIDForWebSocket", BindingFlags.NonPublic | BindingFlags.Instance)
             .GetValue(controller).ToString();
-        using var swapWindows = Services.Swap<IWindowController>(windows);
-        using var swapDispatcher = Services.Swap<IThreadDispatcher>(new InlineDispatcher());
+        using var swapWindows = ServiceSwap.Swap<IWindowController>(windows);
+        using var swapDispatcher = ServiceSwap.Swap<IThreadDispatcher>(new InlineDispatcher());
         var relay = Settings.Default.RelayServiceUrl;
         Settings.Default.RelayServiceUrl = "http://127.0.0.1:5580";
         try
@@ -67,8 +67,8 @@ public class SelectorFlowTests
         var stabu = wall.AddParameter("STABU code", SpecTypeId.String.Text);
         var targets = new[] { sfb, stabu }.Select(X => new ClassificationTarget { Label = X.Definition.Name, Target = X.GetTypeId().TypeId }).ToList();
         var system = Download("W111");
-        var windows = new Windows();
-        using var swap = Services.Swap<IWindowController>(windows);
+        var windows = new RecordingWindows();
+        using var swap = ServiceSwap.Swap<IWindowController>(windows);
 
         var first = new DownloadMappingViewModel(system, targets);
         var rows = first.Mapping.Viewmodels.ToDictionary(X => X.ClassificationCode);
@@ -136,7 +136,7 @@ public class SelectorFlowTests
 /// <summary>
 /// Records the view models the add-in shows, and plays the user's part in a dialog.
 /// </summary>
-internal class Windows : IWindowController
+internal class RecordingWindows : IWindowController
 {
     public List<ViewModelBase> Shown { get; } = new();
 
@@ -165,7 +165,7 @@ internal class InlineDispatcher : IThreadDispatcher
 /// <summary>
 /// Replaces a process-wide service and puts back what was there, or nothing.
 /// </summary>
-internal static class Services
+internal static class ServiceSwap
 {
     public static IDisposable Swap<T>(T instance)
     {
