@@ -18,6 +18,17 @@ namespace Garriria.RevitPlugin.Tests;
 /// </summary>
 public class PageFunctionTests
 {
+    private readonly Document doc;
+
+    /// <summary>
+    /// Each test starts on a new active document, against the catalogue stand-in (LOCAL, nl_NL).
+    /// </summary>
+    public PageFunctionTests()
+    {
+        doc = RevitHost.OpenDocument();
+        Catalogue.Start();
+    }
+
     private static IExposedJavascriptFunctions Page => ServiceLocator.Instance.GetInstance<IExposedJavascriptFunctions>();
 
     [Fact]
@@ -31,8 +42,6 @@ public class PageFunctionTests
     [Fact]
     public void GetDatabaseSettingsListsEveryDatabaseAndLanguageWithTheSavedPairActive()
     {
-        Catalogue.Start();
-
         var entries = (JArray)Call((resolve, reject) => Page.GetDatabaseSettings(resolve, reject)).Resolved();
 
         Assert.Equal(6, entries.Count);
@@ -46,7 +55,6 @@ public class PageFunctionTests
     [Fact]
     public void SetActiveDatabaseStoresAKnownPairAndRefusesAnUnknownOne()
     {
-        Catalogue.Start();
         try
         {
             Assert.False(SetActive("NOPE", "nl_NL"));
@@ -67,9 +75,6 @@ public class PageFunctionTests
     [Fact]
     public void GetGarririaSystemDataAnswersTheLayoutAtLod600()
     {
-        RevitHost.OpenDocument();
-        Catalogue.Start();
-
         var data = Call((resolve, reject) => Page.GetGarririaSystemData("W111", resolve, reject)).Resolved();
 
         Assert.Equal("W111", (string)data["garririaSystemCode"]);
@@ -85,9 +90,6 @@ public class PageFunctionTests
     [Fact]
     public void DownloadGarririaSystemDuplicatesTheTargetTypeAndLinksTheSystem()
     {
-        var doc = RevitHost.OpenDocument();
-        Catalogue.Start();
-
         Assert.True(Download("W111", 300, "W111 page"));
 
         var type = Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(WallType)).Cast<WallType>(), X => X.Name == "W111 page");
@@ -103,8 +105,6 @@ public class PageFunctionTests
     [Fact]
     public void GetUsedGarririaSystemsDataAnswersTheLinkedTypesWallsUse()
     {
-        var doc = RevitHost.OpenDocument();
-        Catalogue.Start();
         Assert.True(Download("W111", 300, "W111 used"));
         Assert.True(Download("W112", 300, "W112 unused"));
         var type = new FilteredElementCollector(doc).OfClass(typeof(WallType)).Cast<WallType>().Single(X => X.Name == "W111 used");
@@ -127,8 +127,6 @@ public class PageFunctionTests
     [Fact]
     public void ChangeGarririaLodForLayoutToolBringsEveryStoredTypeToLod600()
     {
-        var doc = RevitHost.OpenDocument();
-        Catalogue.Start();
         Assert.True(Download("W111", 300, "W111 lod"));
         Assert.True(Download("D112", 100, "D112 lod"));
 
@@ -143,8 +141,6 @@ public class PageFunctionTests
     [Fact]
     public void AFailureRejectsWithTheInnermostMessage()
     {
-        RevitHost.OpenDocument();
-        Catalogue.Start();
         var catalogue = ServiceLocator.Instance.GetInstance<IFourFlyingInterface>();
         ServiceLocator.Instance.RegisterServiceByInstance<IFourFlyingInterface>(new UnreachableCatalogue());
         try
