@@ -3,6 +3,7 @@ using Garriria.RevitPlugin.Configuration;
 using Garriria.RevitPlugin.Configuration.PluginConfiguration;
 using Garriria.RevitPlugin.Model;
 using Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying;
+using Garriria.RevitPlugin.Model.Translations;
 using Garriria.RevitPlugin.Utils;
 using Garriria.RevitPlugin.Utils.EntityGuards;
 using Xunit;
@@ -35,5 +36,18 @@ public class StartupTests
             X => X.DatabaseCode == "LOCAL");
         Assert.NotEmpty(ServiceLocator.Instance.GetInstance<IGarririaParameterMappingProvider>().GetClassificationCodes());
         Assert.IsType<FourFylingInterface>(ServiceLocator.Instance.GetInstance<IFourFlyingInterface>());
+    }
+
+    [Fact]
+    public void SavingALanguageRelabelsTheRibbonButtons()
+    {
+        var panel = RevitHost.Controlled.GetRibbonPanel("addins", "DorraVel Garriria");
+        var rules = (PushButton)panel.AddItem(new PushButtonData("Regels", "Regels", "", ""));
+        var other = (PushButton)panel.AddItem(new PushButtonData("Other", "Other", "", ""));
+
+        ServiceLocator.Instance.GetInstance<ITranslator>().TranslateRibbon("en_US");
+
+        Assert.Equal("Rules", rules.ItemText);
+        Assert.Equal("Other", other.ItemText);
     }
 }
