@@ -21,8 +21,6 @@ public class UpdateTests
         var doc = RevitHost.OpenDocument();
         var lod = ServiceLocator.Instance.GetInstance<ILodProvider>().GetAvailableLODs().First(X => X.LodNumber == 100);
         var ceiling = SelectorFlowTests.TypeNamed(doc, "Ceiling 50");
-        // Revit's types carry the model parameters the mapping writes to.
-        ceiling.AddParameter("ALL_MODEL_MODEL", SpecTypeId.String.Text);
         using (var t = new Transaction(doc, "link"))
         {
             t.Start();
