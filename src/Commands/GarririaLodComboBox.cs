@@ -1,6 +1,5 @@
 namespace Garriria.RevitPlugin.Commands
 {
-    using System;
     using System.Collections.Generic;
     using System.Linq;
 
@@ -11,11 +10,8 @@ namespace Garriria.RevitPlugin.Commands
     using Garriria.RevitPlugin.Model;
     using Garriria.RevitPlugin.Model.SystemConstants;
     using Garriria.RevitPlugin.Ribbon;
-    using Garriria.RevitPlugin.Utils;
     using Garriria.RevitPlugin.Utils.EntityGuards;
     using Garriria.RevitPlugin.ViewModel.Lod;
-
-    using Serilog;
 
     /// <summary>
     /// The LOD combo: choosing a LOD offers the changes it allows, or makes it the document's
@@ -40,7 +36,7 @@ namespace Garriria.RevitPlugin.Commands
             var doc = application?.ActiveUIDocument?.Document;
             if (showingDocumentLod || doc == null)
                 return;
-            if (ServiceLocator.Instance.IsRegistered<IWindowController>() && ServiceLocator.Instance.Resolve<IWindowController>().HasOpenWindow())
+            if (CommandWindows.HasOpenWindow())
                 return;
 
             var lod = ServiceLocator.Instance.GetInstance<ILodProvider>().GetAvailableLODs().FirstOrDefault(X => X.DisplayName == e.NewValue?.Name);
@@ -56,23 +52,7 @@ namespace Garriria.RevitPlugin.Commands
                 return;
             }
 
-            var log = ServiceLocator.Instance.Resolve<ILogger>();
-            ServiceLocator.Instance.Resolve<IThreadDispatcher>().Context.Send(x =>
-            {
-                try
-                {
-                    if (!ServiceLocator.Instance.IsRegistered<IWindowController>())
-                        ServiceLocator.Instance.RegisterServiceByInstance<IWindowController>(
-                            new WindowController(() => new Garriria.RevitPlugin.View.ContentWindow()));
-                    PluginApplication.Init();
-                    ServiceLocator.Instance.Resolve<IWindowController>().ShowWindow(vm);
-                }
-                catch (Exception ex)
-                {
-                    log.Debug(ex.Message);
-                    log.Debug(ex.StackTrace);
-                }
-            }, null);
+            CommandWindows.Show(wc => wc.ShowWindow(vm));
         }
 
         /// <summary>
