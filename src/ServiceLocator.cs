@@ -31,6 +31,7 @@ namespace Garriria.RevitPlugin
 
         private readonly object syncLock = new object();
         private readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
+        private List<Type> singletonTypes;
         private CompositionContainer container;
 
         public void RegisterServiceByInstance<T>(T instance)
@@ -61,9 +62,10 @@ namespace Garriria.RevitPlugin
                     return (T)registered;
                 }
 
-                var singleton = LoadableTypes(GetType().Assembly).FirstOrDefault(X => !X.IsAbstract
-                    && X.GetCustomAttributes<AutoRegisterSingletonAttribute>().Any(A => A.InterfaceName == key.Name)
-                    && key.IsAssignableFrom(X));
+                singletonTypes ??= LoadableTypes(GetType().Assembly)
+                    .Where(X => !X.IsAbstract && X.GetCustomAttributes<AutoRegisterSingletonAttribute>().Any()).ToList();
+                var singleton = singletonTypes.FirstOrDefault(X =>
+                    X.GetCustomAttribute<AutoRegisterSingletonAttribute>().InterfaceName == key.Name && key.IsAssignableFrom(X));
                 if (singleton != null)
                 {
                     var created = (T)Activator.CreateInstance(singleton, true);
