@@ -57,6 +57,9 @@ internal static class RevitHost
         return wall;
     }
 
+    public static ElementType TypeNamed(Document doc, string name) =>
+        new FilteredElementCollector(doc).WhereElementIsElementType().OfType<ElementType>().Single(X => X.Name == name);
+
     public static double Mm(double value) => UnitUtils.ConvertToInternalUnits(value, UnitTypeId.Millimeters);
 
     private static T AddType<T>(Document doc, T type, double widthMm) where T : HostObjAttributes

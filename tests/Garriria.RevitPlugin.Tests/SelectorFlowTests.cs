@@ -62,7 +62,7 @@ public class SelectorFlowTests
     {
         Catalogue.Start();
         var doc = RevitHost.OpenDocument();
-        var wall = TypeNamed(doc, "Wall 100");
+        var wall = RevitHost.TypeNamed(doc, "Wall 100");
         var sfb = wall.AddParameter("NL-SfB code", SpecTypeId.String.Text);
         var stabu = wall.AddParameter("STABU code", SpecTypeId.String.Text);
         var targets = new[] { sfb, stabu }.Select(X => new ClassificationTarget { Label = X.Definition.Name, Target = X.GetTypeId().TypeId }).ToList();
@@ -86,7 +86,7 @@ public class SelectorFlowTests
         };
         first.CommandNewType.Execute(null);
 
-        var created = TypeNamed(doc, "W111 mapped");
+        var created = RevitHost.TypeNamed(doc, "W111 mapped");
         Assert.Equal("22.21", created.LookupParameter("NL-SfB code").AsString());
         Assert.Null(created.LookupParameter("STABU code").AsString());
         Assert.Equal(100, created.Extend<GarririaElementStorage>().CurrentLOD);
@@ -116,9 +116,6 @@ public class SelectorFlowTests
         var fetched = catalogue.GetSystem(code, catalogue.GetToken(), new ProjectInformation());
         return fetched.ToSystem((X, atr) => fetched.FetchMaterial(X));
     }
-
-    internal static ElementType TypeNamed(Document doc, string name) =>
-        new FilteredElementCollector(doc).WhereElementIsElementType().OfType<ElementType>().Single(X => X.Name == name);
 
     internal static T Until<T>(Func<T> read)
     {

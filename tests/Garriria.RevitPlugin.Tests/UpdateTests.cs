@@ -20,7 +20,7 @@ public class UpdateTests
         Catalogue.Start();
         var doc = RevitHost.OpenDocument();
         var lod = ServiceLocator.Instance.GetInstance<ILodProvider>().GetAvailableLODs().First(X => X.LodNumber == 100);
-        var ceiling = SelectorFlowTests.TypeNamed(doc, "Ceiling 50");
+        var ceiling = RevitHost.TypeNamed(doc, "Ceiling 50");
         using (var t = new Transaction(doc, "link"))
         {
             t.Start();

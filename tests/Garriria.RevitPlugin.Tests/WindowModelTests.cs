@@ -23,16 +23,13 @@ public class WindowModelTests
         var doc = RevitHost.OpenDocument();
         using var t = new Transaction(doc, "lods");
         t.Start();
-        Type(doc, "Wall 100").UpdateExtend(new GarririaElementStorage { CurrentLOD = 100 });
-        Type(doc, "Floor 200").UpdateExtend(new GarririaElementStorage { CurrentLOD = 300 });
+        RevitHost.TypeNamed(doc, "Wall 100").UpdateExtend(new GarririaElementStorage { CurrentLOD = 100 });
+        RevitHost.TypeNamed(doc, "Floor 200").UpdateExtend(new GarririaElementStorage { CurrentLOD = 300 });
         if (standardLod != null)
             ServiceLocator.Instance.GetInstance<IEntityGuard<GarririaMainSettings>>().SetEntity(new GarririaMainSettings { LOD = standardLod.Value }, doc);
         t.Commit();
         return doc;
     }
-
-    private static ElementType Type(Document doc, string name) =>
-        new FilteredElementCollector(doc).WhereElementIsElementType().OfType<ElementType>().First(X => X.Name == name);
 
     private static LodActionViewModel LodAction(Document doc, int lodNumber)
     {
@@ -124,7 +121,7 @@ public class WindowModelTests
             wall.AddParameter("Comment", SpecTypeId.String.Text);
         }
         walls[0].AddParameter("Layers", SpecTypeId.Int.Integer);
-        Type(doc, "Wall 100").AddParameter("TypeNumber", SpecTypeId.Number);
+        RevitHost.TypeNamed(doc, "Wall 100").AddParameter("TypeNumber", SpecTypeId.Number);
         var prefixes = new List<string> { "autodesk.spec.aec:number", "autodesk.spec:spec.int64", "autodesk.spec:spec.int32" };
         var rules = new List<IRule>
         {
