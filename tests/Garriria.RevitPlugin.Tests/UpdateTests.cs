@@ -1,37 +1,60 @@
 using Autodesk.Revit.DB;
-using Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition.Json;
 using Garriria.RevitPlugin.Model.SystemConstants;
 using Garriria.RevitPlugin.Model.Types;
-using Garriria.RevitPlugin.Utils.ExtStorage;
+using Garriria.RevitPlugin.ViewModel.Update;
 using Xunit;
 
 namespace Garriria.RevitPlugin.Tests;
 
 /// <summary>
-/// Bijwerken's analysis compares the system read back from each stored type with the catalogue's.
-/// UpdateViewModel.CommandAnalyse itself cannot run here: its error path shows a MessageBox, so
-/// compiling it needs WPF.
+/// Bijwerken: the analysis compares the system read back from each stored type with the
+/// catalogue's, and Update relinks the types that differ.
 /// </summary>
 public class UpdateTests
 {
     [Fact]
-    public void AStoredTypeReadsBackItsMappedValuesForTheComparison()
+    public void AnalysisFindsOnlyAChangedTypeAndUpdateRelinksIt()
     {
         Catalogue.Start();
         var doc = RevitHost.OpenDocument();
-        var lod = ServiceLocator.Instance.GetInstance<ILodProvider>().GetAvailableLODs().First(X => X.LodNumber == 100);
-        var ceiling = RevitHost.TypeNamed(doc, "Ceiling 50");
+        var lod = ServiceLocator.Instance.GetInstance<ILodProvider>().GetAvailableLODs().First(X => X.LodNumber == 300);
+        var wall = RevitHost.TypeNamed(doc, "Wall 100");
+        var description = wall.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION);
         using (var t = new Transaction(doc, "link"))
         {
             t.Start();
-            SelectorFlowTests.Download("D112").LinkGarririaSystemToRevitTypeAndReturnTypeId(ceiling.Id.IntegerValue, lod, doc);
+            SelectorFlowTests.Download("W112").LinkGarririaSystemToRevitTypeAndReturnTypeId(wall.Id.IntegerValue, lod, doc);
             t.Commit();
         }
+        var catalogueName = description.AsString();
+        var context = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+        try
+        {
+            Assert.False(Analyse().HasTypesToUpdate);
 
-        var stored = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>()
-            .DeserializeToSystem(ceiling.Extend<GarririaElementStorage>().JsonObject, CancellationToken.None);
-        var current = stored.RevitTypeToSystem(ceiling, doc);
+            using (var t = new Transaction(doc, "edit"))
+            {
+                t.Start();
+                description.Set("edited by hand");
+                t.Commit();
+            }
+            var update = Analyse();
+            Assert.Equal(new[] { "W112" }, update.TypesToUpdate);
 
-        Assert.Equal("D112", current.Properties.Single(X => X.Code == "SYSTEEMCODE" && X.Lang == "nl_NL").Value);
+            update.CommandUpdate.Execute(null);
+            Assert.Equal(catalogueName, description.AsString());
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(context);
+        }
+    }
+
+    private static UpdateViewModel Analyse()
+    {
+        var update = new UpdateViewModel();
+        update.CommandAnalyse.Execute(RevitHost.UiApp);
+        return update;
     }
 }

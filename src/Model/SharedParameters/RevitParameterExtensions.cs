@@ -436,7 +436,7 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                         if (correctu != null)
                         {
                             Debug.WriteLine($"Display unit found : using {correctu.Item1}");
-                            return UnitUtils.ConvertToInternalUnits(p.AsDouble(), correctu.Item1);
+                            return UnitUtils.ConvertFromInternalUnits(p.AsDouble(), correctu.Item1);
                         }
                         else
                         {

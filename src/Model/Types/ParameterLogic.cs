@@ -235,6 +235,9 @@ internal static class ParameterLogic
                 // Code.
                 var valueToSet = objectType.GetParameterValue(property.Mapping.LocalParameter,
                     property.GarririaProperty.Unit);
+                // The translated stored value still in the model reads back as the stored value.
+                if (string.Equals(valueToSet, toSet))
+                    valueToSet = property.GarririaProperty.Value;
 
                 clone.Properties.FirstOrDefault(X => X.Code == property.GarririaProperty.Code)
                     .Value = valueToSet;

@@ -290,8 +290,7 @@ internal class UpdateViewModel : ViewModelBase
             {
                 Trace.TraceError("Cannot convert downloaded system " + fetchedSystem.Id + " \n ex : " + e.Message);
                 logger.Error("Cannot convert downloaded system " + fetchedSystem.Id + " \n ex : " + e.Message);
-                MessageBox.Show("Cannot convert downloaded system " + fetchedSystem.Id + " \n ex : " + e.Message,
-                    "Data Error");
+                ShowDataError("Cannot convert downloaded system " + fetchedSystem.Id + " \n ex : " + e.Message);
             }
 
 
@@ -303,6 +302,9 @@ internal class UpdateViewModel : ViewModelBase
         ProgressVisible = false;
         analysisCompleted = true;
     }
+
+    // Apart from GoAnalyze, so that the analysis compiles without WPF until an error is shown.
+    private static void ShowDataError(string text) => MessageBox.Show(text, "Data Error");
 
     public ICommand CommandUpdate
     {
