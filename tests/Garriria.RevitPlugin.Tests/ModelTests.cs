@@ -216,16 +216,20 @@ public class RuleTests
         var walls = new FilteredElementCollector(doc).OfClass(typeof(Wall)).ToList(); // 3000, 2500 mm
         var high = Systems.Write(doc, () => RevitHost.AddWall(doc, wallType, 4000, 5000));
         var unknown = Systems.Write(doc, () => RevitHost.AddWall(doc, noLimitType, 4000, 5000));
-        // The fire rating the walls must reach, in a number parameter on the walls.
-        Systems.Write(doc, () => { doc.Settings.Categories.OfType<Category>().Single(X => X.BuiltInCategory == BuiltInCategory.OST_Walls)
-            .SetParameterInstanceBinding("Vereiste brandwerendheid", SpecTypeId.Number, RevitHost.UiApp); return 0; });
+        // The fire rating (W111: 30) and sound insulation Rw (W111: 44) the walls must reach, in number parameters on the walls.
+        var category = doc.Settings.Categories.OfType<Category>().Single(X => X.BuiltInCategory == BuiltInCategory.OST_Walls);
+        Systems.Write(doc, () => { category.SetParameterInstanceBinding("Vereiste brandwerendheid", SpecTypeId.Number, RevitHost.UiApp);
+            category.SetParameterInstanceBinding("Vereiste Rw", SpecTypeId.Number, RevitHost.UiApp); return 0; });
         var required = Systems.Named(high, "Vereiste brandwerendheid");
-        Systems.Write(doc, () => required.Set(60.0) && Systems.Named(walls[0], "Vereiste brandwerendheid").Set(30.0));
+        var requiredRw = Systems.Named(high, "Vereiste Rw");
+        Systems.Write(doc, () => required.Set(60.0) && Systems.Named(walls[0], "Vereiste brandwerendheid").Set(30.0)
+            && requiredRw.Set(48.0) && Systems.Named(walls[0], "Vereiste Rw").Set(44.0));
         var logic = ServiceLocator.Instance.GetInstance<IRuleLogic>();
         var rules = logic.FetchActiveRules(doc, CancellationToken.None).ToList();
 
         var results = logic.RunRules(doc, rules, new Dictionary<string, string> { ["DIN_18183"] = "TOEP1" },
-            new Dictionary<string, string> { ["BrandwerendheidParam"] = required.GetTypeId().TypeId }, CancellationToken.None);
+            new Dictionary<string, string> { ["BrandwerendheidParam"] = required.GetTypeId().TypeId, ["GeluidisolatieRwParam"] = requiredRw.GetTypeId().TypeId },
+            CancellationToken.None);
 
         var height = results.Single(X => X.Rule.Label == "Maximum Wandhoogte");
         Assert.Equal(new[] { high.Id }, height.RuleEvalutedPositiveOnItems);
@@ -234,6 +238,9 @@ public class RuleTests
         Assert.Equal(new[] { high.Id }, fire.RuleEvalutedPositiveOnItems);
         Assert.DoesNotContain(high.Id, fire.RuleEvalutedNegativeOnItems);
         Assert.Contains(walls[0].Id, fire.RuleEvalutedNegativeOnItems);
+        var sound = results.Single(X => X.Rule.Label == "Geluidsisolatie Rw");
+        Assert.Equal(new[] { high.Id }, sound.RuleEvalutedPositiveOnItems);
+        Assert.Contains(walls[0].Id, sound.RuleEvalutedNegativeOnItems);
     }
 }
 

@@ -353,7 +353,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(systemBwValue.Value <= value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -395,7 +395,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(systemBwValue.Value <= value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -666,7 +666,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(systemBwValue.Value <= value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -708,7 +708,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(systemBwValue.Value <= value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
