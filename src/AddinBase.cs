@@ -14,6 +14,7 @@ using Garriria.RevitPlugin.Model;
 using Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying;
 using Garriria.RevitPlugin.Model.Materials;
 using Garriria.RevitPlugin.Model.SharedParameters;
+using Garriria.RevitPlugin.Model.Translations;
 using Garriria.RevitPlugin.Ribbon;
 using Garriria.RevitPlugin.Utils;
 using Garriria.RevitPlugin.Utils.EntityGuards;
@@ -44,6 +45,8 @@ namespace Garriria.RevitPlugin
 
             commands = new CommandContainer(this);
             commands.BuildRibbon(application);
+            // The saved language applies from the start; a Save applies a new one at once.
+            if (!string.IsNullOrEmpty(Properties.Settings.Default.Language)) ServiceLocator.Instance.GetInstance<ITranslator>().TranslateRibbon(Properties.Settings.Default.Language);
             application.ViewActivated += GarririaLodComboBox.ViewActivated;
             application.EnableDisableNeutral(ServiceLocator.Instance.GetInstance<IGarririaConfigurationProvider>().GetSelectedDatabase()?.SupportsNeutral == true);
             return Result.Succeeded;
