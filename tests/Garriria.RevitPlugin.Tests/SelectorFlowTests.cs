@@ -110,6 +110,26 @@ public class SelectorFlowTests
         Assert.Equal(Res.LinkSuccess, Assert.IsType<NotificationViewModel>(windows.Shown.Last()).NotificationMessage);
     }
 
+    [Fact]
+    public void TwoEnabledRowsOnOneTargetBothCarryTheErrorUntilOneMovesOrIsDisabled()
+    {
+        Catalogue.Start();
+        RevitHost.OpenDocument();
+        var targets = new[] { "a", "b" }.Select(X => new ClassificationTarget { Label = X, Target = X }).ToList();
+        var rows = new DownloadMappingViewModel(Download("W112"), targets).Mapping.Viewmodels.ToDictionary(X => X.ClassificationCode);
+        var pair = new[] { rows["NL-SfB"], rows["STABU"] };
+        bool[] Errors() => pair.Select(X => X.HasErrors && X.GetErrors(nameof(X.TargetPropertyKey)).Cast<string>().Single() == Res.Error_MappingTarget).ToArray();
+        foreach (var row in pair) { row.IsEnabled = true; row.TargetPropertyKey = "a"; }
+
+        Assert.Equal(new[] { true, true }, Errors());
+        pair[1].TargetPropertyKey = "b";
+        Assert.Equal(new[] { false, false }, Errors());
+        pair[1].TargetPropertyKey = "a";
+        Assert.Equal(new[] { true, true }, Errors());
+        pair[1].IsEnabled = false;
+        Assert.Equal(new[] { false, false }, Errors());
+    }
+
     internal static IGarririaSystem Download(string code)
     {
         var catalogue = ServiceLocator.Instance.GetInstance<IFourFlyingInterface>();

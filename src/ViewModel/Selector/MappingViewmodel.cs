@@ -32,6 +32,7 @@ namespace Garriria.RevitPlugin.ViewModel.Selector
                                     // object for validation.
                                     governance.Validate(y);
                                 })).ToList();
+            viewmodels.ForEach(governance.AddViewmodel);
 
             (from z in viewmodels
              where !string.IsNullOrEmpty(z.TargetPropertyKey)
