@@ -1,6 +1,4 @@
 using Autodesk.Revit.DB;
-using Garriria.RevitPlugin.Model.SystemConstants;
-using Garriria.RevitPlugin.Model.Types;
 using Garriria.RevitPlugin.ViewModel.Update;
 using Xunit;
 
@@ -13,19 +11,15 @@ namespace Garriria.RevitPlugin.Tests;
 public class UpdateTests
 {
     [Fact]
-    public void AnalysisFindsOnlyAChangedTypeAndUpdateRelinksIt()
+    public void AnalysisFindsOnlyAChangedTypeAtAnyLodAndUpdateRelinksAndNamesIt()
     {
         Catalogue.Start();
         var doc = RevitHost.OpenDocument();
-        var lod = ServiceLocator.Instance.GetInstance<ILodProvider>().GetAvailableLODs().First(X => X.LodNumber == 300);
         var wall = RevitHost.TypeNamed(doc, "Wall 100");
         var description = wall.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION);
-        using (var t = new Transaction(doc, "link"))
-        {
-            t.Start();
-            SelectorFlowTests.Download("W112").LinkGarririaSystemToRevitTypeAndReturnTypeId(wall.Id.IntegerValue, lod, doc);
-            t.Commit();
-        }
+        // Below the top LOD (300), a type holds only the properties up to its own.
+        Systems.Link(doc, SelectorFlowTests.Download("W112"), wall, 200);
+        Systems.Link(doc, SelectorFlowTests.Download("W112"), Systems.NewWallType(doc, "Wall low"), 100);
         var catalogueName = description.AsString();
         var context = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
@@ -44,6 +38,7 @@ public class UpdateTests
 
             update.CommandUpdate.Execute(null);
             Assert.Equal(catalogueName, description.AsString());
+            Assert.Equal(new[] { "Wall 100" }, SelectorFlowTests.Until(() => update.UpdatedTypes.Count > 0 ? update.UpdatedTypes : null));
         }
         finally
         {

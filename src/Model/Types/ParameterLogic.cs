@@ -187,7 +187,7 @@ internal static class ParameterLogic
 
     /// <summary>
     /// Reads current values from the type into a clone of the system, so the system passed in stays
-    /// unchanged. Every level is included, not only up to the current one.
+    /// unchanged. Only levels up to the type's stored one are read; the others keep the system's values.
     /// </summary>
     public static IGarririaSystem RevitTypeToSystem(this IGarririaSystem system, ElementType objectType, Document doc)
     {
@@ -197,6 +197,7 @@ internal static class ParameterLogic
         var lang = Properties.Settings.Default.Language;
         var toAdd = system.Properties
             .Where(X => X.LOD != null)
+            .Where(X => X.LOD.LodNumber <= objectType.Extend<GarririaElementStorage>().CurrentLOD)
             .Where(X => string.Equals(X.Lang, lang, StringComparison.OrdinalIgnoreCase))
             .ToList();
 

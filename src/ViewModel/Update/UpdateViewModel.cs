@@ -333,8 +333,9 @@ internal class UpdateViewModel : ViewModelBase
                     trans.Start();
                     foreach (Tuple<IGarririaSystem, int, ILOD> tb in typesToBeUpdated)
                     {
-                        // The returned type id is not used. Item3 may be null when no LOD matched.
-                        tb.Item1.LinkGarririaSystemToRevitTypeAndReturnTypeId(tb.Item2, tb.Item3, doc);
+                        // Each relinked type is named in the result list. Item3 may be null when no LOD matched.
+                        var typeId = tb.Item1.LinkGarririaSystemToRevitTypeAndReturnTypeId(tb.Item2, tb.Item3, doc);
+                        if (typeId != -1) updatedTypes.Add(doc.GetElement(new ElementId(typeId)).Name);
                     }
                     trans.Commit();
                 }
