@@ -195,9 +195,10 @@ internal static class ParameterLogic
         var clone = system.Clone() as IGarririaSystem;
 
         var lang = Properties.Settings.Default.Language;
+        var currentLod = objectType.Extend<GarririaElementStorage>().CurrentLOD;
         var toAdd = system.Properties
             .Where(X => X.LOD != null)
-            .Where(X => X.LOD.LodNumber <= objectType.Extend<GarririaElementStorage>().CurrentLOD)
+            .Where(X => X.LOD.LodNumber <= currentLod)
             .Where(X => string.Equals(X.Lang, lang, StringComparison.OrdinalIgnoreCase))
             .ToList();
 
