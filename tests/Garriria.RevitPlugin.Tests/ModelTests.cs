@@ -78,6 +78,13 @@ public class LinkingTests
             layers.Select(X => doc.GetElement(X.MaterialId)?.Name));
         Assert.Equal(1, structure.GetNumberOfShellLayers(ShellLayerType.Exterior));
         Assert.Equal(1, structure.GetNumberOfShellLayers(ShellLayerType.Interior));
+        // Layers run from the exterior face: two boards there make a two-layer exterior shell.
+        var twoOutside = Systems.Load("W111");
+        twoOutside.Frames[0].Side2 = twoOutside.Frames[0].ExtriorSide;
+        var other = Systems.NewWallType(doc, "Wall two outside");
+        Systems.Link(doc, twoOutside, other, 300);
+        var shells = other.GetCompoundStructure();
+        Assert.Equal((2, 1), (shells.GetNumberOfShellLayers(ShellLayerType.Exterior), shells.GetNumberOfShellLayers(ShellLayerType.Interior)));
         // Mapped parameters (with the value translator), label-named ones, units.
         Assert.Equal("W111", Systems.Text(wallType, BuiltInParameter.ALL_MODEL_MODEL));
         Assert.Equal("Garriria", Systems.Text(wallType, BuiltInParameter.ALL_MODEL_MANUFACTURER));
@@ -96,10 +103,12 @@ public class LinkingTests
     {
         var doc = RevitHost.OpenDocument();
         var symbol = doc.AddElement(new FamilySymbol(doc.AddElement(new Family())), BuiltInCategory.OST_Walls);
+        var noCategory = doc.AddElement(new FamilySymbol(doc.AddElement(new Family())));
 
         var wall = new FilteredElementCollector(doc).OfClass(typeof(Wall)).First();
 
         Assert.Equal(-1, Systems.Link(doc, Systems.Load("W111"), symbol, 300));
+        Assert.Equal(-1, Systems.Link(doc, Systems.Load("W111"), noCategory, 300));
         Assert.Equal(-1, Systems.Write(doc, () => Systems.Load("W111").LinkGarririaSystemToRevitTypeAndReturnTypeId(wall.Id.IntegerValue, Systems.Lod(300), doc)));
         Assert.False(symbol.IsExtended<GarririaElementStorage>());
     }
@@ -209,7 +218,10 @@ public class RuleTests
         var doc = RevitHost.OpenDocument();
         var wallType = Systems.WallType(doc);
         var noLimitType = Systems.NewWallType(doc, "Wall no limit");
-        Systems.Link(doc, Systems.Load("W111"), wallType, 300);
+        // A length limit in the catalogue's Dutch notation: 4,5 m.
+        var shortLength = Systems.Load("W111");
+        shortLength.Properties.Where(X => X.Code == "DILATATIE").ToList().ForEach(X => X.Value = "4,5");
+        Systems.Link(doc, shortLength, wallType, 300);
         var noLimit = Systems.Load("W111");
         noLimit.Properties.RemoveAll(X => X.Code == "maxheight1integer");
         Systems.Link(doc, noLimit, noLimitType, 300);
@@ -238,6 +250,9 @@ public class RuleTests
         Assert.Equal(new[] { high.Id }, fire.RuleEvalutedPositiveOnItems);
         Assert.DoesNotContain(high.Id, fire.RuleEvalutedNegativeOnItems);
         Assert.Contains(walls[0].Id, fire.RuleEvalutedNegativeOnItems);
+        var length = results.Single(X => X.Rule.Label == "Maximale lengte"); // 5000, 4000 and 5000 mm against 4,5 m
+        Assert.Equal(new[] { walls[0].Id, high.Id }, length.RuleEvalutedPositiveOnItems.OrderBy(X => X));
+        Assert.Contains(walls[1].Id, length.RuleEvalutedNegativeOnItems);
         var sound = results.Single(X => X.Rule.Label == "Geluidsisolatie Rw");
         Assert.Equal(new[] { high.Id }, sound.RuleEvalutedPositiveOnItems);
         Assert.Contains(walls[0].Id, sound.RuleEvalutedNegativeOnItems);

@@ -41,6 +41,18 @@ public class SerializerTests
     }
 
     [Fact]
+    public void ASystemFrameOrMaterialWithPropertiesDiffersFromOneWithoutLists()
+    {
+        var property = new GarririaProperty { Code = "ASIRW", Value = "44" };
+        var system = new GarririaSystem { Code = "W111", Properties = new() { property }, Frames = new() { new GarririaFrame() } };
+
+        Assert.False(system.Equals(new GarririaSystem { Code = "W111" }));
+        Assert.False(system.Equals(new GarririaSystem { Code = "W111", Properties = new() { property } }));
+        Assert.False(new GarririaFrame { Properties = new() { property } }.Equals(new GarririaFrame()));
+        Assert.False(new GarririaMaterial { ID = "GB-A", Properties = new() { property } }.Equals(new GarririaMaterial { ID = "GB-A" }));
+    }
+
+    [Fact]
     public void RuleSetReadsInterfacesThroughTheFactory()
     {
         const string json = @"{""Rules"":[{""Label"":""Height"",""Language"":""nl_NL"",

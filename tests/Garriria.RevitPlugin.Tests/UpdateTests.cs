@@ -1,4 +1,5 @@
 using Autodesk.Revit.DB;
+using Garriria.RevitPlugin.Model.SharedParameters;
 using Garriria.RevitPlugin.ViewModel.Update;
 using Xunit;
 
@@ -44,6 +45,19 @@ public class UpdateTests
         {
             SynchronizationContext.SetSynchronizationContext(context);
         }
+    }
+
+    [Fact]
+    public void ReadBackUsesTheUnitAskedForEachTimeAndAnUnsetTextReadsAsNull()
+    {
+        var doc = RevitHost.OpenDocument();
+        var wall = RevitHost.TypeNamed(doc, "Wall 100");
+        Systems.Link(doc, Systems.Load("W111"), wall, 300);
+        Systems.Write(doc, () => { wall.Category.SetParameterTypeBinding("Notitie", SpecTypeId.String.Text, doc); return 0; });
+
+        Assert.Equal(3600, double.Parse(wall.GetParameterValue("Max. wandhoogte toepassingsgebied 1", "mm")), 6);
+        Assert.Equal(3.6, double.Parse(wall.GetParameterValue("Max. wandhoogte toepassingsgebied 1", "m")), 6);
+        Assert.Null(wall.GetParameterValue("Notitie", null));
     }
 
     private static UpdateViewModel Analyse()

@@ -39,8 +39,8 @@ namespace Garriria.RevitPlugin.Model.Rules
 
         /// <summary>
         /// Returns null when the property is missing or marked "none"/"geen". Any other text,
-        /// including an empty string, goes to double.Parse, which uses the current culture and
-        /// throws on text it cannot read.
+        /// including an empty string, goes to double.Parse with Dutch number rules, as the
+        /// catalogue writes its values ("4,5" gives 4.5), and throws on text it cannot read.
         /// </summary>
         private double? GetGarririaPropertyValueAsDouble(IGarririaSystem system, string propertyKey)
         {
@@ -48,7 +48,7 @@ namespace Garriria.RevitPlugin.Model.Rules
             if (rtfProp == null) { return null; }
             if (string.Equals(rtfProp.Value, "none", StringComparison.OrdinalIgnoreCase)) return null;
             if (string.Equals(rtfProp.Value, "geen", StringComparison.OrdinalIgnoreCase)) return null;
-            return double.Parse(rtfProp.Value);
+            return double.Parse(rtfProp.Value, new System.Globalization.CultureInfo("nl-NL"));
         }
 
         /// <summary>
@@ -850,10 +850,11 @@ namespace Garriria.RevitPlugin.Model.Rules
                             else
                             {
                                 // A false result with a message means "not evaluated", and that
-                                // element is left out of both lists. Only a false result with no
-                                // message counts as a real failure. Every CompiledRule must follow
-                                // this contract: return (true, null) for a pass, (false, null) for
-                                // a fail, and (false, text) when it cannot decide.
+                                // element is left out of both lists. The result view counts the
+                                // positive list as failed and the negative one as met, so every
+                                // CompiledRule returns (true, null) when the element breaks the
+                                // rule, (false, null) when it meets it, and (false, text) when it
+                                // cannot decide.
                                 if (string.IsNullOrEmpty(testResult.Item2)) { res.RuleEvalutedNegativeOnItems.Add(element.Id); }
                             }
                         }

@@ -274,11 +274,13 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                 return null;
             }
 
-            if (!cached_ValueGetters.ContainsKey(parameter.StorageType))
+            // The Double getter holds the unit it was made for, so it is made again for each read.
+            if (!cached_ValueGetters.ContainsKey(parameter.StorageType) || parameter.StorageType == StorageType.Double)
             {
                 CreateCachedGetterForStorageType(parameter.StorageType, unit);
             }
-            return cached_ValueGetters[parameter.StorageType](parameter).ToString();
+            // A text parameter without a value reads as null.
+            return cached_ValueGetters[parameter.StorageType](parameter)?.ToString();
         }
 
         public static void SetInstanceParameterValue(this Element element, string sharedParameter, object value)
@@ -459,7 +461,7 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                 default:
                     throw new NotImplementedException("Storage Type not yet implemented on parameter");
             }
-            cached_ValueGetters.Add(storageType, cachedGetProcedure);
+            cached_ValueGetters[storageType] = cachedGetProcedure;
         }
     }
 }

@@ -31,13 +31,13 @@ namespace Garriria.RevitPlugin.Model.Types
             {
                 return -1;
             }
-            // The compound structure is built before the host type check below, so material
-            // lookups in GenerateLayer happen even when -1 is returned.
-            var compoundStructure = SetCoreBoundaryAndLayerFunctions(system.GenerateLayer(lod, revitType, doc), ((BuiltInCategory)revitType.Category.Id.IntegerValue), doc);
+            // The host type check comes first, so a type that has no layers (a door type, say)
+            // returns -1 before its category is read.
             if ((revitType as HostObjAttributes) == null)
             {
                 return -1;
             }
+            var compoundStructure = SetCoreBoundaryAndLayerFunctions(system.GenerateLayer(lod, revitType, doc), ((BuiltInCategory)revitType.Category.Id.IntegerValue), doc);
 
             (revitType as HostObjAttributes).SetCompoundStructure(compoundStructure);
 
@@ -609,15 +609,16 @@ namespace Garriria.RevitPlugin.Model.Types
                     var cs = CompoundStructure.CreateSimpleCompoundStructure(layers);
                     
                     // A shell is set only when at least one layer stays in the core between the
-                    // two shells, since a shell cannot take every layer.
+                    // two shells, since a shell cannot take every layer. Layers run from the
+                    // exterior face, so the leading run is the exterior shell.
                     if (enclosedLayers.Count() > 0 && enclosedLayers.Count()<layers.Count()-enclosedLayers2.Count())
                     {
-                        cs.SetNumberOfShellLayers(ShellLayerType.Interior, enclosedLayers.Count());
+                        cs.SetNumberOfShellLayers(ShellLayerType.Exterior, enclosedLayers.Count());
 
                     }
                     if (enclosedLayers2.Count() > 0 && enclosedLayers2.Count() < layers.Count() - enclosedLayers.Count())
                     {
-                        cs.SetNumberOfShellLayers(ShellLayerType.Exterior, enclosedLayers2.Count());
+                        cs.SetNumberOfShellLayers(ShellLayerType.Interior, enclosedLayers2.Count());
 
                     }
 

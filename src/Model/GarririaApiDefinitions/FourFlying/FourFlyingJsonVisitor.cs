@@ -75,20 +75,21 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 
 		/// <summary>
 		/// Walks sibling tokens from the first property set onwards; each property's name becomes
-		/// the set name and its attributes are two levels down, under a single wrapper.
+		/// the set name and its attributes are two levels down, under a single wrapper. An empty
+		/// section or set gives no sets or attributes.
 		/// </summary>
 		private static IEnumerable<IFourFlyingPropertyset> VisitPropertySets(this JToken node)
 		{
-			JToken setname = node.First();
+			JToken setname = node.First;
 			while (setname != null)
 			{
 				IFourFlyingPropertyset ps = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IFourFlyingPropertyset>();
 
 				ps.Attributes = new List<IAttribute4FL>();
 				ps.Name = (setname as JProperty).Name;
-				// First() gives the property's value, the second First() the first attribute entry
-				// inside it.
-				var attr = setname.First().First();
+				// First() gives the property's value, First the first attribute entry inside it (null
+				// when there is none).
+				var attr = setname.First().First;
 
 				while (attr != null)
 				{
@@ -144,11 +145,11 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 
 		/// <summary>
 		/// Same field mapping as in property sets, but the attributes sit directly as siblings
-		/// under the section, each wrapping its fields in one object.
+		/// under the section, each wrapping its fields in one object. An empty section gives none.
 		/// </summary>
 		private static IEnumerable<IAttribute4FL> VisitAttributes(this JToken node)
 		{
-			JToken nn = node.First();
+			JToken nn = node.First;
 
 			while (nn != null)
 			{

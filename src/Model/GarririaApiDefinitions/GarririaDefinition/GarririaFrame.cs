@@ -66,9 +66,9 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition
             }
             
             // Properties must all find a match in the other list by Equals; a null list on the
-            // other side throws, and extra items on the other side are not detected.
+            // other side matches none, and extra items on the other side are not detected.
             if (this.Properties != null 
-                && this.Properties.Join(other.Properties, a => a, b => b, (a,b) => a).ToList().Count != this.Properties.Count)
+                && this.Properties.Join(other.Properties ?? Enumerable.Empty<IGarririaProperty>(), a => a, b => b, (a,b) => a).ToList().Count != this.Properties.Count)
             {
                 return false;
             }

@@ -32,9 +32,9 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition
             }
 
             // Every property here must have an equal in the other list; a null list on the other
-            // side throws.
+            // side has none.
             if (this.Properties != null 
-                && this.Properties.Join(other.Properties, a => a, b => b, (a,b) => a).ToList().Count != this.Properties.Count)
+                && this.Properties.Join(other.Properties ?? Enumerable.Empty<IGarririaProperty>(), a => a, b => b, (a,b) => a).ToList().Count != this.Properties.Count)
             {
                 return false;
             }

@@ -30,7 +30,7 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition
         
         /// <summary>
         /// Properties and Frames only need to be matched in the other lists; a null list on the
-        /// other side throws.
+        /// other side matches none.
         /// </summary>
         public bool Equals(IGarririaSystem other)
         {
@@ -40,7 +40,7 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition
             }
 
             if (this.Properties != null 
-                && this.Properties.Join(other.Properties, a => a, b => b, (a,b) => a).ToList().Count != this.Properties.Count)
+                && this.Properties.Join(other.Properties ?? Enumerable.Empty<IGarririaProperty>(), a => a, b => b, (a,b) => a).ToList().Count != this.Properties.Count)
             {
                 return false;
             }
@@ -48,7 +48,7 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition
             if (this.Frames != null)
             {
                 if (this.Frames
-                        .Join(other.Frames, a => a, b => b, (a, b) => a)
+                        .Join(other.Frames ?? Enumerable.Empty<IGarririaFrame>(), a => a, b => b, (a, b) => a)
                         .ToList().Count != this.Frames.Count)
                 {
                     return false;

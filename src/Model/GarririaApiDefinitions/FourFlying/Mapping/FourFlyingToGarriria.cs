@@ -229,8 +229,8 @@ internal static class FourFlyingToGarriria
         if(material == null)
         {
             // When the catalogue has no material for this profile, 50 is used as the thickness.
-            // The material is then looked up a second time below, and that result is also null for
-            // this type.
+            // The material is then looked up a second time below, and the profile stays without
+            // one.
             gyprofl.Thickness = 50;
 
         }else
@@ -258,7 +258,7 @@ internal static class FourFlyingToGarriria
         gyprofl.MaterialId = gyprofl.Type;
         // The fetcher is called again here instead of reusing the result above, so it is invoked
         // twice per profile.
-        gyprofl.Material = materialFetcher.Invoke(gyprofl.Type, null).ToMaterial();
+        gyprofl.Material = materialFetcher.Invoke(gyprofl.Type, null)?.ToMaterial();
         return gyprofl;
     }
 
