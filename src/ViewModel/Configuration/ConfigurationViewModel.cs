@@ -206,12 +206,12 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
         {
             string helpUrl = Resources.Languages.Resources.OpenHelp;
             // Culture names use a hyphen and language codes here use an underscore, so "fr-FR"
-            // becomes "fr_FR" before comparing.
-            var language = Resources.Languages.Resources.Culture.Name.Replace("-", "_");
+            // becomes "fr_FR" before comparing. Before any language is applied there is no culture.
+            var language = Resources.Languages.Resources.Culture?.Name.Replace("-", "_");
             var helpPageUrl = "";
 
-            // The break leaves only the inner loop. If no language code matches, helpPageUrl stays
-            // empty and the empty string is still handed to the shell.
+            // The break leaves only the inner loop. If no language code matches, the help page of
+            // the language selected in the dialog is opened.
             foreach (var db in this.pluginConfiguration.AvailableDatabases.Where(z => z.DatabaseCode == this.SelectedDatabase.Database.DatabaseCode))
             {
                 foreach (var l in db.Languages)
@@ -223,6 +223,9 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
                     }
                 }
             }
+
+            if (helpPageUrl == "")
+                helpPageUrl = this.SelectedDatabase.Database.Languages.FirstOrDefault(l => l.Code == this.SelectedDatabase.SelectedLanguage)?.HelpUrl;
 
             Process.Start(new ProcessStartInfo(helpPageUrl) { UseShellExecute = true });
         }
@@ -236,11 +239,12 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
             // The backing field is set directly, so no change notification is raised for UserName
             // while loading.
             this.username = userCode;
-            // If the saved code matches no database, SelectedDatabase becomes null and the default
-            // chosen in Initialise is replaced.
-            this.SelectedDatabase = this.databases.ToList().FirstOrDefault(X => String.Equals(X.Database.DatabaseCode, dbCode));
-            if (this.selectedDatabase != null)
+            // If the saved code matches no database (first run, say), the default chosen in
+            // Initialise stays selected.
+            var savedDatabase = this.databases.ToList().FirstOrDefault(X => String.Equals(X.Database.DatabaseCode, dbCode));
+            if (savedDatabase != null)
             {
+                this.SelectedDatabase = savedDatabase;
                 this.selectedDatabase.SelectedLanguage = language;
                 this.SelectedDatabase.IsSelected = true;
             }

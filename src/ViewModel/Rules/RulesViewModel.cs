@@ -172,7 +172,7 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
                 .ToList();
 
             // Answers and target properties are collected from all checked rules into single maps
-            // keyed by question code.
+            // keyed by question code; rules that share a question share its entry.
             var answers = new Dictionary<string, string>();
             var targetProps = new Dictionary<string, string>();
 
@@ -190,7 +190,7 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
                         bool okToAdd = true;
                         rule.Questions.OfType<QuestionViewModel>().ToList().ForEach(q =>
                         {
-                            answers.Add(q.Question.Code, q.SelectedOption?.Option.Code);
+                            answers[q.Question.Code] = q.SelectedOption?.Option.Code;
 
                             if (q.SelectedOption == null)
                             {
@@ -200,7 +200,7 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
 
                         rule.Questions.OfType<PropertyQuestionViewModel>().ToList().ForEach(q =>
                         {
-                            targetProps.Add(q.Question.Code, q.SelectedPropertyTarget.Id.ToString());
+                            targetProps[q.Question.Code] = q.SelectedPropertyTarget.Id.ToString();
 
                             if (q.SelectedPropertyTarget == null)
                             {

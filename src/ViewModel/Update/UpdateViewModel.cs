@@ -195,6 +195,8 @@ internal class UpdateViewModel : ViewModelBase
         // Message and Percentage are posted through the context captured at the start of the call,
         // so their setters run on that context rather than inline.
         SynchronizationContext context = SynchronizationContext.Current;
+        // Each analysis queues the types anew, so a second run does not queue them twice.
+        typesToBeUpdated.Clear();
         IExternalEventManager externalEventManager = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
         IGarririaSystemToTargetElementType garririaElementTypeFetcher =
             ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
@@ -265,11 +267,10 @@ internal class UpdateViewModel : ViewModelBase
                 }
             }
 
-            // This call is outside the try block, so a failure here is not handled by the catch
-            // below and ends the analysis.
-            var fetchedSystem = fourFlying.GetSystem(currentVisualSystem.Code, token, project);
+            // A failed download is reported like a failed conversion, and the analysis goes on.
             try
             {
+                var fetchedSystem = fourFlying.GetSystem(currentVisualSystem.Code, token, project);
                 IGarririaSystem fourFlyingConverted = fetchedSystem.ToSystem((X, attributes) => fetchedSystem.FetchMaterial(X));
                 // Only systems that differ from the current one are queued. Equal ones are
                 // skipped.
@@ -288,9 +289,9 @@ internal class UpdateViewModel : ViewModelBase
             }
             catch (Exception e)
             {
-                Trace.TraceError("Cannot convert downloaded system " + fetchedSystem.Id + " \n ex : " + e.Message);
-                logger.Error("Cannot convert downloaded system " + fetchedSystem.Id + " \n ex : " + e.Message);
-                ShowDataError("Cannot convert downloaded system " + fetchedSystem.Id + " \n ex : " + e.Message);
+                Trace.TraceError("Cannot convert downloaded system " + currentVisualSystem.Code + " \n ex : " + e.Message);
+                logger.Error("Cannot convert downloaded system " + currentVisualSystem.Code + " \n ex : " + e.Message);
+                ShowDataError("Cannot convert downloaded system " + currentVisualSystem.Code + " \n ex : " + e.Message);
             }
 
 
