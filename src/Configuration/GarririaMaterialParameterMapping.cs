@@ -22,7 +22,7 @@ namespace Garriria.RevitPlugin.Configuration
         /// XmlSerializer only honours ShouldSerialize methods whose name matches the property
         /// exactly.
         /// </summary>
-        public bool ShouldSerializeAssit() => !string.IsNullOrWhiteSpace(Asset);
+        public bool ShouldSerializeAsset() => !string.IsNullOrWhiteSpace(Asset);
         [XmlAttribute]
         public string AssitType { get; set; }
          public bool ShouldSerializeAssitType() => !string.IsNullOrWhiteSpace(AssitType);

@@ -68,10 +68,11 @@ internal static class RevitImageSourceExtension
             assemblyResourceNames.Contains(source))
         {
             BitmapImage src = new BitmapImage();
+            using var stream = assembly.GetManifestResourceStream(source);
             src.BeginInit();
-            src.StreamSource = assembly.GetManifestResourceStream(source);
+            src.StreamSource = stream;
             // OnLoad reads the whole stream during EndInit, so the bitmap does not depend on the
-            // resource stream staying readable afterwards.
+            // resource stream, which is closed on return.
             src.CacheOption = BitmapCacheOption.OnLoad;
             src.EndInit();
             image.Source = src;

@@ -17,12 +17,14 @@ namespace Garriria.RevitPlugin.Utils
 
         public ThreadDispatcher()
         {
-            // Dispatcher.Run creates the dispatcher for the new thread, so Dispatcher.FromThread
-            // returns null until the thread has started.
-            this.dispatchedThread = new Thread(x => Dispatcher.Run());
+            // The new thread makes its dispatcher before it runs it, and the constructor waits for
+            // that, so Dispatcher.FromThread never returns null afterwards.
+            var dispatcherCreated = new ManualResetEventSlim();
+            this.dispatchedThread = new Thread(x => { _ = Dispatcher.CurrentDispatcher; dispatcherCreated.Set(); Dispatcher.Run(); });
             this.dispatchedThread.CurrentCulture = new CultureInfo("fr-FR");
             this.dispatchedThread.SetApartmentState(ApartmentState.STA);
             this.dispatchedThread.Start();
+            dispatcherCreated.Wait();
         }
         public SynchronizationContext Context
         {

@@ -280,4 +280,16 @@ public class EntityGuardTests
         Assert.Equal(400, other.Extend<GarririaMainSettings>().LOD);
         Assert.Equal("fr_FR", guard.GetEntity(doc).ActiveLanguage);
     }
+
+    [Fact]
+    public void AViewActivatedInADocumentWithoutProjectInformationLeavesItUntracked()
+    {
+        var guard = ServiceLocator.Instance.GetInstance<IEntityGuard<GarririaMainSettings>>();
+        var family = new Document("Family");
+        Systems.Write(family, () => family.Delete(family.ProjectInformation.Id));
+
+        RevitHost.UiApp.RaiseViewActivated(family, family.AddElement(new Autodesk.Revit.DB.View()));
+
+        Assert.Contains("not tracked", Assert.ThrowsAny<Exception>(() => guard.GetEntity(family)).Message);
+    }
 }

@@ -58,8 +58,9 @@ namespace Garriria.RevitPlugin.Utils.EntityGuards
         }
 
         /// <summary>
-        /// A document is tracked only after one of its views has been activated. Until then
-        /// GetEntity and SetEntity throw for it.
+        /// A document is tracked only after one of its views has been activated. Until then, and
+        /// in a document without an element of the target class, GetEntity and SetEntity throw
+        /// for it.
         /// </summary>
         private void Addin_ViewActivated(object sender, ViewActivatedEventArgs e)
         {
@@ -164,7 +165,8 @@ namespace Garriria.RevitPlugin.Utils.EntityGuards
                 // Read before DisableEntityTracking, which removes this entry.
                 T1 buffer = this.activeEntities[doc];
                 DisableEntityTracking(doc);
-                // Throws if no element of the target class is left in the document.
+                // If no element of the target class is left, the document stays untracked and
+                // SetEntity below throws.
                 EnableEntityTracking(doc);
                 if (buffer != null)
                 {
@@ -208,9 +210,8 @@ namespace Garriria.RevitPlugin.Utils.EntityGuards
                 element = new FilteredElementCollector(document).OfClass(this.revitTargetClass).FirstOrDefault();
                 if (element == null)
                 {
-                    // When called from the view-activated handler, this exception leaves that
-                    // event handler.
-                    throw new Exception($"Failed to track entity, no elements found of type {this.revitTargetClass}");
+                    // Nothing to track on: the document stays untracked.
+                    return;
                 }
             }
             if (!targetElements.ContainsKey(document))

@@ -384,7 +384,9 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 			// closure variables
 			string entityFieldname = property.GetRevitEntityName();
 
-			if (property.HasCustomPropertyAttribute<RevitExtendedUnitTypeAttribute>())
+			// The display unit decides, as in the getter, so a value is written and read back in
+			// the same unit.
+			if (property.HasCustomPropertyAttribute<RevitExtendedDefaultDisplayUnitTypeAttribute>())
 			{
 				// -
 				// case 4: set units
