@@ -22,6 +22,8 @@ namespace Garriria.RevitPlugin.Model.Rules
     [ConcreteOf(typeof(IRuleLogic))]
     internal class RuleLogic : IRuleLogic
     {
+        static System.Globalization.CultureInfo nl_NL = new System.Globalization.CultureInfo("nl-NL");
+
         /// <summary>
         /// A property counts as defined only if it exists, is not empty and is not one of the
         /// "none"/"geen" markers. The comparison ignores case, so "NONE" or "Geen" also count as
@@ -48,7 +50,7 @@ namespace Garriria.RevitPlugin.Model.Rules
             if (rtfProp == null) { return null; }
             if (string.Equals(rtfProp.Value, "none", StringComparison.OrdinalIgnoreCase)) return null;
             if (string.Equals(rtfProp.Value, "geen", StringComparison.OrdinalIgnoreCase)) return null;
-            return double.Parse(rtfProp.Value, new System.Globalization.CultureInfo("nl-NL"));
+            return double.Parse(rtfProp.Value, nl_NL);
         }
 
         /// <summary>
