@@ -75,7 +75,7 @@ namespace Garriria.RevitPlugin
                 new SharedParameters(new FileInfo(Path.Combine(dataFolder, "GarririaSharedParameters.txt")), application));
             ServiceLocator.Instance.RegisterServiceByInstance<IGarririaConfigurationProvider>(new GarririaConfigurationProvider());
             ServiceLocator.Instance.RegisterServiceByInstance<IGarririaParameterMappingProvider>(new GarririaParameterMappingProvider());
-            ServiceLocator.Instance.RegisterServiceByInstance<IFourFlyingInterface>(new FourFylingInterface());
+            ServiceLocator.Instance.RegisterServiceByInstance<IFourFlyingInterface>(new FourFlyingInterface());
             application.ViewActivated += (s, e) => { if (e.PreviousActiveView?.Document != e.Document) ServiceLocator.Instance.GetInstance<IMaterialLib>().ClearCache(); };
         }
 

@@ -21,7 +21,7 @@ namespace Garriria.RevitPlugin.Tests;
 /// <summary>Systems from the catalogue stand-in's data, linked to the types of a host document.</summary>
 internal static class Systems
 {
-    // Read as FourFylingInterface reads the catalogue's reply, without the HTTP round trip.
+    // Read as FourFlyingInterface reads the catalogue's reply, without the HTTP round trip.
     public static IGarririaSystem Load(string code)
     {
         Catalogue.Start();

@@ -35,7 +35,7 @@ public class StartupTests
         Assert.Contains(ServiceLocator.Instance.GetInstance<IGarririaConfigurationProvider>().LoadAvailableConfiguration().AvailableDatabases,
             X => X.DatabaseCode == "LOCAL");
         Assert.NotEmpty(ServiceLocator.Instance.GetInstance<IGarririaParameterMappingProvider>().GetClassificationCodes());
-        Assert.IsType<FourFylingInterface>(ServiceLocator.Instance.GetInstance<IFourFlyingInterface>());
+        Assert.IsType<FourFlyingInterface>(ServiceLocator.Instance.GetInstance<IFourFlyingInterface>());
     }
 
     [Fact]

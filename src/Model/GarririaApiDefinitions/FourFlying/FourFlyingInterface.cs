@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 {
-	internal class FourFylingInterface : IFourFlyingInterface
+	internal class FourFlyingInterface : IFourFlyingInterface
 	{
 		/// <summary>
 		/// Fetches and parses one system by product code. Throws if no database is selected or the
