@@ -48,8 +48,7 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 				// description can be logged.
 				try
 				{
-					ISystem4FL system = JToken.Parse(json).VisitSystem();
-					return system;
+					return JToken.Parse(json).VisitSystem();
 				}
 				catch (Exception)
 				{
@@ -84,11 +83,11 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 			// Blocks on .Result; the token URL is called as configured, with no code added.
 			using (StreamReader stream = new StreamReader(httpClient.GetStreamAsync(db.TokenUrl).Result))
 			{
-				var o = JsonConvert.DeserializeObject<FourFlyingTokenContract>(stream.ReadToEnd(), new JsonSerializerSettings()
+				var tokenContract = JsonConvert.DeserializeObject<FourFlyingTokenContract>(stream.ReadToEnd(), new JsonSerializerSettings()
 				{
 					Culture = new CultureInfo("en-US")
 				});
-				return o.Token;
+				return tokenContract.Token;
 			}
 		}
 
