@@ -42,12 +42,12 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 
         public IMaterial4FL FetchMaterial(string identifier)
         {
-            IMaterial4FL Material;
+            IMaterial4FL material;
 
             // First pass matches "trade mark brand" joined by one space and trimmed. When a
             // material has no trade mark, the result is just the brand name, so an identifier
             // equal to the brand alone can already match here.
-            Material = SubSystemsMaterials.FirstOrDefault(X =>
+            material = SubSystemsMaterials.FirstOrDefault(X =>
             identifier == (X.GeneralAttributes.
             FirstOrDefault(Z => string.Equals(Z.Id, FLAttribute.ZBN_TRADE_MARK.ToString(), StringComparison.OrdinalIgnoreCase))?.Value?.GetValue(Settings.Default.Language) + " " +
             X.GeneralAttributes.
@@ -55,28 +55,28 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 
             // Second pass compares against the brand name by itself. A missing brand becomes "",
             // so an empty identifier matches the first material that lacks one.
-            if (Material == null)
-                Material = SubSystemsMaterials.FirstOrDefault(X =>
+            if (material == null)
+                material = SubSystemsMaterials.FirstOrDefault(X =>
                 identifier == (X.GeneralAttributes.
                 FirstOrDefault(Z => string.Equals(Z.Id, FLAttribute.ZBN_BRANDNAME.ToString(), StringComparison.OrdinalIgnoreCase))?.Value?.GetValue(Settings.Default.Language) ?? ""));
 
             // Last resort compares against the product name. All passes use exact, case-sensitive
             // matching in the language picked in settings.
-            if (Material == null)
-                Material = SubSystemsMaterials.FirstOrDefault(X =>
+            if (material == null)
+                material = SubSystemsMaterials.FirstOrDefault(X =>
                 identifier == (X.GeneralAttributes.
                 FirstOrDefault(Z => string.Equals(Z.Id, FLAttribute.PIBNAME.ToString(), StringComparison.OrdinalIgnoreCase))?.Value?.GetValue(Settings.Default.Language) ?? ""));
 
 
             // Throws rather than returning null, so callers never get a null material; a missing
             // match is treated as an error.
-            return Material ?? throw new ArgumentException($"Could not locate material '{identifier}' within json file");
+            return material ?? throw new ArgumentException($"Could not locate material '{identifier}' within json file");
 
         }
     }
 
     [ConcreteOf(typeof(IValue4FL))]
-    class Value4Fl : IValue4FL
+    class Value4FL : IValue4FL
     {
         public string nl_NL { get; set; }
         public string fr_FR { get; set; }
