@@ -22,34 +22,34 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 			if (!node.HasValues) return null;
 
 			// Values().First() takes the wrapped system object regardless of the wrapper key name.
-			JToken nn = node.Values().First();
-			ISystem4FL obj = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<ISystem4FL>();
+			JToken systemNode = node.Values().First();
+			ISystem4FL system = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<ISystem4FL>();
 
-			obj.Id = nn["ID"].ToString();
+			system.Id = systemNode["ID"].ToString();
 
-			obj.TimeStamp = nn["TimeStamp"].ToObject<System.DateTime>();
+			system.TimeStamp = systemNode["TimeStamp"].ToObject<System.DateTime>();
 
 			// Each section is materialised with ToList so the lazy iterators run once here rather
 			// than every time the lists are read.
-			obj.PropertySets = nn["Attributes"]["propertyset"].VisitPropertySets().ToList();
-			obj.GeneralAttributes = nn["Attributes"]["general"].VisitAttributes().ToList();
-			obj.CompositionAttributes = nn["Attributes"]["composition"].VisitAttributes().ToList();
+			system.PropertySets = systemNode["Attributes"]["propertyset"].VisitPropertySets().ToList();
+			system.GeneralAttributes = systemNode["Attributes"]["general"].VisitAttributes().ToList();
+			system.CompositionAttributes = systemNode["Attributes"]["composition"].VisitAttributes().ToList();
 
 			List<IMaterial4FL> subSystems = new List<IMaterial4FL>();
 			// Linked products are optional; without them the system gets an empty list, never
 			// null.
-			if (nn["LinkedProducts"] != null)
+			if (systemNode["LinkedProducts"] != null)
 			{
-				nn["LinkedProducts"].AsEnumerable().ToList().ForEach(next =>
+				systemNode["LinkedProducts"].AsEnumerable().ToList().ForEach(next =>
 				{
 					// A linked product with no values yields null, which is still added, so the
 					// list can hold null entries.
-					IMaterial4FL ss = next.VisitSubSystem();
-					subSystems.Add(ss);
+					IMaterial4FL material = next.VisitSubSystem();
+					subSystems.Add(material);
 				});
 			}
-			obj.SubSystemsMaterials = subSystems;
-			return obj;
+			system.SubSystemsMaterials = subSystems;
+			return system;
 		}
 
 		/// <summary>
@@ -59,18 +59,18 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 		public static IMaterial4FL VisitSubSystem(this JToken node)
 		{
 			if (!node.HasValues) return null;
-			JToken nn = node.First();
-			IMaterial4FL obj = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IMaterial4FL>();
+			JToken materialNode = node.First();
+			IMaterial4FL material = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IMaterial4FL>();
 
-			obj.Id = nn["ID"].ToString();
+			material.Id = materialNode["ID"].ToString();
 
-			obj.TimeStamp = nn["TimeStamp"].ToObject<System.DateTime>();
+			material.TimeStamp = materialNode["TimeStamp"].ToObject<System.DateTime>();
 
-			obj.PropertySets = nn["Attributes"]["propertyset"].VisitPropertySets().ToList();
-			obj.GeneralAttributes = nn["Attributes"]["general"].VisitAttributes().ToList();
-			obj.CompositionAttributes = nn["Attributes"]["composition"].VisitAttributes().ToList();
+			material.PropertySets = materialNode["Attributes"]["propertyset"].VisitPropertySets().ToList();
+			material.GeneralAttributes = materialNode["Attributes"]["general"].VisitAttributes().ToList();
+			material.CompositionAttributes = materialNode["Attributes"]["composition"].VisitAttributes().ToList();
 
-			return obj;
+			return material;
 		}
 
 		/// <summary>
@@ -83,10 +83,10 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 			JToken setname = node.First;
 			while (setname != null)
 			{
-				IFourFlyingPropertyset ps = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IFourFlyingPropertyset>();
+				IFourFlyingPropertyset propertySet = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IFourFlyingPropertyset>();
 
-				ps.Attributes = new List<IAttribute4FL>();
-				ps.Name = (setname as JProperty).Name;
+				propertySet.Attributes = new List<IAttribute4FL>();
+				propertySet.Name = (setname as JProperty).Name;
 				// First() gives the property's value, First the first attribute entry inside it (null
 				// when there is none).
 				var attr = setname.First().First;
@@ -95,8 +95,8 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 				{
 					// Each attribute entry wraps its fields in one object; the cast assumes that
 					// shape.
-					var JSProperties = attr.First() as JObject;
-					var properties = JSProperties.Properties();
+					var attributeObject = attr.First() as JObject;
+					var properties = attributeObject.Properties();
 
 					IAttribute4FL attrObj = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IAttribute4FL>();
 					// Field names are matched case-insensitively, and a missing field leaves the
@@ -131,13 +131,13 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 						attrObj.Value = null;
                     }
 
-					ps.Attributes.Add(attrObj);
+					propertySet.Attributes.Add(attrObj);
 					attr = attr.Next;
 				}
 
 				// Yields each set only after all its attributes are read, so a set is never handed
 				// out half filled.
-				yield return ps;
+				yield return propertySet;
 				setname = setname.Next;
 			}
 		}
@@ -149,12 +149,12 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 		/// </summary>
 		private static IEnumerable<IAttribute4FL> VisitAttributes(this JToken node)
 		{
-			JToken nn = node.First;
+			JToken attributeNode = node.First;
 
-			while (nn != null)
+			while (attributeNode != null)
 			{
-				JObject asd = nn.First() as JObject;
-				var properties = asd.Properties();
+				JObject attributeObject = attributeNode.First() as JObject;
+				var properties = attributeObject.Properties();
 
 				IAttribute4FL attrObj = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IAttribute4FL>();
 				attrObj.DataType = properties.Where(X => string.Equals(X.Name, "DataType", System.StringComparison.OrdinalIgnoreCase)).Select(X => X.Value.ToString()).FirstOrDefault();
@@ -185,7 +185,7 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.FourFlying
 				}
 
 				yield return attrObj;
-				nn = nn.Next;
+				attributeNode = attributeNode.Next;
 			}
 		}
 	}
