@@ -400,7 +400,7 @@ internal static class FourFlyingToGarriria
         // The LOD list is fetched once per call and shared by all three language passes.
         List<ILOD> LODS = ServiceLocator.Instance.GetInstance<Model.SystemConstants.ILodProvider>().GetAvailableLODs().ToList();
         IConcreteFactory atrFact = ServiceLocator.Instance.GetInstance<IConcreteFactory>();
-        List<IGarririaProperty> atrsEN = attributes.Where(X => X.Name != null)
+        List<IGarririaProperty> atrsNL = attributes.Where(X => X.Name != null)
                                             .Where(X => X.Value != null)
                                             .Where(X => !string.IsNullOrWhiteSpace(X.Name.nl_NL))
                                             .Where(X => !string.IsNullOrWhiteSpace(X.Value.nl_NL))
@@ -450,8 +450,7 @@ internal static class FourFlyingToGarriria
                                        })
                                        .ToList();
 
-        // Despite its name, this list holds the English (en_US) entries.
-        List <IGarririaProperty> atrsNL = attributes.Where(X => X.Name != null)
+        List <IGarririaProperty> atrsEN = attributes.Where(X => X.Name != null)
                                             .Where(X => X.Value != null)
                                             .Where(X => !string.IsNullOrWhiteSpace(X.Name.en_US))
                                             .Where(X => !string.IsNullOrWhiteSpace(X.Value.en_US))
@@ -474,8 +473,8 @@ internal static class FourFlyingToGarriria
                                             })
                                             .ToList();
    
-        // The returned order is Dutch, French, English, regardless of the variable names.
-        return atrsEN.Concat(atrsFR).Concat(atrsNL).ToList();
+        // The returned order is Dutch, French, English.
+        return atrsNL.Concat(atrsFR).Concat(atrsEN).ToList();
     }
 
     private static bool IsFrameAttribute(this string atr, int frameindex)
