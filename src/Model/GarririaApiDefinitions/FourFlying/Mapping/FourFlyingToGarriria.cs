@@ -131,11 +131,11 @@ internal static class FourFlyingToGarriria
         // The system type is matched on the Dutch value of the template-type attribute only,
         // ignoring case. An unknown or missing Dutch value does not fail here; it falls through to
         // the wall fallback below.
-        Tuple<string, GarririaSystemTarget>? syssyst = SysteemMapping.FirstOrDefault(X => string.Equals(X.Item1, typeAtr.Value?.nl_NL, StringComparison.OrdinalIgnoreCase));
+        Tuple<string, GarririaSystemTarget>? targetMapping = SysteemMapping.FirstOrDefault(X => string.Equals(X.Item1, typeAtr.Value?.nl_NL, StringComparison.OrdinalIgnoreCase));
 
-        if (syssyst != null)
+        if (targetMapping != null)
         {
-            res.TargetType = syssyst.Item2;
+            res.TargetType = targetMapping.Item2;
         }
         else
         {
@@ -156,20 +156,20 @@ internal static class FourFlyingToGarriria
         // number rules, so a comma is the decimal separator ("12,5" gives 12.5). A missing
         // attribute leaves Width at the factory default. A present but unparsable or null value
         // throws here.
-        IAttribute4FL frame1_zijde1dikte = sys.CompositionAttributes.ToList().GetAttribute(FLAttribute.Thickness);
+        IAttribute4FL thickness = sys.CompositionAttributes.ToList().GetAttribute(FLAttribute.Thickness);
 
-        if (frame1_zijde1dikte != null)
+        if (thickness != null)
         {
-            res.Width = double.Parse(frame1_zijde1dikte.Value.nl_NL, nl_NL);
+            res.Width = double.Parse(thickness.Value.nl_NL, nl_NL);
         }
 
-        IAttribute4FL BI = sys.CompositionAttributes.FirstOrDefault(X => string.Equals(X.Id, FLAttribute.BIM_regels.ToString(), StringComparison.OrdinalIgnoreCase));
-        if(BI == null ? false : BI.Value == null ? false : BI.Value.nl_NL == null ? false : true)
+        IAttribute4FL bimRules = sys.CompositionAttributes.FirstOrDefault(X => string.Equals(X.Id, FLAttribute.BIM_regels.ToString(), StringComparison.OrdinalIgnoreCase));
+        if(bimRules == null ? false : bimRules.Value == null ? false : bimRules.Value.nl_NL == null ? false : true)
         {
             // The rule text is URL-decoded first and HTML-decoded second, after the literal
             // "/u00a0" is replaced by a space and paragraph tags in both cases are removed. Other
             // HTML tags stay in the text.
-            res.Rule = WebUtility.HtmlDecode(WebUtility.UrlDecode(BI.Value.nl_NL.Replace("/u00a0", " ").Replace("<p>","").Replace("</p>", "").Replace("<P>", "").Replace("</P>", "")));
+            res.Rule = WebUtility.HtmlDecode(WebUtility.UrlDecode(bimRules.Value.nl_NL.Replace("/u00a0", " ").Replace("<p>","").Replace("</p>", "").Replace("<P>", "").Replace("</P>", "")));
         }
 
         return res;
@@ -218,20 +218,20 @@ internal static class FourFlyingToGarriria
     private static IGarririaProfile GenerateProfile(IAttribute4FL attribute, Func<string, IAttribute4FL[],
                 IMaterial4FL> materialFetcher)
     {
-        IGarririaProfile gyprofl = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IGarririaProfile>();
+        IGarririaProfile profile = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IGarririaProfile>();
 
-        gyprofl.Type = attribute.Value.nl_NL;
+        profile.Type = attribute.Value.nl_NL;
 
         // The profile type string doubles as the material key for the fetcher. No extra attributes
         // are passed for profiles.
-        IMaterial4FL material = materialFetcher.Invoke(gyprofl.Type, null);
+        IMaterial4FL material = materialFetcher.Invoke(profile.Type, null);
 
         if(material == null)
         {
             // When the catalogue has no material for this profile, 50 is used as the thickness.
             // The material is then looked up a second time below, and the profile stays without
             // one.
-            gyprofl.Thickness = 50;
+            profile.Thickness = 50;
 
         }else
         {
@@ -241,7 +241,7 @@ internal static class FourFlyingToGarriria
 
             if(inside == null ? true : inside.Value == null)
             {
-                throw new ArgumentException("Profile without thickness : profile " + gyprofl.Type);
+                throw new ArgumentException("Profile without thickness : profile " + profile.Type);
             }
 
             double parsed;
@@ -249,31 +249,31 @@ internal static class FourFlyingToGarriria
             // thousands separators and currency symbols are accepted.
             if (!double.TryParse(inside.Value.nl_NL, NumberStyles.Any, nl_NL, out parsed))
             {
-                throw new ArgumentException("Cannot convert value " + inside.Value.nl_NL + " into a thickness for profile " + gyprofl.Type);
+                throw new ArgumentException("Cannot convert value " + inside.Value.nl_NL + " into a thickness for profile " + profile.Type);
             }
 
-            gyprofl.Thickness = parsed;
+            profile.Thickness = parsed;
         }      
 
-        gyprofl.MaterialId = gyprofl.Type;
+        profile.MaterialId = profile.Type;
         // The fetcher is called again here instead of reusing the result above, so it is invoked
         // twice per profile.
-        gyprofl.Material = materialFetcher.Invoke(gyprofl.Type, null)?.ToMaterial();
-        return gyprofl;
+        profile.Material = materialFetcher.Invoke(profile.Type, null)?.ToMaterial();
+        return profile;
     }
 
     private static IGarririaInsulation GenerateInsulation(this List<IAttribute4FL> attributes, Func<string, IAttribute4FL[],
                 IMaterial4FL> materialFetcher)
     {
-        IAttribute4FL frame1dikte = attributes.GetAttribute(FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_1_DIKTE,
+        IAttribute4FL dikte = attributes.GetAttribute(FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_1_DIKTE,
                                                             FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_2_DIKTE,
                                                             FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_3_DIKTE);
 
-        IAttribute4FL frame1type = attributes.GetAttribute(FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_1_TYPE,
+        IAttribute4FL type = attributes.GetAttribute(FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_1_TYPE,
                                                             FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_2_TYPE,
                                                             FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_3_TYPE);
 
-        IAttribute4FL frame1massa = attributes.GetAttribute(FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_1_MASSADICHTHEID,
+        IAttribute4FL massa = attributes.GetAttribute(FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_1_MASSADICHTHEID,
                                                             FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_2_MASSADICHTHEID,
                                                             FLAttribute.AKOESTISCHE_ISOLATIE_FRAME_3_MASSADICHTHEID);
 
@@ -281,7 +281,7 @@ internal static class FourFlyingToGarriria
 
         // Insulation needs both a thickness and a type. The mass density is optional and is passed
         // to the fetcher even when it is null.
-        if(frame1dikte?.Value == null || frame1type?.Value == null)
+        if(dikte?.Value == null || type?.Value == null)
         {
             return null;
         }
@@ -289,17 +289,17 @@ internal static class FourFlyingToGarriria
         IGarririaInsulation res = ServiceLocator.Instance.GetInstance<IConcreteFactory>().FactoryCreateNew<IGarririaInsulation>();
 
         double parsed;
-        if(!double.TryParse(frame1dikte.Value.nl_NL, NumberStyles.Any, nl_NL, out parsed))
+        if(!double.TryParse(dikte.Value.nl_NL, NumberStyles.Any, nl_NL, out parsed))
         {
-            throw new ArgumentException("Failed to convert value " + frame1dikte.Value.nl_NL + " into a number");
+            throw new ArgumentException("Failed to convert value " + dikte.Value.nl_NL + " into a number");
         }
 
         res.Thickness = parsed;
 
         // The density attribute goes to the material fetcher, so the same insulation type can
         // resolve to a different material depending on its density.
-        res.Material = materialFetcher.Invoke(frame1type.Value.nl_NL, new IAttribute4FL[] { frame1massa }).ToMaterial();
-        res.Type = frame1type.Value.nl_NL;
+        res.Material = materialFetcher.Invoke(type.Value.nl_NL, new IAttribute4FL[] { massa }).ToMaterial();
+        res.Type = type.Value.nl_NL;
      
         return res;
     }
