@@ -168,7 +168,7 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition
         /// </summary>
         public object Clone()
         {
-            var clone = new GarririaFrame
+            return new GarririaFrame
             {
                 ExtriorSide = this.ExtriorSide?.Clone() as IGarririaSide, 
                 HorizontalProfile = this.HorizontalProfile?.Clone() as IGarririaProfile, 
@@ -179,8 +179,6 @@ namespace Garriria.RevitPlugin.Model.GarririaApiDefinitions.GarririaDefinition
                 Side4 = this.Side4?.Clone() as IGarririaSide,
                 VerticalProfile = this.VerticalProfile?.Clone() as IGarririaProfile
             };
-
-            return clone;
         }
     }
 }
