@@ -54,13 +54,13 @@ namespace Garriria.RevitPlugin.Model.Materials
             }
 
             // this material exists but it has been resetted. Find it by name in the document.
-            Material foundBuyName = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Materials)
+            Material foundByName = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Materials)
                                                          .WhereElementIsNotElementType()
                                                          .OfType<Material>()
                                                          .FirstOrDefault(x => x.Name == type.ToString());
 
-            if (foundBuyName is not null )
-                material = foundBuyName;
+            if (foundByName is not null )
+                material = foundByName;
             else
             {
                 //we just create a new one
@@ -141,13 +141,13 @@ namespace Garriria.RevitPlugin.Model.Materials
             {
                 // if not found by code, lets look it up by name
 
-                Material foundBuyName = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Materials)
+                Material foundByName = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Materials)
                                                             .WhereElementIsNotElementType()
                                                             .OfType<Material>().FirstOrDefault(x=>x.Name == material.Name);
 
 
-                if (foundBuyName != null)
-                    found = foundBuyName;
+                if (foundByName != null)
+                    found = foundByName;
                 else
                 {
                     // Only newly created materials get a thermal asset, so adopted materials keep
@@ -247,20 +247,20 @@ namespace Garriria.RevitPlugin.Model.Materials
         /// The ID is written as the structural asset name, which makes it visible in the material's
         /// properties.
         /// </summary>
-        public static void SetMaterialProperty(this IGarririaMaterial gypmat, Material mat)
+        public static void SetMaterialProperty(this IGarririaMaterial material, Material mat)
         {
             SetParameter(mat, BuiltInParameter.STRUCTURAL_ASSET_CLASS, "Contoso Garriria");
-            SetParameter(mat, BuiltInParameter.STRUCTURAL_ASSET_NAME, gypmat.ID.ToString());
+            SetParameter(mat, BuiltInParameter.STRUCTURAL_ASSET_NAME, material.ID.ToString());
 
             // The library stores colour as 0xRRGGBB. The parameter is written with red in the low
             // byte.
-            int rgb = gypmat.RGB.RGBtoBGR();
+            int rgb = material.RGB.RGBtoBGR();
             SetParameter(mat, BuiltInParameter.MATERIAL_PARAM_COLOR, rgb);
             // A ZZLAMBDA value is applied through SetValueString, so it is parsed in the
             // document's display units.
-            var X = (from property in gypmat.Properties where property.Code == "ZZLAMBDA" select property).FirstOrDefault();
-            if (X != null)
-               SetParameter(mat, BuiltInParameter.PHY_MATERIAL_PARAM_THERMAL_CONDUCT, X.Value);
+            var lambda = (from property in material.Properties where property.Code == "ZZLAMBDA" select property).FirstOrDefault();
+            if (lambda != null)
+               SetParameter(mat, BuiltInParameter.PHY_MATERIAL_PARAM_THERMAL_CONDUCT, lambda.Value);
         }
         /// <summary>
         /// Swaps the red and blue bytes and keeps green. For example, 0x123456 becomes 0x563412.
@@ -283,17 +283,17 @@ namespace Garriria.RevitPlugin.Model.Materials
         /// text in display units.
         /// </summary>
         private static void SetParameter(Element el, BuiltInParameter parameter, string value) {
-            var parameter01 = (from Parameter X in el.Parameters where X.Definition is InternalDefinition select X).Where(X => ((InternalDefinition)X.Definition).BuiltInParameter == parameter).FirstOrDefault();
-            if (parameter01 == null) {
+            var elementParameter = (from Parameter X in el.Parameters where X.Definition is InternalDefinition select X).Where(X => ((InternalDefinition)X.Definition).BuiltInParameter == parameter).FirstOrDefault();
+            if (elementParameter == null) {
                 return;
             }
-            switch (parameter01.StorageType) {
+            switch (elementParameter.StorageType) {
                 case StorageType.Integer:
                 case StorageType.Double:
-                    parameter01.SetValueString(value);
+                    elementParameter.SetValueString(value);
                     break;
                 case StorageType.String:
-                    parameter01.Set(value);
+                    elementParameter.Set(value);
                     break;
             }
         }
@@ -301,17 +301,17 @@ namespace Garriria.RevitPlugin.Model.Materials
         /// An int is written directly to numeric parameters and as decimal text to string ones.
         /// </summary>
         private static void SetParameter(Element el, BuiltInParameter parameter, int value) {
-            var parameter01 = (from Parameter X in el.Parameters where X.Definition is InternalDefinition select X).Where(X => ((InternalDefinition)X.Definition).BuiltInParameter == parameter).FirstOrDefault();
-            if (parameter01 == null) {
+            var elementParameter = (from Parameter X in el.Parameters where X.Definition is InternalDefinition select X).Where(X => ((InternalDefinition)X.Definition).BuiltInParameter == parameter).FirstOrDefault();
+            if (elementParameter == null) {
                 return;
             }
-            switch (parameter01.StorageType) {
+            switch (elementParameter.StorageType) {
                 case StorageType.Integer:
                 case StorageType.Double:
-                    parameter01.Set(value);
+                    elementParameter.Set(value);
                     break;
                 case StorageType.String:
-                    parameter01.Set(value.ToString());
+                    elementParameter.Set(value.ToString());
                     break;
             }
         }
@@ -352,37 +352,37 @@ namespace Garriria.RevitPlugin.Model.Materials
 
         private static void SetParameter(Element el, BuiltInParameter parameter, string value)
         {
-            var parameter01 = (from Parameter X in el.Parameters where X.Definition is InternalDefinition select X).Where(X => ((InternalDefinition)X.Definition).BuiltInParameter == parameter).FirstOrDefault();
-            if (parameter01 == null)
+            var elementParameter = (from Parameter X in el.Parameters where X.Definition is InternalDefinition select X).Where(X => ((InternalDefinition)X.Definition).BuiltInParameter == parameter).FirstOrDefault();
+            if (elementParameter == null)
             {
                 return;
             }
-            switch (parameter01.StorageType)
+            switch (elementParameter.StorageType)
             {
                 case StorageType.Integer:
                 case StorageType.Double:
-                    parameter01.SetValueString(value);
+                    elementParameter.SetValueString(value);
                     break;
                 case StorageType.String:
-                    parameter01.Set(value);
+                    elementParameter.Set(value);
                     break;
             }
         }
         private static void SetParameter(Element el, BuiltInParameter parameter, int value)
         {
-            var parameter01 = (from Parameter X in el.Parameters where X.Definition is InternalDefinition select X).Where(X => ((InternalDefinition)X.Definition).BuiltInParameter == parameter).FirstOrDefault();
-            if (parameter01 == null )
+            var elementParameter = (from Parameter X in el.Parameters where X.Definition is InternalDefinition select X).Where(X => ((InternalDefinition)X.Definition).BuiltInParameter == parameter).FirstOrDefault();
+            if (elementParameter == null )
             {
                 return;
             }
-            switch (parameter01.StorageType)
+            switch (elementParameter.StorageType)
             {
                 case StorageType.Integer:
                 case StorageType.Double:
-                    parameter01.Set(value);
+                    elementParameter.Set(value);
                     break;
                 case StorageType.String:
-                    parameter01.Set(value.ToString());
+                    elementParameter.Set(value.ToString());
                     break;
             }
 
