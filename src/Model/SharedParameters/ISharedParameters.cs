@@ -24,6 +24,6 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
         /// <summary>
         /// Removes the unused shared parameters in the current document.
         /// </summary>
-        void RST();
+        void Reset();
     }
 }

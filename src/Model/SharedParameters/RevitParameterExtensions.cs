@@ -21,7 +21,7 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
     internal static class RevitParameterExtensions
     {
         private static CultureInfo en_US = new CultureInfo("en-US");
-        private static ISharedParameters spf = null;
+        private static ISharedParameters sharedParameters = null;
 
         /// <summary>
         /// Setters are cached per storage type and built the first time that type is seen, so each
@@ -31,13 +31,13 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
 
         private static Dictionary<StorageType, Func<Parameter, object>> cached_ValueGetters = new Dictionary<StorageType, Func<Parameter, object>>();
 
-        public static void SetParameterTypeBinding(this Category element, string sharedOrProjectParameter, ForgeTypeId typeofparameter, Document doc)
+        public static void SetParameterTypeBinding(this Category category, string sharedOrProjectParameter, ForgeTypeId parameterType, Document doc)
         {
             // The shared parameter service is resolved on first use and then reused by every
             // method in this class.
-            if (spf == null)
+            if (sharedParameters == null)
             {
-                spf = ServiceLocator.Instance.GetInstance<ISharedParameters>();
+                sharedParameters = ServiceLocator.Instance.GetInstance<ISharedParameters>();
             }
 
             BindingMap map = doc.ParameterBindings;
@@ -50,9 +50,9 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                 {
                     // A name match with a different data type throws before the binding kind is
                     // checked, so one name can never be bound under two data types.
-                    if (def.GetDataType() != typeofparameter)
+                    if (def.GetDataType() != parameterType)
                     {
-                        throw new ArgumentException($"Parameter {def.Name} found, but with different type, got type {def.GetDataType().TypeId}, requested type {typeofparameter.TypeId}");
+                        throw new ArgumentException($"Parameter {def.Name} found, but with different type, got type {def.GetDataType().TypeId}, requested type {parameterType.TypeId}");
                     }
                     // If the name matches but the existing binding is an instance binding, the
                     // loop carries on and the method falls through to inserting a new type
@@ -62,12 +62,12 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                     {
                         // If the category is already bound, nothing changes. This makes repeated
                         // calls harmless.
-                        if (typeBinding.Categories.Contains(element))
+                        if (typeBinding.Categories.Contains(category))
                         {
                             return;
                         }
 
-                        typeBinding.Categories.Insert(element);
+                        typeBinding.Categories.Insert(category);
                         // The map is given the binding again after the category is added, so the
                         // added category is registered for this definition.
                         map.ReInsert(def, typeBinding);
@@ -77,11 +77,11 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
             }
 
             //otherwise add direct 
-            spf.EnsureDefinition(sharedOrProjectParameter, typeofparameter);
+            sharedParameters.EnsureDefinition(sharedOrProjectParameter, parameterType);
             
             // The definition is ensured before it is retrieved, so the lookup can find a parameter
             // that did not exist before this call.
-            def = spf.RetrieveParameterDefinition(sharedOrProjectParameter);
+            def = sharedParameters.RetrieveParameterDefinition(sharedOrProjectParameter);
 
             if (def == null)
             {
@@ -89,20 +89,20 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
             }
 
             CategorySet categories = new CategorySet();
-            categories.Insert(element);
+            categories.Insert(category);
             // A new binding covers only this one category. Later calls add more categories through
             // the loop above.
-            TypeBinding ps = new TypeBinding(categories);
-            map.Insert(def, ps);
+            TypeBinding binding = new TypeBinding(categories);
+            map.Insert(def, binding);
         }
 
 
 
-        public static void SetParameterInstanceBinding(this Category element, string sharedOrProjectParameter, ForgeTypeId typeofparameter, UIApplication app)
+        public static void SetParameterInstanceBinding(this Category category, string sharedOrProjectParameter, ForgeTypeId parameterType, UIApplication app)
         {
-            if (spf == null)
+            if (sharedParameters == null)
             {
-                spf = ServiceLocator.Instance.GetInstance<ISharedParameters>();
+                sharedParameters = ServiceLocator.Instance.GetInstance<ISharedParameters>();
             }
 
             // The bindings of the active document are changed, not those of a document passed in.
@@ -114,32 +114,32 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                 def = iterator.Key;
                 if (String.Equals(def.Name, sharedOrProjectParameter, StringComparison.OrdinalIgnoreCase))
                 {
-                    if (def.GetDataType() != typeofparameter)
+                    if (def.GetDataType() != parameterType)
                     {
-                        throw new ArgumentException($"Parameter {def.Name} found, but with different type, got type {def.GetDataType()}, requested type {typeofparameter}");
+                        throw new ArgumentException($"Parameter {def.Name} found, but with different type, got type {def.GetDataType()}, requested type {parameterType}");
                     }
                     // Instance counterpart of the check in the type binding method. A matching
                     // type binding falls through to a new instance binding.
-                    InstanceBinding typeBinding = iterator.Current as InstanceBinding;
-                    if (typeBinding != null)
+                    InstanceBinding instanceBinding = iterator.Current as InstanceBinding;
+                    if (instanceBinding != null)
                     {
-                        if (typeBinding.Categories.Contains(element))
+                        if (instanceBinding.Categories.Contains(category))
                         {
                             return;
                         }
 
-                        typeBinding.Categories.Insert(element);
-                        map.ReInsert(def, typeBinding);
+                        instanceBinding.Categories.Insert(category);
+                        map.ReInsert(def, instanceBinding);
                         return;
                     }
                 }
             }
 
             //otherwise add direct 
-            spf.EnsureDefinition(sharedOrProjectParameter, typeofparameter);
+            sharedParameters.EnsureDefinition(sharedOrProjectParameter, parameterType);
 
 
-            def = spf.RetrieveParameterDefinition(sharedOrProjectParameter);
+            def = sharedParameters.RetrieveParameterDefinition(sharedOrProjectParameter);
 
             if (def == null)
             {
@@ -147,16 +147,16 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
             }
 
             CategorySet categories = new CategorySet();
-            categories.Insert(element);
-            InstanceBinding ps = new InstanceBinding(categories);
-            map.Insert(def, ps);
+            categories.Insert(category);
+            InstanceBinding binding = new InstanceBinding(categories);
+            map.Insert(def, binding);
         }
 
         public static void SetParameterValue(this Element element, string sharedParameter, object value)
         {
-            if (spf == null)
+            if (sharedParameters == null)
             {
-                spf = ServiceLocator.Instance.GetInstance<ISharedParameters>();
+                sharedParameters = ServiceLocator.Instance.GetInstance<ISharedParameters>();
             }
 
             // Built-in parameter enum names are tried first and display names second, so a
@@ -195,9 +195,9 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
         {
             var logger = ServiceLocator.Instance.Resolve<ILogger>();
             
-            if (spf == null)
+            if (sharedParameters == null)
             {
-                spf = ServiceLocator.Instance.GetInstance<ISharedParameters>();
+                sharedParameters = ServiceLocator.Instance.GetInstance<ISharedParameters>();
             }
 
             var parameter = element.Parameters.OfType<Parameter>()
@@ -225,23 +225,23 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
 
             var setter = cached_ValueSetters[parameter.StorageType];
 
-            DisplayUnitGenerator dug = new DisplayUnitGenerator();
-            var unitsList = dug.FetchSymbols(parameter.Definition.GetDataType());
+            DisplayUnitGenerator unitGenerator = new DisplayUnitGenerator();
+            var unitsList = unitGenerator.FetchSymbols(parameter.Definition.GetDataType());
 
             // The unit is matched against the symbol text (Item2) without regard to case. With no
             // match, the value is passed through unchanged, so it must already be in internal
             // units.
-            var correctu = unitsList.Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            var matchingUnit = unitsList.Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 
-            if (correctu != null)
+            if (matchingUnit != null)
             {
-                Trace.TraceInformation($"Display unit found : using {correctu.Item1}");
-                logger.Information($"Display unit found : using {correctu.Item1}");
+                Trace.TraceInformation($"Display unit found : using {matchingUnit.Item1}");
+                logger.Information($"Display unit found : using {matchingUnit.Item1}");
                 // The value is parsed with en-US rules, converted from the display unit to Revit
                 // internal units, then formatted back to an en-US string, because the Double
                 // setter parses text again with the same culture. For example, "304.8" with a
                 // millimetre unit is stored as 1 (internal length is feet).
-                setter(UnitUtils.ConvertToInternalUnits(double.Parse(value.ToString(), en_US), correctu.Item1).ToString(en_US), parameter);
+                setter(UnitUtils.ConvertToInternalUnits(double.Parse(value.ToString(), en_US), matchingUnit.Item1).ToString(en_US), parameter);
             }
             else
             {
@@ -251,9 +251,9 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
 
         public static string GetParameterValue(this Element element, string sharedParameter, string unit)
         {
-            if (spf == null)
+            if (sharedParameters == null)
             {
-                spf = ServiceLocator.Instance.GetInstance<ISharedParameters>();
+                sharedParameters = ServiceLocator.Instance.GetInstance<ISharedParameters>();
             }
 
             var parameter = element.Parameters.OfType<Parameter>()
@@ -285,9 +285,9 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
 
         public static void SetInstanceParameterValue(this Element element, string sharedParameter, object value)
         {
-            if (spf == null)
+            if (sharedParameters == null)
             {
-                spf = ServiceLocator.Instance.GetInstance<ISharedParameters>();
+                sharedParameters = ServiceLocator.Instance.GetInstance<ISharedParameters>();
             }
 
             var parameter = element.Parameters.OfType<Parameter>()
@@ -431,14 +431,14 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                 case StorageType.Double:
                     cachedGetProcedure = (p) =>
                     {
-                        DisplayUnitGenerator dug = new DisplayUnitGenerator();
-                        var unitsList = dug.FetchSymbols(p.Definition.GetDataType());
-                        var correctu = unitsList.Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                        DisplayUnitGenerator unitGenerator = new DisplayUnitGenerator();
+                        var unitsList = unitGenerator.FetchSymbols(p.Definition.GetDataType());
+                        var matchingUnit = unitsList.Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 
-                        if (correctu != null)
+                        if (matchingUnit != null)
                         {
-                            Debug.WriteLine($"Display unit found : using {correctu.Item1}");
-                            return UnitUtils.ConvertFromInternalUnits(p.AsDouble(), correctu.Item1);
+                            Debug.WriteLine($"Display unit found : using {matchingUnit.Item1}");
+                            return UnitUtils.ConvertFromInternalUnits(p.AsDouble(), matchingUnit.Item1);
                         }
                         else
                         {

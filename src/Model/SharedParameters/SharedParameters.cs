@@ -72,7 +72,7 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
         /// <summary>
         /// Deletes the private file; the next call to GetDefinitions recreates it empty.
         /// </summary>
-        public void RST()
+        public void Reset()
         {
             physicalSharedParametersFile.Refresh();
             if (physicalSharedParametersFile.Exists)
