@@ -244,18 +244,18 @@ public class RuleTests
             CancellationToken.None);
 
         var height = results.Single(X => X.Rule.Label == "Maximum Wandhoogte");
-        Assert.Equal(new[] { high.Id }, height.RuleEvalutedPositiveOnItems);
-        Assert.Equal(walls.Select(X => X.Id), height.RuleEvalutedNegativeOnItems.OrderBy(X => X));
+        Assert.Equal(new[] { high.Id }, height.RuleEvaluatedPositiveOnItems);
+        Assert.Equal(walls.Select(X => X.Id), height.RuleEvaluatedNegativeOnItems.OrderBy(X => X));
         var fire = results.Single(X => X.Rule.Label == "Brandwerendheid");
-        Assert.Equal(new[] { high.Id }, fire.RuleEvalutedPositiveOnItems);
-        Assert.DoesNotContain(high.Id, fire.RuleEvalutedNegativeOnItems);
-        Assert.Contains(walls[0].Id, fire.RuleEvalutedNegativeOnItems);
+        Assert.Equal(new[] { high.Id }, fire.RuleEvaluatedPositiveOnItems);
+        Assert.DoesNotContain(high.Id, fire.RuleEvaluatedNegativeOnItems);
+        Assert.Contains(walls[0].Id, fire.RuleEvaluatedNegativeOnItems);
         var length = results.Single(X => X.Rule.Label == "Maximale lengte"); // 5000, 4000 and 5000 mm against 4,5 m
-        Assert.Equal(new[] { walls[0].Id, high.Id }, length.RuleEvalutedPositiveOnItems.OrderBy(X => X));
-        Assert.Contains(walls[1].Id, length.RuleEvalutedNegativeOnItems);
+        Assert.Equal(new[] { walls[0].Id, high.Id }, length.RuleEvaluatedPositiveOnItems.OrderBy(X => X));
+        Assert.Contains(walls[1].Id, length.RuleEvaluatedNegativeOnItems);
         var sound = results.Single(X => X.Rule.Label == "Geluidsisolatie Rw");
-        Assert.Equal(new[] { high.Id }, sound.RuleEvalutedPositiveOnItems);
-        Assert.Contains(walls[0].Id, sound.RuleEvalutedNegativeOnItems);
+        Assert.Equal(new[] { high.Id }, sound.RuleEvaluatedPositiveOnItems);
+        Assert.Contains(walls[0].Id, sound.RuleEvaluatedNegativeOnItems);
     }
 }
 

@@ -847,7 +847,7 @@ namespace Garriria.RevitPlugin.Model.Rules
 
                             if (testResult.Item1)
                             {
-                                res.RuleEvalutedPositiveOnItems.Add(element.Id);
+                                res.RuleEvaluatedPositiveOnItems.Add(element.Id);
                             }
                             else
                             {
@@ -857,7 +857,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                                 // CompiledRule returns (true, null) when the element breaks the
                                 // rule, (false, null) when it meets it, and (false, text) when it
                                 // cannot decide.
-                                if (string.IsNullOrEmpty(testResult.Item2)) { res.RuleEvalutedNegativeOnItems.Add(element.Id); }
+                                if (string.IsNullOrEmpty(testResult.Item2)) { res.RuleEvaluatedNegativeOnItems.Add(element.Id); }
                             }
                         }
                         catch (Exception ex)

@@ -30,9 +30,9 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
             this.uiDocument = uiDocument;
             rule = evaluation.Rule.Label;
             result = evaluation.Rule.ResultLabel;
-            positiveCount = evaluation.RuleEvalutedPositiveOnItems.Count;
-            negativeCount = evaluation.RuleEvalutedNegativeOnItems.Count;
-            positiveElements = evaluation.RuleEvalutedPositiveOnItems;
+            positiveCount = evaluation.RuleEvaluatedPositiveOnItems.Count;
+            negativeCount = evaluation.RuleEvaluatedNegativeOnItems.Count;
+            positiveElements = evaluation.RuleEvaluatedPositiveOnItems;
             // Positive items are treated as the failing ones: any positive result marks the row as
             // having failed elements.
             hasFailedElements = positiveCount > 0;

@@ -19,12 +19,12 @@ namespace Garriria.RevitPlugin.Model.Rules.Parser
         /// <summary>
         /// Gets or sets the evaluation result, which is a list of element ids on which the rule evaluated positively.
         /// </summary>
-        List<ElementId> RuleEvalutedPositiveOnItems { get; set; }
+        List<ElementId> RuleEvaluatedPositiveOnItems { get; set; }
 
         /// <summary>
         /// Gets or sets the evaluation result, which is a list of element ids on which the rule evaluated negatively.
         /// </summary>
-        List<ElementId> RuleEvalutedNegativeOnItems { get; set; }
+        List<ElementId> RuleEvaluatedNegativeOnItems { get; set; }
     }
 
 }

@@ -13,16 +13,16 @@ namespace Garriria.RevitPlugin.Model.Rules.Parser
 	public class RuleEvaluationResult : IRuleEvaluationResult
 	{
 		public IRule Rule { get; set; }
-		public List<ElementId> RuleEvalutedPositiveOnItems { get; set; }
-		public List<ElementId> RuleEvalutedNegativeOnItems { get; set; }
+		public List<ElementId> RuleEvaluatedPositiveOnItems { get; set; }
+		public List<ElementId> RuleEvaluatedNegativeOnItems { get; set; }
 
 		/// <summary>
 		/// Both lists start empty rather than null, so callers can add to them without checking.
 		/// </summary>
 		public RuleEvaluationResult()
 		{
-			RuleEvalutedNegativeOnItems = new List<ElementId>();
-			RuleEvalutedPositiveOnItems = new List<ElementId>();
+			RuleEvaluatedNegativeOnItems = new List<ElementId>();
+			RuleEvaluatedPositiveOnItems = new List<ElementId>();
 		}
 	}
 }
