@@ -31,11 +31,11 @@ namespace Garriria.RevitPlugin.Model.Rules
         /// </summary>
         private bool HasGarririaPropertyDefinedForLanguage(IGarririaSystem system, string propertyKey)
         {
-            var rtfProp = system.Properties.FirstOrDefault(z => z.Code == propertyKey);
-            if (rtfProp == null) { return false; }
-            if (string.Equals(rtfProp.Value, "none", StringComparison.OrdinalIgnoreCase)) return false;
-            if (string.Equals(rtfProp.Value, "geen", StringComparison.OrdinalIgnoreCase)) return false;
-            if (string.IsNullOrEmpty(rtfProp.Value)) return false;
+            var property = system.Properties.FirstOrDefault(z => z.Code == propertyKey);
+            if (property == null) { return false; }
+            if (string.Equals(property.Value, "none", StringComparison.OrdinalIgnoreCase)) return false;
+            if (string.Equals(property.Value, "geen", StringComparison.OrdinalIgnoreCase)) return false;
+            if (string.IsNullOrEmpty(property.Value)) return false;
             return true;
         }
 
@@ -46,11 +46,11 @@ namespace Garriria.RevitPlugin.Model.Rules
         /// </summary>
         private double? GetGarririaPropertyValueAsDouble(IGarririaSystem system, string propertyKey)
         {
-            var rtfProp = system.Properties.FirstOrDefault(z => z.Code == propertyKey);
-            if (rtfProp == null) { return null; }
-            if (string.Equals(rtfProp.Value, "none", StringComparison.OrdinalIgnoreCase)) return null;
-            if (string.Equals(rtfProp.Value, "geen", StringComparison.OrdinalIgnoreCase)) return null;
-            return double.Parse(rtfProp.Value, nl_NL);
+            var property = system.Properties.FirstOrDefault(z => z.Code == propertyKey);
+            if (property == null) { return null; }
+            if (string.Equals(property.Value, "none", StringComparison.OrdinalIgnoreCase)) return null;
+            if (string.Equals(property.Value, "geen", StringComparison.OrdinalIgnoreCase)) return null;
+            return double.Parse(property.Value, nl_NL);
         }
 
         /// <summary>
@@ -65,12 +65,12 @@ namespace Garriria.RevitPlugin.Model.Rules
             "autodesk.spec:spec.int-"
         };
 
-        private double? GetPropertyValueAsDouble(Element element, string paramterId)
+        private double? GetPropertyValueAsDouble(Element element, string parameterTypeId)
         {
             // This takes the first parameter whose type id starts with the given id. A prefix
             // match lets an id without a version suffix match a versioned one. If several
             // parameters share the prefix, the first one in the element's parameter order wins.
-            var param = element.Parameters.OfType<Parameter>().FirstOrDefault(z => z.GetTypeId().TypeId.StartsWith(paramterId));
+            var param = element.Parameters.OfType<Parameter>().FirstOrDefault(z => z.GetTypeId().TypeId.StartsWith(parameterTypeId));
             if (param == null) { return null; }
 
             switch (param.StorageType)
@@ -90,9 +90,9 @@ namespace Garriria.RevitPlugin.Model.Rules
             throw new NotImplementedException();
         }
 
-        private int? GetPropertyValueAsInt(Element element, string paramterId)
+        private int? GetPropertyValueAsInt(Element element, string parameterTypeId)
         {
-            var param = element.Parameters.OfType<Parameter>().FirstOrDefault(z => z.GetTypeId().TypeId.StartsWith(paramterId));
+            var param = element.Parameters.OfType<Parameter>().FirstOrDefault(z => z.GetTypeId().TypeId.StartsWith(parameterTypeId));
             if (param == null) { return null; }
 
             switch (param.StorageType)
@@ -109,9 +109,9 @@ namespace Garriria.RevitPlugin.Model.Rules
             throw new NotImplementedException();
         }
 
-        private string GetPropertyValueAsString(Element element, string paramterId)
+        private string GetPropertyValueAsString(Element element, string parameterTypeId)
         {
-            var param = element.Parameters.OfType<Parameter>().FirstOrDefault(z => z.GetTypeId().TypeId.StartsWith(paramterId));
+            var param = element.Parameters.OfType<Parameter>().FirstOrDefault(z => z.GetTypeId().TypeId.StartsWith(parameterTypeId));
             if (param == null) { return null; }
 
             switch (param.StorageType)
@@ -200,14 +200,14 @@ namespace Garriria.RevitPlugin.Model.Rules
 
                         // Revit returns the height in internal units, which are feet, so the limit
                         // below is converted to feet before the two are compared.
-                        var elementHeigth = GetPropertyValueAsDouble(element, "autodesk.revit.parameter:wallUserHeightParam");
-                        if(elementHeigth == null)
+                        var elementHeight = GetPropertyValueAsDouble(element, "autodesk.revit.parameter:wallUserHeightParam");
+                        if(elementHeight == null)
                         {
                             return new Tuple<bool, string>(false, "Could not be evaluated, height is missing ");
                         }
 
-                        var maxGarririaHeigth = GetGarririaPropertyValueAsDouble(system, key);
-                        if(maxGarririaHeigth == null)
+                        var maxGarririaHeight = GetGarririaPropertyValueAsDouble(system, key);
+                        if(maxGarririaHeight == null)
                         {
                             return new Tuple<bool, string>(false, "Could not be evaluated, pim property value is missing ");
                         }
@@ -215,9 +215,9 @@ namespace Garriria.RevitPlugin.Model.Rules
 
                         // The system value is read as millimetres. For example, 3000 mm converts
                         // to about 9.84 ft.
-                        var maxHeigthInternalUnits = UnitUtils.ConvertToInternalUnits(maxGarririaHeigth.Value, UnitTypeId.Millimeters);
+                        var maxHeightInternalUnits = UnitUtils.ConvertToInternalUnits(maxGarririaHeight.Value, UnitTypeId.Millimeters);
 
-                        if (maxHeigthInternalUnits > elementHeigth) { return new Tuple<bool, string>(false, null); }
+                        if (maxHeightInternalUnits > elementHeight) { return new Tuple<bool, string>(false, null); }
 
                         return new Tuple<bool, string>(true, null);
                     }
@@ -256,9 +256,9 @@ namespace Garriria.RevitPlugin.Model.Rules
 
                         // The dilatation value is read as metres. For example, 15 m converts to
                         // about 49.2 ft, which is then compared with the curve length in feet.
-                        var maxHeigthInternalUnits = UnitUtils.ConvertToInternalUnits(maxDilation.Value, UnitTypeId.Meters);
+                        var maxLengthInternalUnits = UnitUtils.ConvertToInternalUnits(maxDilation.Value, UnitTypeId.Meters);
 
-                        if (maxHeigthInternalUnits > elementLength) { return new Tuple<bool, string>(false, null); }
+                        if (maxLengthInternalUnits > elementLength) { return new Tuple<bool, string>(false, null); }
 
                         return new Tuple<bool, string>(true, null);
                     }
@@ -285,8 +285,8 @@ namespace Garriria.RevitPlugin.Model.Rules
                         // A system without a BRANDWERENDHEID value cannot be checked. This is
                         // reported as "not evaluated", so the wall appears in neither the pass
                         // list nor the fail list.
-                        var systemBwValue = GetGarririaPropertyValueAsDouble(system,"BRANDWERENDHEID");
-                        if (systemBwValue == null)
+                        var systemValue = GetGarririaPropertyValueAsDouble(system,"BRANDWERENDHEID");
+                        if (systemValue == null)
                         {
                             return new Tuple<bool, string>(false, "not evaluated, not part of system");
                         }
@@ -310,7 +310,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -336,8 +336,8 @@ namespace Garriria.RevitPlugin.Model.Rules
                     {
                         // Rw and DnT,a,k use the same check pattern. Only the system key and the
                         // question code differ.
-                        var systemBwValue = GetGarririaPropertyValueAsDouble(system,"ASIRW");
-                        if (systemBwValue == null)
+                        var systemValue = GetGarririaPropertyValueAsDouble(system,"ASIRW");
+                        if (systemValue == null)
                         {
                             return new Tuple<bool, string>(false, "not evaluated, not part of system");
                         }
@@ -355,7 +355,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -379,8 +379,8 @@ namespace Garriria.RevitPlugin.Model.Rules
                     },
                     CompiledRule = (Element element, IGarririaSystem system, Dictionary<string, string> question, Dictionary<string, string> selectedParametersTargets) =>
                     {
-                        var systemBwValue = GetGarririaPropertyValueAsDouble(system, "LUCHTGELUIDISOLATIE_DNT_A_K");
-                        if(systemBwValue == null)
+                        var systemValue = GetGarririaPropertyValueAsDouble(system, "LUCHTGELUIDISOLATIE_DNT_A_K");
+                        if(systemValue == null)
                         {
                             return new Tuple<bool, string>(false, "not evaluated, not part of system");
                         }
@@ -397,7 +397,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -438,9 +438,9 @@ namespace Garriria.RevitPlugin.Model.Rules
                         // The height is checked before the user's selection. A wall with no height
                         // is therefore reported as "height is missing" even when no parameter has
                         // been selected yet.
-                        var wallHeightParam = GetPropertyValueAsDouble(element, "autodesk.revit.parameter:wallUserHeightParam");
+                        var wallHeight = GetPropertyValueAsDouble(element, "autodesk.revit.parameter:wallUserHeightParam");
 
-                        if(wallHeightParam == null)
+                        if(wallHeight == null)
                         {
                             return new Tuple<bool, string>(false, "Could not be evaluated, height is missing ");
                         }
@@ -459,11 +459,11 @@ namespace Garriria.RevitPlugin.Model.Rules
                         // This converts the wall height from feet to metres, not a load. For
                         // example, 9.84 ft becomes about 3 m, and a system value of 50 gives 50 ×
                         // 3 = 150, which is compared with the selected parameter.
-                        var metersMaxAllowedUserload = UnitUtils.ConvertFromInternalUnits(
-                            wallHeightParam.Value,
+                        var wallHeightInMeters = UnitUtils.ConvertFromInternalUnits(
+                            wallHeight.Value,
                             UnitTypeId.Meters);
 
-                        if((systemMaxLoad.Value * metersMaxAllowedUserload) <= selectedParamValue) { return new Tuple<bool, string>(false, null); }
+                        if((systemMaxLoad.Value * wallHeightInMeters) <= selectedParamValue) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -527,22 +527,22 @@ namespace Garriria.RevitPlugin.Model.Rules
                         }
                         
 
-                        var elementHeigth = GetPropertyValueAsDouble(element, "autodesk.revit.parameter:wallUserHeightParam");
-                        if(elementHeigth == null)
+                        var elementHeight = GetPropertyValueAsDouble(element, "autodesk.revit.parameter:wallUserHeightParam");
+                        if(elementHeight == null)
                         {
                             return new Tuple<bool, string>(false, "Could not be evaluated, height is missing ");
                         }
 
-                        var maxGarririaHeigth = GetGarririaPropertyValueAsDouble(system, key);
-                        if(maxGarririaHeigth == null)
+                        var maxGarririaHeight = GetGarririaPropertyValueAsDouble(system, key);
+                        if(maxGarririaHeight == null)
                         {
                             return new Tuple<bool, string>(false, "Could not be evaluated, pim property value is missing ");
                         }
                             
 
-                        var maxHeigthInternalUnits = UnitUtils.ConvertToInternalUnits(maxGarririaHeigth.Value, UnitTypeId.Millimeters);
+                        var maxHeightInternalUnits = UnitUtils.ConvertToInternalUnits(maxGarririaHeight.Value, UnitTypeId.Millimeters);
 
-                        if (maxHeigthInternalUnits > elementHeigth) { return new Tuple<bool, string>(false, null); }
+                        if (maxHeightInternalUnits > elementHeight) { return new Tuple<bool, string>(false, null); }
 
                         return new Tuple<bool, string>(true, null);
                     }
@@ -580,9 +580,9 @@ namespace Garriria.RevitPlugin.Model.Rules
                             
 
                         // This is the same metre conversion as in the Dutch length rule.
-                        var maxHeigthInternalUnits = UnitUtils.ConvertToInternalUnits(maxDilation.Value, UnitTypeId.Meters);
+                        var maxLengthInternalUnits = UnitUtils.ConvertToInternalUnits(maxDilation.Value, UnitTypeId.Meters);
 
-                        if (maxHeigthInternalUnits > elementLength) { return new Tuple<bool, string>(false, null); }
+                        if (maxLengthInternalUnits > elementLength) { return new Tuple<bool, string>(false, null); }
 
                         return new Tuple<bool, string>(true, null);
                     }
@@ -606,8 +606,8 @@ namespace Garriria.RevitPlugin.Model.Rules
                     },
                     CompiledRule = (Element element, IGarririaSystem system, Dictionary<string, string> question, Dictionary<string, string> selectedParametersTargets) =>
                     {
-                        var systemBwValue = GetGarririaPropertyValueAsDouble(system,"BRANDWERENDHEID");
-                        if (systemBwValue == null)
+                        var systemValue = GetGarririaPropertyValueAsDouble(system,"BRANDWERENDHEID");
+                        if (systemValue == null)
                         {
                             return new Tuple<bool, string>(false, "not evaluated, not part of system");
                         }
@@ -625,7 +625,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -649,8 +649,8 @@ namespace Garriria.RevitPlugin.Model.Rules
                     },
                     CompiledRule = (Element element, IGarririaSystem system, Dictionary<string, string> question, Dictionary<string, string> selectedParametersTargets) =>
                     {
-                        var systemBwValue = GetGarririaPropertyValueAsDouble(system,"ASIRW");
-                        if (systemBwValue == null)
+                        var systemValue = GetGarririaPropertyValueAsDouble(system,"ASIRW");
+                        if (systemValue == null)
                         {
                             return new Tuple<bool, string>(false, "not evaluated, not part of system");
                         }
@@ -668,7 +668,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -692,8 +692,8 @@ namespace Garriria.RevitPlugin.Model.Rules
                     },
                     CompiledRule = (Element element, IGarririaSystem system, Dictionary<string, string> question, Dictionary<string, string> selectedParametersTargets) =>
                     {
-                        var systemBwValue = GetGarririaPropertyValueAsDouble(system, "LUCHTGELUIDISOLATIE_DNT_A_K");
-                        if(systemBwValue == null)
+                        var systemValue = GetGarririaPropertyValueAsDouble(system, "LUCHTGELUIDISOLATIE_DNT_A_K");
+                        if(systemValue == null)
                         {
                             return new Tuple<bool, string>(false, "not evaluated, not part of system");
                         }
@@ -710,7 +710,7 @@ namespace Garriria.RevitPlugin.Model.Rules
                             return new Tuple<bool, string>(false, "not evaluated, user parameter not set");
                         }
 
-                        if(value <= systemBwValue.Value) { return new Tuple<bool, string>(false, null); }
+                        if(value <= systemValue.Value) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -747,9 +747,9 @@ namespace Garriria.RevitPlugin.Model.Rules
                         }
 
                         // This is the same height-then-selection order as in the Dutch load rule.
-                        var wallHeightParam = GetPropertyValueAsDouble(element, "autodesk.revit.parameter:wallUserHeightParam");
+                        var wallHeight = GetPropertyValueAsDouble(element, "autodesk.revit.parameter:wallUserHeightParam");
 
-                        if(wallHeightParam == null)
+                        if(wallHeight == null)
                         {
                             return new Tuple<bool, string>(false, "Could not be evaluated, height is missing ");
                         }
@@ -767,11 +767,11 @@ namespace Garriria.RevitPlugin.Model.Rules
                         }
                         // The wall height goes from feet to metres. The system value is multiplied
                         // by this height before the comparison.
-                        var metersMaxAllowedUserload = UnitUtils.ConvertFromInternalUnits(
-                            wallHeightParam.Value,
+                        var wallHeightInMeters = UnitUtils.ConvertFromInternalUnits(
+                            wallHeight.Value,
                             UnitTypeId.Meters);
 
-                        if((systemMaxLoad.Value * metersMaxAllowedUserload) <= selectedParamValue) { return new Tuple<bool, string>(false, null); }
+                        if((systemMaxLoad.Value * wallHeightInMeters) <= selectedParamValue) { return new Tuple<bool, string>(false, null); }
                        
                         return new Tuple<bool, string>(true, null);
                     }
@@ -790,14 +790,14 @@ namespace Garriria.RevitPlugin.Model.Rules
         {
             // With no Garriria element types in the document there is nothing to check, and an
             // empty list is returned before any rule is mapped.
-            var elemTypes = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>().FetchAllGarririaElementTypes(doc);
-            if (elemTypes.Count() == 0) { return new List<IRuleEvaluationResult>(); }
+            var elementTypes = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>().FetchAllGarririaElementTypes(doc);
+            if (elementTypes.Count() == 0) { return new List<IRuleEvaluationResult>(); }
 
             // Only element types that carry GarririaElementStorage have a stored system definition,
             // so types without it are never checked by any rule.
-            var exttypes = elemTypes.Where(X => X.IsExtended<GarririaElementStorage>()).ToList();
+            var storedTypes = elementTypes.Where(X => X.IsExtended<GarririaElementStorage>()).ToList();
 
-            var gyprocmainSerializer = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
+            var systemSerializer = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
             var logger = ServiceLocator.Instance.Resolve<ILogger>();
 
             var ruleToTypeMap = new Dictionary<IRule, List<Tuple<ElementType, IGarririaSystem>>>();
@@ -807,9 +807,9 @@ namespace Garriria.RevitPlugin.Model.Rules
                 // category, so one type is deserialized once per matching rule. The category id is
                 // cast to BuiltInCategory, which only lines up with TargetCategories for built-in
                 // categories.
-                ruleToTypeMap.Add(X, exttypes
+                ruleToTypeMap.Add(X, storedTypes
                    .Where(z => X.TargetCategories.Contains((BuiltInCategory)z.Category.Id.IntegerValue))
-                   .Select(o => new Tuple<ElementType, IGarririaSystem>(o, gyprocmainSerializer.DeserializeToSystem(o.Extend<GarririaElementStorage>().JsonObject, cancellationToken)))
+                   .Select(o => new Tuple<ElementType, IGarririaSystem>(o, systemSerializer.DeserializeToSystem(o.Extend<GarririaElementStorage>().JsonObject, cancellationToken)))
                    .ToList());
             });
 
