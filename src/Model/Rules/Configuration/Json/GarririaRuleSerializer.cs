@@ -21,7 +21,7 @@ namespace Garriria.RevitPlugin.Model.Rules.Configuration.Json
         /// </summary>
         public IRuleSet Deserialize(Stream source, CancellationToken cancellationToken)
         {
-            IRuleSet garririaObject = null;
+            IRuleSet ruleSet = null;
             var deserializer = new JsonSerializer();
             deserializer.Culture = new CultureInfo("en-US");
             deserializer.Converters.Add(new JsonInterfaceResolver());
@@ -29,12 +29,12 @@ namespace Garriria.RevitPlugin.Model.Rules.Configuration.Json
             // block ends.
             using (var sr = new StreamReader(source))
             {
-                var asString = sr.ReadToEnd();
+                sr.ReadToEnd();
                 source.Seek(0, SeekOrigin.Begin);
-                var jtr = new JsonTextReader(sr);
-                garririaObject = deserializer.Deserialize(jtr, typeof(IRuleSet)) as IRuleSet;
+                var jsonReader = new JsonTextReader(sr);
+                ruleSet = deserializer.Deserialize(jsonReader, typeof(IRuleSet)) as IRuleSet;
             }
-            return garririaObject;
+            return ruleSet;
         }
         /// <summary>
         /// The text is copied into a UTF-8 memory stream so that both overloads share one parsing
@@ -43,8 +43,8 @@ namespace Garriria.RevitPlugin.Model.Rules.Configuration.Json
         public IRuleSet Deserialize(string source, CancellationToken cancellationToken)
         {
             var streamSource = new MemoryStream();
-            var bySource = Encoding.UTF8.GetBytes(source.ToArray());
-            streamSource.Write(bySource, 0, bySource.Length);
+            var bytes = Encoding.UTF8.GetBytes(source);
+            streamSource.Write(bytes, 0, bytes.Length);
             streamSource.Seek(0, SeekOrigin.Begin);
             return Deserialize(streamSource, cancellationToken);
         }
@@ -55,11 +55,11 @@ namespace Garriria.RevitPlugin.Model.Rules.Configuration.Json
         /// </summary>
         public Stream Serialize(IRuleSet source, CancellationToken cancellationToken)
         {
-            var deserializer = new JsonSerializer();
-            deserializer.Culture = new CultureInfo("en-US");
+            var serializer = new JsonSerializer();
+            serializer.Culture = new CultureInfo("en-US");
             var ms = new MemoryStream();
             var sw = new StreamWriter(ms);
-            deserializer.Serialize(sw, source);
+            serializer.Serialize(sw, source);
             sw.Flush();
             ms.Seek(0, SeekOrigin.Begin);
             return ms;
@@ -89,8 +89,8 @@ namespace Garriria.RevitPlugin.Model.Rules.Configuration.Json
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var conrecteFactory = ServiceLocator.Instance.GetInstance<MVVM.IConcreteFactory>();
-            return serializer.Deserialize(reader, conrecteFactory.GetConcreteTypeForInterface(objectType));
+            var concreteFactory = ServiceLocator.Instance.GetInstance<MVVM.IConcreteFactory>();
+            return serializer.Deserialize(reader, concreteFactory.GetConcreteTypeForInterface(objectType));
         }
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
