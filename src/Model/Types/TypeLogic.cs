@@ -53,16 +53,16 @@ namespace Garriria.RevitPlugin.Model.Types
             }
             // The whole system is serialized, so a later call can rebuild the layers at another
             // LOD without the source definition.
-            var svc = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
-            var json = svc.SerializeToString(system, default);
-            ((Element)revitType).UpdateExtend(new GarririaElementStorage
+            var serializer = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
+            var json = serializer.SerializeToString(system, default);
+            revitType.UpdateExtend(new GarririaElementStorage
             {
                 CurrentLOD = lod.LodNumber,
                 JsonObject = json
             }
             );
            
-            return ((Element) revitType).Id.IntegerValue;
+            return revitType.Id.IntegerValue;
         }
 
 
@@ -88,7 +88,7 @@ namespace Garriria.RevitPlugin.Model.Types
                     new MdlLayer
                     {
                         LayerType = MdlLayerType.System,
-                        PseudoMaterialType = Garriria.RevitPlugin.Model.Materials.MaterialLib_PseudoTypes.GARRIRIA_SummarySystem,
+                        PseudoMaterialType = MaterialLib_PseudoTypes.GARRIRIA_SummarySystem,
                         Name = "Summary System",
                         thickness = system.Width
                     }
@@ -115,9 +115,9 @@ namespace Garriria.RevitPlugin.Model.Types
         private static List<CompoundStructureLayer> GenerateLayer(this IGarririaSystem system, ILOD lod,
             ElementType elementType, Document doc)
         {
-            var revitTypeToUse = ServiceLocator.Instance.Resolve<IGarririaSystemToTargetElementType>()
+            var category = ServiceLocator.Instance.Resolve<IGarririaSystemToTargetElementType>()
                 .TranslateCategory(system);
-            var layersInfo = GenerateLayerDetail(system, lod, revitTypeToUse);
+            var layersInfo = GenerateLayerDetail(system, lod, category);
 
             var materialCache = ServiceLocator.Instance.GetInstance<IMaterialLib>();
             var layerCollection = new List<CompoundStructureLayer>();
@@ -252,8 +252,7 @@ namespace Garriria.RevitPlugin.Model.Types
                             yield return new MdlLayer
                             {
                                 LayerType = MdlLayerType.Plate,
-                                PseudoMaterialType = Garriria.RevitPlugin.Model.Materials
-                                    .MaterialLib_PseudoTypes.GARRIRIA_SummaryBoard,
+                                PseudoMaterialType = MaterialLib_PseudoTypes.GARRIRIA_SummaryBoard,
                                 Name = "Summary Board",
                                 thickness = thickness
                             };
@@ -293,8 +292,7 @@ namespace Garriria.RevitPlugin.Model.Types
                             yield return new MdlLayer
                             {
                                 LayerType = MdlLayerType.Profile,
-                                PseudoMaterialType = Garriria.RevitPlugin.Model.Materials.MaterialLib_PseudoTypes
-                                    .GARRIRIA_SummaryFrame,
+                                PseudoMaterialType = MaterialLib_PseudoTypes.GARRIRIA_SummaryFrame,
                                 Name = "Summary Frame",
                                 thickness = profile.Thickness
                             };
@@ -347,8 +345,7 @@ namespace Garriria.RevitPlugin.Model.Types
                             yield return new MdlLayer
                             {
                                 LayerType = MdlLayerType.PartialProfile,
-                                PseudoMaterialType = Garriria.RevitPlugin.Model.Materials.MaterialLib_PseudoTypes
-                                    .GARRIRIA_Profile,
+                                PseudoMaterialType = MaterialLib_PseudoTypes.GARRIRIA_Profile,
                                 Name = "Partial Profile",
                                 thickness = profileThickness
                             };
@@ -365,8 +362,7 @@ namespace Garriria.RevitPlugin.Model.Types
                             yield return new MdlLayer
                             {
                                 LayerType = MdlLayerType.PartialProfile,
-                                PseudoMaterialType = Garriria.RevitPlugin.Model.Materials.MaterialLib_PseudoTypes
-                                    .GARRIRIA_Profile,
+                                PseudoMaterialType = MaterialLib_PseudoTypes.GARRIRIA_Profile,
                                 Name = "Partial Profile",
                                 thickness = profileThickness
                             };
@@ -389,13 +385,13 @@ namespace Garriria.RevitPlugin.Model.Types
             }
 
             var sumThickness = layers.Where(x => x.LayerType != MdlLayerType.Air).Sum(X => X.thickness);
-            var diff = (thickness - sumThickness) / (layers.Where(z => z.LayerType == MdlLayerType.Air).Count());
-            if (diff <= 0.1)
+            var airThickness = (thickness - sumThickness) / (layers.Where(z => z.LayerType == MdlLayerType.Air).Count());
+            if (airThickness <= 0.1)
             {
                 return layers;
             }
 
-            layers.Where(z => z.LayerType == MdlLayerType.Air).ToList().ForEach(z => { z.thickness = diff; });
+            layers.Where(z => z.LayerType == MdlLayerType.Air).ToList().ForEach(z => { z.thickness = airThickness; });
 
             return layers;
         }
@@ -407,28 +403,27 @@ namespace Garriria.RevitPlugin.Model.Types
         /// </summary>
         private static List<MdlLayer> GenerateLayerDetailForWalls_Abstract(IGarririaSystem system, ILOD lod)
         {
-            var materialCache = ServiceLocator.Instance.GetInstance<IMaterialLib>();
             var result = new List<MdlLayer>();
-            for (var fNr = 0; fNr < system.Frames.Count(); fNr++)
+            for (var frameIndex = 0; frameIndex < system.Frames.Count(); frameIndex++)
             {
-                if (fNr == 0)
+                if (frameIndex == 0)
                 {
-                    result.AddRange(AddBoards(system.Frames[fNr], lod, true));
-                    result.AddRange(AddProfile(system.Frames[fNr], lod));
+                    result.AddRange(AddBoards(system.Frames[frameIndex], lod, true));
+                    result.AddRange(AddProfile(system.Frames[frameIndex], lod));
                 }
                 else
                 {
-                    if (!system.Frames[fNr].IsEmpty)
+                    if (!system.Frames[frameIndex].IsEmpty)
                     {
                         result.Add(new MdlLayer
                         {
                             LayerType = MdlLayerType.Air,
-                            PseudoMaterialType = Garriria.RevitPlugin.Model.Materials.MaterialLib_PseudoTypes.GARRIRIA_Air
+                            PseudoMaterialType = MaterialLib_PseudoTypes.GARRIRIA_Air
                         });
                     }
 
-                    result.AddRange(AddProfile(system.Frames[fNr], lod));
-                    result.AddRange(AddBoards(system.Frames[fNr], lod));
+                    result.AddRange(AddProfile(system.Frames[frameIndex], lod));
+                    result.AddRange(AddBoards(system.Frames[frameIndex], lod));
                 }
             }
 
@@ -453,15 +448,15 @@ namespace Garriria.RevitPlugin.Model.Types
             var first = result.FirstOrDefault(z => z.LayerType != MdlLayerType.Plate);
             var last = result.AsEnumerable().Reverse().FirstOrDefault(z => z.LayerType != MdlLayerType.Plate);
 
-            var test = false;
+            var reachedFirst = false;
             foreach (var x in result)
             {
                 if (x == first)
                 {
-                    test = true;
+                    reachedFirst = true;
                 }
 
-                if (test && x.LayerType == MdlLayerType.Plate)
+                if (reachedFirst && x.LayerType == MdlLayerType.Plate)
                 {
                     x.LayerType = MdlLayerType.Profile;
                 }
@@ -481,23 +476,22 @@ namespace Garriria.RevitPlugin.Model.Types
         /// </summary>
         private static List<MdlLayer> GenerateLayerDetailForCeilings_Abstract(IGarririaSystem system, ILOD lod)
         {
-            var materialCache = ServiceLocator.Instance.GetInstance<IMaterialLib>();
             var result = new List<MdlLayer>();
             
 
             result.Add(new MdlLayer
             {
                 LayerType = MdlLayerType.Air,
-                PseudoMaterialType = Garriria.RevitPlugin.Model.Materials.MaterialLib_PseudoTypes.GARRIRIA_Air
+                PseudoMaterialType = MaterialLib_PseudoTypes.GARRIRIA_Air
             });
 
 
-            for (var fNr = 0; fNr < system.Frames.Count(); fNr++)
+            for (var frameIndex = 0; frameIndex < system.Frames.Count(); frameIndex++)
             {
-                if (!system.Frames[fNr].IsEmpty)
+                if (!system.Frames[frameIndex].IsEmpty)
                 {
-                    result.AddRange(AddProfile(system.Frames[fNr], lod));
-                    result.AddRange(AddBoards(system.Frames[fNr], lod));
+                    result.AddRange(AddProfile(system.Frames[frameIndex], lod));
+                    result.AddRange(AddBoards(system.Frames[frameIndex], lod));
                 }
             }
 
@@ -516,15 +510,15 @@ namespace Garriria.RevitPlugin.Model.Types
             // plates stay Finish1 and form the exterior shell.
             var last = result.AsEnumerable().Reverse().FirstOrDefault(z => z.LayerType != MdlLayerType.Plate);
 
-            var test = false;
+            var reachedLast = false;
             foreach (var x in result)
             {
                 if (x == last)
                 {
-                    test = true;
+                    reachedLast = true;
                 }
 
-                if (!test && x.LayerType == MdlLayerType.Plate)
+                if (!reachedLast && x.LayerType == MdlLayerType.Plate)
                 {
                     x.LayerType = MdlLayerType.Profile;
                 }
@@ -539,14 +533,13 @@ namespace Garriria.RevitPlugin.Model.Types
         /// </summary>
         private static List<MdlLayer> GenerateLayerDetailForFloors_Abstract(IGarririaSystem system, ILOD lod)
         {
-            var materialCache = ServiceLocator.Instance.GetInstance<IMaterialLib>();
             var result = new List<MdlLayer>();
-            for (var fNr = 0; fNr < system.Frames.Count(); fNr++)
+            for (var frameIndex = 0; frameIndex < system.Frames.Count(); frameIndex++)
             {
-                if (!system.Frames[fNr].IsEmpty)
+                if (!system.Frames[frameIndex].IsEmpty)
                 {
-                    result.AddRange(AddBoards(system.Frames[fNr], lod, true));
-                    result.AddRange(AddProfile(system.Frames[fNr], lod));
+                    result.AddRange(AddBoards(system.Frames[frameIndex], lod, true));
+                    result.AddRange(AddProfile(system.Frames[frameIndex], lod));
                 }
             }
 
@@ -564,15 +557,15 @@ namespace Garriria.RevitPlugin.Model.Types
             // plates stay Finish1.
             var first = result.FirstOrDefault(z => z.LayerType != MdlLayerType.Plate);
 
-            var test = false;
+            var reachedFirst = false;
             foreach (var x in result)
             {
                 if (x == first)
                 {
-                    test = true;
+                    reachedFirst = true;
                 }
 
-                if (test && x.LayerType == MdlLayerType.Plate)
+                if (reachedFirst && x.LayerType == MdlLayerType.Plate)
                 {
                     x.LayerType = MdlLayerType.Profile;
                 }
@@ -601,24 +594,24 @@ namespace Garriria.RevitPlugin.Model.Types
                 {
                     // Finish1 runs from both ends are capped. If every layer is Finish1, both runs
                     // cover all layers.
-                    var enclosedLayers = layers
+                    var leadingFinishLayers = layers
                         .TakeWhile(x => x.Function == MaterialFunctionAssignment.Finish1).ToList();
-                    var enclosedLayers2 = layers.AsEnumerable().Reverse().TakeWhile(x => x.Function == MaterialFunctionAssignment.Finish1).ToList();
+                    var trailingFinishLayers = layers.AsEnumerable().Reverse().TakeWhile(x => x.Function == MaterialFunctionAssignment.Finish1).ToList();
                     
-                    enclosedLayers.Concat(enclosedLayers2).ToList().ForEach(X => X.LayerCapFlag = true);
+                    leadingFinishLayers.Concat(trailingFinishLayers).ToList().ForEach(X => X.LayerCapFlag = true);
                     var cs = CompoundStructure.CreateSimpleCompoundStructure(layers);
                     
                     // A shell is set only when at least one layer stays in the core between the
                     // two shells, since a shell cannot take every layer. Layers run from the
                     // exterior face, so the leading run is the exterior shell.
-                    if (enclosedLayers.Count() > 0 && enclosedLayers.Count()<layers.Count()-enclosedLayers2.Count())
+                    if (leadingFinishLayers.Count() > 0 && leadingFinishLayers.Count()<layers.Count()-trailingFinishLayers.Count())
                     {
-                        cs.SetNumberOfShellLayers(ShellLayerType.Exterior, enclosedLayers.Count());
+                        cs.SetNumberOfShellLayers(ShellLayerType.Exterior, leadingFinishLayers.Count());
 
                     }
-                    if (enclosedLayers2.Count() > 0 && enclosedLayers2.Count() < layers.Count() - enclosedLayers.Count())
+                    if (trailingFinishLayers.Count() > 0 && trailingFinishLayers.Count() < layers.Count() - leadingFinishLayers.Count())
                     {
-                        cs.SetNumberOfShellLayers(ShellLayerType.Interior, enclosedLayers2.Count());
+                        cs.SetNumberOfShellLayers(ShellLayerType.Interior, trailingFinishLayers.Count());
 
                     }
 
@@ -649,8 +642,6 @@ namespace Garriria.RevitPlugin.Model.Types
                 }
                 case BuiltInCategory.OST_Floors:
                 {
-                    var enclosedLayers = layers
-                        .TakeWhile(x => x.Function == MaterialFunctionAssignment.Finish1).ToList();
                     break;
                 }
                 default:
