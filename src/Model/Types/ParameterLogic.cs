@@ -61,12 +61,12 @@ internal static class ParameterLogic
 
         // Left outer join: one row per mapping row whose code matches. A property with two mapping
         // rows is written twice, and a property with none gets one row with a null Mapping.
-        var tmp = toAdd.GroupJoin(mapping, X => X.Code.ToUpper(), Y => Y.GarririaParameter.ToUpper(),
+        var propertiesWithMapping = toAdd.GroupJoin(mapping, X => X.Code.ToUpper(), Y => Y.GarririaParameter.ToUpper(),
                 (a, tmp) => new { a, tmp })
             .SelectMany(a => a.tmp.DefaultIfEmpty(),
                 (a, c) => new { GarririaProperty = a.a, Mapping = c }).ToList();
 
-        foreach (var property in tmp)
+        foreach (var property in propertiesWithMapping)
             if (property.Mapping != null && !string.IsNullOrWhiteSpace(property.Mapping.LocalParameter))
             {
                 var value = property.GarririaProperty.Value;
@@ -80,7 +80,6 @@ internal static class ParameterLogic
                         value = propertyValueMapping.Internal;
                 }
 
-                var type = property.Mapping.ForgeTypeId ?? SpecTypeId.String.Text;
 
                 // The unit is passed only when one is present, so plain values take the overload
                 // without units.
@@ -92,14 +91,14 @@ internal static class ParameterLogic
             else
             {
                 // determine parameter type
-                var protype = property.Mapping == null || property.Mapping.ForgeTypeId == null
+                var parameterType = property.Mapping == null || property.Mapping.ForgeTypeId == null
                     ? SpecTypeId.String.Text
                     : property.Mapping.ForgeTypeId;
                 // A binding failure is logged and not raised, so the value write below is still
                 // tried when the parameter already exists.
                 try
                 {
-                    objectType.Category.SetParameterTypeBinding(property.GarririaProperty.Label, protype, doc);
+                    objectType.Category.SetParameterTypeBinding(property.GarririaProperty.Label, parameterType, doc);
                 }
                 catch (Exception e)
                 {
@@ -109,7 +108,7 @@ internal static class ParameterLogic
 
                 // Text parameters take the raw value and ignore any unit. Translators are never
                 // applied on this branch.
-                if (protype == SpecTypeId.String.Text)
+                if (parameterType == SpecTypeId.String.Text)
                     objectType.SetParameterValue(property.GarririaProperty.Label, property.GarririaProperty.Value);
                 else
                 {
@@ -135,7 +134,7 @@ internal static class ParameterLogic
         ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
         // Label-named definitions are collected here, but this method never removes them. Only the
         // values are reset.
-        var todelDef = new List<Definition>();
+        var definitionsToDelete = new List<Definition>();
 
         foreach (var mixed in system.Properties.Where(X => X.LOD != null && X.LOD.CompareTo(lod) > 0).ToList()
                      .GroupJoin(mapping, a => a.Code.ToUpper(), b => b.GarririaParameter.ToUpper(),
@@ -163,9 +162,9 @@ internal static class ParameterLogic
             if (targetParameter != null)
             {
                 if (mixed.Mapping == null || string.IsNullOrWhiteSpace(mixed.Mapping.LocalParameter))
-                    if (!todelDef.Any(Z => string.Equals(Z.Name, targetParameter.Definition.Name,
+                    if (!definitionsToDelete.Any(Z => string.Equals(Z.Name, targetParameter.Definition.Name,
                             StringComparison.OrdinalIgnoreCase)))
-                        todelDef.Add(targetParameter.Definition);
+                        definitionsToDelete.Add(targetParameter.Definition);
 
                 switch (targetParameter.StorageType)
                 {
@@ -215,12 +214,12 @@ internal static class ParameterLogic
                 .ToList();
         }
 
-        var tmp = toAdd.GroupJoin(mapping, a => a.Code.ToUpper(), b => b.GarririaParameter.ToUpper(),
+        var propertiesWithMapping = toAdd.GroupJoin(mapping, a => a.Code.ToUpper(), b => b.GarririaParameter.ToUpper(),
                 (a, tmp) => new { a, tmp })
             .SelectMany(a => a.tmp.DefaultIfEmpty(),
                 (a, c) => new { GarririaProperty = a.a, Mapping = c }).ToList();
 
-        foreach (var property in tmp)
+        foreach (var property in propertiesWithMapping)
             if (property.Mapping != null && !string.IsNullOrWhiteSpace(property.Mapping.LocalParameter))
             {
                 //get translators
@@ -267,7 +266,7 @@ internal static class ParameterLogic
     {
         // Only types that carry the extension storage are touched. Types without it have no stored
         // system to work from.
-        var ElementTypeStorage = new FilteredElementCollector(doc)
+        var storedTypes = new FilteredElementCollector(doc)
             .OfCategory(BuiltInCategory.OST_Walls)
             .WhereElementIsElementType()
             .OfType<ElementType>()
@@ -289,11 +288,11 @@ internal static class ParameterLogic
         var mapper = ServiceLocator.Instance.GetInstance<IGarririaParameterMappingProvider>();
         var mapping = mapper.GetElementParameterMapping().ToList();
 
-        var jsoner = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
+        var systemSerializer = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
 
-        var todelDef = new List<Definition>();
+        var definitionsToDelete = new List<Definition>();
 
-        foreach (var e in ElementTypeStorage)
+        foreach (var e in storedTypes)
         {
             var store = e.Store;
             if (store.CurrentLOD > lod.LodNumber)
@@ -303,7 +302,7 @@ internal static class ParameterLogic
                 // The system is rebuilt from stored JSON, so the values cleared here come from
                 // what was last linked to that type.
                 var garririaSystem =
-                    jsoner.DeserializeToSystem(store.JsonObject, cancellationToken);
+                    systemSerializer.DeserializeToSystem(store.JsonObject, cancellationToken);
 
                 foreach (var mixed in garririaSystem.Properties.Where(X => X.LOD != null && X.LOD.CompareTo(lod) > 0)
                              .ToList()
@@ -331,9 +330,9 @@ internal static class ParameterLogic
                     {
                         // remove the item from the project if shared
                         if (mixed.Mapping == null || string.IsNullOrWhiteSpace(mixed.Mapping.LocalParameter))
-                            if (!todelDef.Any(Z => string.Equals(Z.Name, targetParameter.Definition.Name,
+                            if (!definitionsToDelete.Any(Z => string.Equals(Z.Name, targetParameter.Definition.Name,
                                     StringComparison.OrdinalIgnoreCase)))
-                                todelDef.Add(targetParameter.Definition);
+                                definitionsToDelete.Add(targetParameter.Definition);
 
                         switch (targetParameter.StorageType)
                         {
@@ -358,8 +357,8 @@ internal static class ParameterLogic
             }
         }
 
-        foreach (var mixed in todelDef)
-            mixed.RemoveParameterFromProject(doc);
+        foreach (var definition in definitionsToDelete)
+            definition.RemoveParameterFromProject(doc);
     }
 
     /// <summary>
@@ -372,7 +371,7 @@ internal static class ParameterLogic
         var lang = Properties.Settings.Default.Language;
 
         // fetch all with extension
-        var ElementTypeStorage = new FilteredElementCollector(doc)
+        var storedTypes = new FilteredElementCollector(doc)
             .OfCategory(BuiltInCategory.OST_Walls)
             .WhereElementIsElementType()
             .OfType<ElementType>()
@@ -396,13 +395,13 @@ internal static class ParameterLogic
         var mapping = mapper.GetElementParameterMapping()
             .ToList();
 
-        var jsoner = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
+        var systemSerializer = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
 
         // Unlike EnsureParametersForLOD, a failing category binding here is not caught, and the
         // exception stops the whole run.
         var log = ServiceLocator.Instance.Resolve<ILogger>();
 
-        foreach (var e in ElementTypeStorage)
+        foreach (var e in storedTypes)
         {
             var store = e.Store;
             if (store.CurrentLOD < lod.LodNumber)
@@ -410,7 +409,7 @@ internal static class ParameterLogic
                 var garririaType = e.X;
 
                 var garririaSystem =
-                    jsoner.DeserializeToSystem(store.JsonObject, cancellationToken);
+                    systemSerializer.DeserializeToSystem(store.JsonObject, cancellationToken);
 
                 var toAdd = garririaSystem.Properties
                     .Where(X => X.LOD != null)
@@ -430,12 +429,12 @@ internal static class ParameterLogic
                         .ToList();
                 }
 
-                var tmp = toAdd.GroupJoin(mapping, a => a.Code.ToUpper(), b => b.GarririaParameter.ToUpper(),
+                var propertiesWithMapping = toAdd.GroupJoin(mapping, a => a.Code.ToUpper(), b => b.GarririaParameter.ToUpper(),
                         (a, tmp) => new { a, tmp })
                     .SelectMany(a => a.tmp.DefaultIfEmpty(),
                         (a, c) => new { Parameter = a.a, Mapping = c }).ToList();
 
-                foreach (var property in tmp)
+                foreach (var property in propertiesWithMapping)
                     if (property.Mapping != null && !string.IsNullOrWhiteSpace(property.Mapping.LocalParameter))
                     {
                         var value = property.Parameter.Value;
@@ -447,7 +446,6 @@ internal static class ParameterLogic
                                 value = propertyValueMapping.Internal;
                         }
 
-                        var type = property.Mapping.ForgeTypeId ?? SpecTypeId.String.Text;
 
                         if (string.IsNullOrWhiteSpace(property.Parameter.Unit))
                         {
@@ -466,12 +464,12 @@ internal static class ParameterLogic
                     else
                     {
                         // determine parameter type
-                        var protype = property.Mapping == null || property.Mapping.ForgeTypeId == null
+                        var parameterType = property.Mapping == null || property.Mapping.ForgeTypeId == null
                             ? SpecTypeId.String.Text
                             : property.Mapping.ForgeTypeId;
-                        garririaType.Category.SetParameterTypeBinding(property.Parameter.Label, protype, doc);
+                        garririaType.Category.SetParameterTypeBinding(property.Parameter.Label, parameterType, doc);
 
-                        if (protype == SpecTypeId.String.Text)
+                        if (parameterType == SpecTypeId.String.Text)
                         {
                             garririaType.SetParameterValue(property.Parameter.Label, property.Parameter.Value);
                         }
@@ -525,12 +523,12 @@ internal static class ParameterLogic
 
         if (makeneutral == false)
         {
-            var tmp = properties.GroupJoin(mapping, a => a.Code.ToUpper(), b => b.GarririaParameter.ToUpper(),
+            var propertiesWithMapping = properties.GroupJoin(mapping, a => a.Code.ToUpper(), b => b.GarririaParameter.ToUpper(),
                     (a, tmp) => new { a, tmp })
                 .SelectMany(a => a.tmp.DefaultIfEmpty(),
                     (a, c) => new { GarririaProperty = a.a, Mapping = c }).ToList();
 
-            foreach (var property in tmp)
+            foreach (var property in propertiesWithMapping)
                 if (property.Mapping != null && !string.IsNullOrWhiteSpace(property.Mapping.LocalParameter))
                 {
                     //get translators
@@ -543,7 +541,6 @@ internal static class ParameterLogic
                             toSet = propertyValueMapping.Internal;
                     }
 
-                    var type = property.Mapping.ForgeTypeId ?? SpecTypeId.String.Text;
 
                     if (string.IsNullOrWhiteSpace(property.GarririaProperty.Unit))
                         objectType.SetParameterValue(property.Mapping.LocalParameter, toSet);
@@ -554,12 +551,12 @@ internal static class ParameterLogic
                 else
                 {
                     // determine parameter type
-                    var protype = property.Mapping == null || property.Mapping.ForgeTypeId == null
+                    var parameterType = property.Mapping == null || property.Mapping.ForgeTypeId == null
                         ? SpecTypeId.String.Text
                         : property.Mapping.ForgeTypeId;
-                    objectType.Category.SetParameterTypeBinding(property.GarririaProperty.Label, protype, doc);
+                    objectType.Category.SetParameterTypeBinding(property.GarririaProperty.Label, parameterType, doc);
 
-                    if (protype == SpecTypeId.String.Text)
+                    if (parameterType == SpecTypeId.String.Text)
                         objectType.SetParameterValue(property.GarririaProperty.Label, property.GarririaProperty.Value);
                     else
                     {
@@ -624,10 +621,10 @@ internal static class ParameterLogic
 
         types = types.Where(X => X.IsExtended<GarririaElementStorage>()).ToList();
 
-        var jsoner = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
+        var systemSerializer = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
         var lods = ServiceLocator.Instance.GetInstance<ILodProvider>().GetAvailableLODs();
 
-        var todelDef = new List<Definition>();
+        var definitionsToDelete = new List<Definition>();
 
         foreach (var type in types)
         {
@@ -636,7 +633,7 @@ internal static class ParameterLogic
             // EnsureParametersForLOD as it is.
             var lod = lods.FirstOrDefault(X => X.LodNumber == store.CurrentLOD);
             var garririaSystem =
-                jsoner.DeserializeToSystem(store.JsonObject, CancellationToken.None);
+                systemSerializer.DeserializeToSystem(store.JsonObject, CancellationToken.None);
 
             // fetch properties that are not of the current language and that have a label
             var oldProps = garririaSystem.Properties
@@ -649,13 +646,13 @@ internal static class ParameterLogic
             type.Parameters.OfType<Parameter>()
                 .Where(X => oldProps.Any(Z => string.Equals(Z, X.Definition.Name, StringComparison.OrdinalIgnoreCase))
                 ).Select(X => X.Definition).ToList()
-                .GroupJoin(todelDef, a => a.Name, b => b.Name, (a, tmp) => new { a, tmp })
+                .GroupJoin(definitionsToDelete, a => a.Name, b => b.Name, (a, tmp) => new { a, tmp })
                 .SelectMany(a => a.tmp.DefaultIfEmpty(),
                     (a, c) => new { a, c })
                 .Where(a => a.c == null)
                 .Select(a => a.a.a)
                 .ToList()
-                .ForEach(X => todelDef.Add(X));
+                .ForEach(X => definitionsToDelete.Add(X));
 
             // Writing after queueing: labels in the new language are bound and filled here, before
             // the old ones are removed.
@@ -663,7 +660,7 @@ internal static class ParameterLogic
         }
 
         // delete
-        foreach (var mixed in todelDef)
-            mixed.RemoveParameterFromProject(doc);
+        foreach (var definition in definitionsToDelete)
+            definition.RemoveParameterFromProject(doc);
     }
 }
