@@ -71,7 +71,7 @@ namespace Garriria.RevitPlugin.Model.LOD
             {
                 transactionType.Start();
                 
-                foreach (var systemTypeTuple in ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>()
+                foreach (var storedType in ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>()
                     .FetchAllGarririaElementTypes(doc)
                     .Where(X => X.IsExtended<GarririaElementStorage>())
                     .Select(X => new {Type = X, Storage = X.Extend<GarririaElementStorage>()})
@@ -81,9 +81,9 @@ namespace Garriria.RevitPlugin.Model.LOD
                     // Each type is rebuilt from the system JSON kept in its storage entity and
                     // relinked to the same type id at the new LOD.
                     var system = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>()
-                        .DeserializeToSystem(systemTypeTuple.Storage.JsonObject, CancellationToken.None);
+                        .DeserializeToSystem(storedType.Storage.JsonObject, CancellationToken.None);
 
-                    system.LinkGarririaSystemToRevitTypeAndReturnTypeId(systemTypeTuple.Type.Id.IntegerValue, lod, doc);
+                    system.LinkGarririaSystemToRevitTypeAndReturnTypeId(storedType.Type.Id.IntegerValue, lod, doc);
                 }
                 transactionType.Commit();
             }
