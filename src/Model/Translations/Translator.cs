@@ -20,9 +20,9 @@ namespace Garriria.RevitPlugin.Model.Translations
 
             // Ribbon items are changed inside the queued action rather than here, since the action
             // receives the UI application to work on.
-            IExternalEventManager _eventManager = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
+            IExternalEventManager eventManager = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
             
-            QueueItemAction qItemAction = new QueueItemAction
+            QueueItemAction queueItem = new QueueItemAction
             {
                 ActionToExecute = (app => {
                     var garririaPanel = app.GetRibbonPanels(Tab.AddIns).Where(x => x.Name == "DorraVel Garriria").FirstOrDefault();
@@ -38,8 +38,7 @@ namespace Garriria.RevitPlugin.Model.Translations
                                 PropertyInfo property = typeof(Resources.Languages.Resources).GetProperty(item.Name, BindingFlags.Static | BindingFlags.Public);
                                 if (property != null)
                                 {
-                                    var value = (string)property.GetValue(null);
-                                    item.ItemText = value;
+                                    item.ItemText = (string)property.GetValue(null);
                                 }
                             }
                         }
@@ -47,7 +46,7 @@ namespace Garriria.RevitPlugin.Model.Translations
                 })
             };
 
-            _eventManager.EnqueueItem(qItemAction);
+            eventManager.EnqueueItem(queueItem);
         }
     }
 }
