@@ -96,8 +96,6 @@ internal class GarririaSystemToTargetElementType : IGarririaSystemToTargetElemen
 
     public List<ElementId> FetchAllElementsUsingGarririaElementType(Document doc, ElementType elementType)
     {
-        // elementTypeId is never read; the filter compares against elementType.Id.
-        var elementTypeId = elementType.Id.IntegerValue;
         // The collector has no category filter, so every instance in the document is scanned.
         return new FilteredElementCollector(doc)
             .WhereElementIsNotElementType()
