@@ -8,7 +8,7 @@ namespace Garriria.RevitPlugin.MVVM {
     internal class ConcreteFactory : IConcreteFactory
     {
         private Dictionary<Type, object> cache = new Dictionary<Type, object>();
-        private Dictionary<Type, Type> scache = new Dictionary<Type, Type>(); 
+        private Dictionary<Type, Type> concreteTypes = new Dictionary<Type, Type>(); 
 
         public ConcreteFactory() {
             // Scans only this assembly. Each class marked with ConcreteOf is registered under the
@@ -27,13 +27,13 @@ namespace Garriria.RevitPlugin.MVVM {
         }
 
         internal void RegisterConcrete<T1>(Type concreteType) {
-            var ifaceIType = typeof(T1);
+            var interfaceType = typeof(T1);
             // The first registration for an interface wins, and later ones are ignored.
-            if (!cache.ContainsKey(ifaceIType)) {
+            if (!cache.ContainsKey(interfaceType)) {
                 // Stores a factory, not an instance, so each creation calls the concrete type's
                 // parameterless constructor again.
-                cache.Add(ifaceIType, new Func<T1>(() => { return (T1) Activator.CreateInstance(concreteType); }));
-                scache.Add(ifaceIType, concreteType);
+                cache.Add(interfaceType, new Func<T1>(() => { return (T1) Activator.CreateInstance(concreteType); }));
+                concreteTypes.Add(interfaceType, concreteType);
             }
         }
 
@@ -42,7 +42,7 @@ namespace Garriria.RevitPlugin.MVVM {
             if (!cache.ContainsKey(interfaceType))
             {
                 cache.Add(interfaceType, new Func<object>(() => { return Activator.CreateInstance(concreteType); }));
-                scache.Add(interfaceType, concreteType);
+                concreteTypes.Add(interfaceType, concreteType);
             }
         }
 
@@ -61,7 +61,7 @@ namespace Garriria.RevitPlugin.MVVM {
 
         public Type GetConcreteTypeForInterface(Type theInterface) {
             // Throws KeyNotFoundException for an interface that was never registered.
-            return scache[theInterface];
+            return concreteTypes[theInterface];
         }
     }
 }
