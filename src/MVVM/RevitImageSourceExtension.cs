@@ -12,36 +12,36 @@ namespace Garriria.RevitPlugin.MVVM;
 /// </summary>
 internal static class RevitImageSourceExtension
 {
-    public static readonly DependencyProperty EmbededResourceSourceProperty =
-            DependencyProperty.RegisterAttached("EmbededResourceSource", typeof(string), typeof(Image), new UIPropertyMetadata(null, new PropertyChangedCallback(EmbededResourceSourcePropertyChanged)));
+    public static readonly DependencyProperty EmbeddedResourceSourceProperty =
+            DependencyProperty.RegisterAttached("EmbeddedResourceSource", typeof(string), typeof(Image), new UIPropertyMetadata(null, new PropertyChangedCallback(EmbeddedResourceSourcePropertyChanged)));
 
     /// <summary>
     /// Both properties share one change callback, so the image reloads whichever of the two is set
     /// last; until the container is set nothing loads.
     /// </summary>
-    public static readonly DependencyProperty EmbededResourceSourceContainerProperty =
-        DependencyProperty.RegisterAttached("EmbededResourceSourceContainer", typeof(Type), typeof(Image), new UIPropertyMetadata(null, new PropertyChangedCallback(EmbededResourceSourcePropertyChanged)));
+    public static readonly DependencyProperty EmbeddedResourceSourceContainerProperty =
+        DependencyProperty.RegisterAttached("EmbeddedResourceSourceContainer", typeof(Type), typeof(Image), new UIPropertyMetadata(null, new PropertyChangedCallback(EmbeddedResourceSourcePropertyChanged)));
 
 
     #region GET set
-    public static string GetEmbededResourceSource(DependencyObject element)
+    public static string GetEmbeddedResourceSource(DependencyObject element)
     {
-        return (string)element.GetValue(EmbededResourceSourceProperty);
+        return (string)element.GetValue(EmbeddedResourceSourceProperty);
     }
 
-    public static void SetEmbededResourceSource(DependencyObject element, object value)
+    public static void SetEmbeddedResourceSource(DependencyObject element, object value)
     {
-        element.SetValue(EmbededResourceSourceProperty, value);
+        element.SetValue(EmbeddedResourceSourceProperty, value);
     }
 
-    public static Type? GetEmbededResourceSourceContainer(DependencyObject element)
+    public static Type? GetEmbeddedResourceSourceContainer(DependencyObject element)
     {
-        return (Type?)element.GetValue(EmbededResourceSourceContainerProperty);
+        return (Type?)element.GetValue(EmbeddedResourceSourceContainerProperty);
     }
 
-    public static void SetEmbededResourceSourceContainer(DependencyObject element, object value)
+    public static void SetEmbeddedResourceSourceContainer(DependencyObject element, object value)
     {
-        element.SetValue(EmbededResourceSourceContainerProperty, value);
+        element.SetValue(EmbeddedResourceSourceContainerProperty, value);
     }
 
     #endregion
@@ -51,15 +51,15 @@ internal static class RevitImageSourceExtension
     /// </summary>
     /// <param name="target"></param>
     /// <param name="e"></param>
-    public static void EmbededResourceSourcePropertyChanged(DependencyObject target, DependencyPropertyChangedEventArgs e)
+    public static void EmbeddedResourceSourcePropertyChanged(DependencyObject target, DependencyPropertyChangedEventArgs e)
     {
         var image = target as Image;
         if (image == null) return;
-        Type? container = GetEmbededResourceSourceContainer(target);
+        Type? container = GetEmbeddedResourceSourceContainer(target);
         // Without a container type there is no assembly to search, so the image is left as it is
         // rather than cleared.
         if (container == null) return;
-        var source = GetEmbededResourceSource(target);
+        var source = GetEmbeddedResourceSource(target);
         var assembly = System.Reflection.Assembly.GetAssembly(container);
         var assemblyResourceNames = assembly.GetManifestResourceNames().ToList();
         // The name must match a manifest resource name exactly; a blank or unknown name clears the
