@@ -72,7 +72,7 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
 
             databases.ToList().ForEach(x =>
             {
-                x.PropertyChanged += X_PropertyChanged;
+                x.PropertyChanged += Database_PropertyChanged;
             });
 
             // The view sorts by label for display only; the underlying collection keeps
@@ -93,7 +93,7 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
         /// and it becomes SelectedDatabase. A deselect event is ignored, so clearing alone never
         /// changes SelectedDatabase.
         /// </summary>
-        private void X_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Database_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             DatabaseViewmodel db = sender as DatabaseViewmodel;
             if (db == null)

@@ -17,7 +17,7 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
         #region formatting
         private ObservableCollection<LanguageViewmodel> languages = new ObservableCollection<LanguageViewmodel>();
         private IGarririaPluginConfigurationDatabase database;
-        private ICollectionView rolanguages;
+        private ICollectionView roLanguages;
         private string selectedLanguage;
         private bool hasMultipleLanguages;
         private bool isSelected;
@@ -49,11 +49,11 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
 
             this.languages.ToList().ForEach(X =>
             {
-                X.PropertyChanged += this.X_PropertyChanged;
+                X.PropertyChanged += this.Language_PropertyChanged;
             });
 
-            this.rolanguages = (new CollectionViewSource() { Source = this.languages }).View;
-            this.rolanguages.SortDescriptions.Add(new SortDescription("Language.Label", ListSortDirection.Ascending));
+            this.roLanguages = (new CollectionViewSource() { Source = this.languages }).View;
+            this.roLanguages.SortDescriptions.Add(new SortDescription("Language.Label", ListSortDirection.Ascending));
 
             // Defaults to the first configured language; the SelectedLanguage setter then also
             // marks that language's wrapper as selected.
@@ -66,7 +66,7 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
         /// When a language becomes selected, the others are cleared and its code becomes
         /// SelectedLanguage; a deselect event is ignored.
         /// </summary>
-        private void X_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Language_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             LanguageViewmodel lang = sender as LanguageViewmodel;
             if (lang == null)
@@ -91,7 +91,7 @@ namespace Garriria.RevitPlugin.ViewModel.Configuration
         {
             get
             {
-                return this.rolanguages;
+                return this.roLanguages;
             }
         }
         public bool HasMultipleLanguages
