@@ -33,7 +33,7 @@ namespace Garriria.RevitPlugin.ViewModel.Lod
 		private bool hasElementsWithHigherLod;
 		private bool hasElementsWithLowerLod;
 		private ILOD targetLod;
-		private bool? canchangestandardlod;
+		private bool? canChangeStandardLod;
 		private bool changeAllIsChecked;
 		private bool increaseElementsIsChecked;
 
@@ -43,7 +43,7 @@ namespace Garriria.RevitPlugin.ViewModel.Lod
 		}
 
 		/// <summary>
-		/// Must run before the commands are used. Until then canchangestandardlod is null and
+		/// Must run before the commands are used. Until then canChangeStandardLod is null and
 		/// changing the standard LOD stays disabled.
 		/// </summary>
 		public void Initialise(Document doc)
@@ -55,12 +55,12 @@ namespace Garriria.RevitPlugin.ViewModel.Lod
 			// With no stored main settings, the standard LOD can always be changed.
 			if(mainSettings == null)
             {
-				canchangestandardlod = true;
+				canChangeStandardLod = true;
 			}
             else
             {
 				// Blocked when the target already is the standard LOD.
-				canchangestandardlod = (mainSettings.LOD != targetLod.LodNumber);
+				canChangeStandardLod = (mainSettings.LOD != targetLod.LodNumber);
 			}
 			Trace.TraceInformation("Updating LOD vm");
 			log.Information("Updating LOD vm");
@@ -151,9 +151,9 @@ namespace Garriria.RevitPlugin.ViewModel.Lod
 
 		private bool CanChangeStandardLod(ILOD targetLod) 
 		{
-			if (!canchangestandardlod.HasValue)
+			if (!canChangeStandardLod.HasValue)
 				return false;
-			return canchangestandardlod.Value;
+			return canChangeStandardLod.Value;
 		}
 
 		private void ChangeStandardLod(ILOD targetLod)
