@@ -73,7 +73,7 @@ namespace Garriria.RevitPlugin.ViewModel.Neutral
 			// update is posted back through this context.
 			SynchronizationContext context = SynchronizationContext.Current;
 			IExternalEventManager manager = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
-			IGarririaSystemToTargetElementType constservice = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
+			IGarririaSystemToTargetElementType elementTypeFetcher = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
 			IFourFlyingInterface fourFlyingInterface = ServiceLocator.Instance.GetInstance<IFourFlyingInterface>();
 			IGarririaSystemAndMaterialJsonSerializer deserialiser = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
 
@@ -81,7 +81,7 @@ namespace Garriria.RevitPlugin.ViewModel.Neutral
 				ActionToExecute = delegate (UIApplication app) {
 					var document = app.ActiveUIDocument.Document;
 					context.Post(X => this.Message = "Searching for Garriria Types", null);
-					var elements = constservice.FetchAllGarririaElementTypes(document);
+					var elements = elementTypeFetcher.FetchAllGarririaElementTypes(document);
 					context.Post(X => this.Message = string.Format("Found {0} GarririaTypes", elements.Count()), null);
 					var availLods = ServiceLocator.Instance.GetInstance<ILodProvider>().GetAvailableLODs();
 					// This is a deferred query, enumerated twice: once for the count and once in
@@ -97,9 +97,8 @@ namespace Garriria.RevitPlugin.ViewModel.Neutral
 						foreach (var element in elementsWithStorage)
 						{
 							var store = element.Extend<GarririaElementStorage>();
-							var lod = store.CurrentLOD;
-							var obj = deserialiser.DeserializeToSystem(store.JsonObject, CancellationToken.None);
-							Model.Types.ParameterLogic.ProcessNeutral(obj, store.CurrentLOD, element, document, neutral);
+							var storedSystem = deserialiser.DeserializeToSystem(store.JsonObject, CancellationToken.None);
+							Model.Types.ParameterLogic.ProcessNeutral(storedSystem, store.CurrentLOD, element, document, neutral);
 							counter++;
 							// The posted lambda reads counter when it runs, so it may show a later
 							// value. For example, 3 of 8 gives 37.5, which rounds to 38.
