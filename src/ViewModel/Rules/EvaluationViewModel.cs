@@ -76,7 +76,7 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
         }
         private void Highlight(object x)
         {
-            var eventManger = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
+            var eventManager = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
             // The selection change is queued to the external event manager so it runs in a valid
             // Revit API context rather than directly from the UI command.
             var queueItem = new QueueItemAction() { ActionToExecute = (Autodesk.Revit.UI.UIApplication app) =>
@@ -84,7 +84,7 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
                 uiDocument.Selection.SetElementIds(this.positiveElements);
                 uiDocument.ShowElements(this.positiveElements); 
             } };
-            eventManger.EnqueueItem(queueItem);
+            eventManager.EnqueueItem(queueItem);
         }
     }
 }

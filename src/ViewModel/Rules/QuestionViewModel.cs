@@ -18,12 +18,12 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
         List<TargetProperty> targets = new List<TargetProperty>();
         ReadOnlyObservableCollection<OptionViewModel> roOptions = null!;
 
-        internal PropertyQuestionViewModel(IQuestion question, List<System.Tuple<string,string>> availablePrameters)
+        internal PropertyQuestionViewModel(IQuestion question, List<System.Tuple<string,string>> availableParameters)
         {
             this.question = question;
             this.label = question.Label;
             
-            this.targets = availablePrameters.Select(x => new TargetProperty() { Property = x.Item1, Id = x.Item2 }).ToList();
+            this.targets = availableParameters.Select(x => new TargetProperty() { Property = x.Item1, Id = x.Item2 }).ToList();
            
         }
 

@@ -18,18 +18,18 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
         private IRule rule;
 		private ObservableCollection<IQuestionViewModel> questions = new ObservableCollection<IQuestionViewModel>();
 
-		internal RuleViewModel(IRule rule, Dictionary<string,  List<Tuple<string, string>>> availablePrameters)
+		internal RuleViewModel(IRule rule, Dictionary<string,  List<Tuple<string, string>>> availableParameters)
 		{
 			label = rule.Label;
             this.rule = rule;
-            SetQuestions(rule, availablePrameters);
+            SetQuestions(rule, availableParameters);
 		}
 
 		/// <summary>
 		/// Property-selection questions get a PropertyQuestionViewModel with a target list. All
 		/// other questions get a plain QuestionViewModel.
 		/// </summary>
-		private void SetQuestions(IRule rule, Dictionary<string, List<Tuple<string, string>>> availablePrameters)
+		private void SetQuestions(IRule rule, Dictionary<string, List<Tuple<string, string>>> availableParameters)
 		{
 			rule.Questions.ForEach(x=> 
             {
@@ -38,7 +38,7 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
                     // Joins the parameter map to the question's target types and flattens the
                     // matches. Target types missing from the map add nothing. For example, targets
                     // A and B, with A mapped to 2 entries and B to 3, give 5 entries.
-                    var availableProps = availablePrameters.Join(x.PropertySelectionTargetTypes, a => a.Key, b => b, (a, b) => a.Value).ToList().SelectMany(z => z).ToList();
+                    var availableProps = availableParameters.Join(x.PropertySelectionTargetTypes, a => a.Key, b => b, (a, b) => a.Value).ToList().SelectMany(z => z).ToList();
                     questions.Add(new PropertyQuestionViewModel(x, availableProps));
                 }
                 else

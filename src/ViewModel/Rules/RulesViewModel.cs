@@ -56,19 +56,19 @@ namespace Garriria.RevitPlugin.ViewModel.Rules
             SetRules(ruleList, new Dictionary<string, List<Tuple<string, string>>>());
         }
 
-		public RulesViewModel(UIDocument uiDocument, List<IRule> ruleSet, Dictionary<string, List<Tuple<string,string>>> availablePrameters) : base("Garriria")
+		public RulesViewModel(UIDocument uiDocument, List<IRule> ruleSet, Dictionary<string, List<Tuple<string,string>>> availableParameters) : base("Garriria")
         {
             this.uiDocument = uiDocument;
             // The count comes from the supplied rule set, not from the view models built from it.
             rulesCount = ruleSet.Count();
-			SetRules(ruleSet, availablePrameters);
+			SetRules(ruleSet, availableParameters);
 		}
 
-        private void SetRules(List<IRule> ruleList, Dictionary<string, List<Tuple<string, string>>> availablePrameters)
+        private void SetRules(List<IRule> ruleList, Dictionary<string, List<Tuple<string, string>>> availableParameters)
         {
             ruleList.ForEach(x =>
             {
-                rules.Add(new RuleViewModel(x, availablePrameters));
+                rules.Add(new RuleViewModel(x, availableParameters));
             });
         }
 
