@@ -24,13 +24,13 @@ namespace Garriria.RevitPlugin.ViewModel.Selector
             var disabledSelectors = viewmodels.Where(z=>!z.IsEnabled).ToList();
 
             // selector has no target set - no errors possibly
-            var eligibleSelectors = viewmodels.Except(disabledSelectors).Where(z => string.IsNullOrEmpty(z.TargetPropertyKey)).ToList();
+            var selectorsWithoutTarget = viewmodels.Except(disabledSelectors).Where(z => string.IsNullOrEmpty(z.TargetPropertyKey)).ToList();
 
             // selector has a target set
-            var remainingSelectors = viewmodels.Except(disabledSelectors).Except(eligibleSelectors).ToList();
+            var remainingSelectors = viewmodels.Except(disabledSelectors).Except(selectorsWithoutTarget).ToList();
 
             disabledSelectors.ForEach(z => z.SetError(false));
-            eligibleSelectors.ForEach(z => z.SetError(false));
+            selectorsWithoutTarget.ForEach(z => z.SetError(false));
 
             // Keys are compared by ordinal string equality, so targets differing only in case form
             // separate groups and are not flagged.

@@ -23,10 +23,10 @@ namespace Garriria.RevitPlugin.ViewModel.Selector
 
             // Group join plus DefaultIfEmpty acts as a left join: a classification with no saved
             // selection still gets a selector, with a null target and mapping inactive.
-            this.viewmodels = (from a in availableClassifications
-                                join tmp in settings.ClassificationSelections on a.PimPropertyKey equals tmp.ClassificationCodePim into u
-                                from c in u.DefaultIfEmpty()
-                                select new ClassificationSelectorViewModel(a.PimLabel, a.PimPropertyKey, a.PimValue, c?.TargetPropertyCode, (c?.IsActiveForMapping == true), y =>
+            this.viewmodels = (from classification in availableClassifications
+                                join saved in settings.ClassificationSelections on classification.PimPropertyKey equals saved.ClassificationCodePim into savedMatches
+                                from selection in savedMatches.DefaultIfEmpty()
+                                select new ClassificationSelectorViewModel(classification.PimLabel, classification.PimPropertyKey, classification.PimValue, selection?.TargetPropertyCode, (selection?.IsActiveForMapping == true), y =>
                                 {
                                     // Each selector reports its changes to the shared governance
                                     // object for validation.
@@ -36,9 +36,9 @@ namespace Garriria.RevitPlugin.ViewModel.Selector
 
             (from z in viewmodels
              where !string.IsNullOrEmpty(z.TargetPropertyKey)
-             join a in targets on z.TargetPropertyKey equals a.Target into tmp
-             from c in tmp.DefaultIfEmpty()
-             where c == null
+             join target in targets on z.TargetPropertyKey equals target.Target into matches
+             from match in matches.DefaultIfEmpty()
+             where match == null
              select z).Select(z =>
              {
                  // A saved target that is no longer among the given targets is cleared, so the
