@@ -164,7 +164,7 @@ namespace Garriria.RevitPlugin.ViewModel.Selector
         {
             var item = new QueueItemFunction<T>() { FunctionToExecute = work };
             ServiceLocator.Instance.GetInstance<IExternalEventManager>().EnqueueItem(item);
-            item.Completed.WaitOne(-1);
+            item.Completed.WaitOne(Timeout.Infinite);
             item.ReThrowIfNeeded();
             return item.Result;
         }
