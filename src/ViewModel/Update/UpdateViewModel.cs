@@ -234,8 +234,8 @@ internal class UpdateViewModel : ViewModelBase
         {
             GarririaElementStorage elementStorage = type.Extend<GarririaElementStorage>();
             int currentLod = elementStorage.CurrentLOD;
-            var gpSystem = jsonSerializer.DeserializeToSystem(elementStorage.JsonObject, CancellationToken.None);
-            IGarririaSystem currentVisualSystem = gpSystem.RevitTypeToSystem(type, uiapp.ActiveUIDocument.Document);
+            var storedSystem = jsonSerializer.DeserializeToSystem(elementStorage.JsonObject, CancellationToken.None);
+            IGarririaSystem currentVisualSystem = storedSystem.RevitTypeToSystem(type, uiapp.ActiveUIDocument.Document);
 
             // A token is requested for every type, not once per analysis.
             string token = fourFlying.GetToken();
@@ -332,10 +332,10 @@ internal class UpdateViewModel : ViewModelBase
                 using (Transaction trans = new Transaction(doc, "Updating Types"))
                 {
                     trans.Start();
-                    foreach (Tuple<IGarririaSystem, int, ILOD> tb in typesToBeUpdated)
+                    foreach (Tuple<IGarririaSystem, int, ILOD> typeToUpdate in typesToBeUpdated)
                     {
                         // Each relinked type is named in the result list. Item3 may be null when no LOD matched.
-                        var typeId = tb.Item1.LinkGarririaSystemToRevitTypeAndReturnTypeId(tb.Item2, tb.Item3, doc);
+                        var typeId = typeToUpdate.Item1.LinkGarririaSystemToRevitTypeAndReturnTypeId(typeToUpdate.Item2, typeToUpdate.Item3, doc);
                         if (typeId != -1) updatedTypes.Add(doc.GetElement(new ElementId(typeId)).Name);
                     }
                     trans.Commit();
