@@ -18,7 +18,7 @@ namespace Garriria.RevitPlugin.EventManager
         private readonly object syncLock = new object();
         private Queue<QueueItem> queueItems;
         private ExternalEvent currentEvent;
-        private Dispatcher revitsDispacther;
+        private Dispatcher revitDispatcher;
         public AutoResetEvent NeedsExecution { get; set; }
         /// <summary>
         /// Must be built on the thread that owns Revit's dispatcher, since that dispatcher is
@@ -26,14 +26,14 @@ namespace Garriria.RevitPlugin.EventManager
         /// </summary>
         public ExternalEventManager(string name)
         {
-            revitsDispacther = Dispatcher.CurrentDispatcher;
+            revitDispatcher = Dispatcher.CurrentDispatcher;
             this.currentEvent = ExternalEvent.Create(this);
             this.name = name;
             queueItems = new Queue<QueueItem>();
         }
 
         public void EnqueueItems(IEnumerable<QueueItem> items)
-        { lock (syncLock) { items.ToList().ForEach(X => queueItems.Enqueue(X)); } this.currentEvent.Raise(); revitsDispacther.Invoke(() => { }); }
+        { lock (syncLock) { items.ToList().ForEach(X => queueItems.Enqueue(X)); } this.currentEvent.Raise(); revitDispatcher.Invoke(() => { }); }
 
         public void EnqueueItem(QueueItem item)
         {
@@ -45,7 +45,7 @@ namespace Garriria.RevitPlugin.EventManager
             this.currentEvent.Raise();
             // Invoking an empty delegate on Revit's dispatcher pushes its message loop so the
             // raised event gets a chance to run.
-            revitsDispacther.Invoke(() => { });
+            revitDispatcher.Invoke(() => { });
         }
 
         /// <summary>

@@ -182,11 +182,11 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
                             .Where(x => x.LodNumber == inputconfig.lod).FirstOrDefault();
                         var system = ServiceLocator.Instance.GetInstance<IFourFlyingInterface>().GetSystem(inputconfig.garririaSystemCode, token, projectinfo);
 
-                        var gypSytem = FourFlyingToGarriria.ToSystem(system, (Y, atr) => system.FetchMaterial(Y));
+                        var garririaSystem = FourFlyingToGarriria.ToSystem(system, (Y, atr) => system.FetchMaterial(Y));
 
                         // First() throws when no target element type exists for the system; that
                         // exception reaches the catch below and yields false.
-                        var correctElementType = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>().FetchAllTargetElementTypes(gypSytem, app.ActiveUIDocument.Document).ToList().First();
+                        var correctElementType = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>().FetchAllTargetElementTypes(garririaSystem, app.ActiveUIDocument.Document).ToList().First();
                         // Duplicating a type and linking the system data both modify the document
                         // and must happen inside one open transaction.
                         using (Transaction tr = new Transaction(app.ActiveUIDocument.Document, "Transaction generating new Garriria type"))
@@ -196,7 +196,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
                             // that kind, which rolls back the transaction when it is disposed
                             // uncommitted.
                             correctElementType = correctElementType.Duplicate(inputconfig.typeName);
-                            TypeLogic.LinkGarririaSystemToRevitTypeAndReturnTypeId(gypSytem, correctElementType.Id.IntegerValue, correctLod, app.ActiveUIDocument.Document);
+                            TypeLogic.LinkGarririaSystemToRevitTypeAndReturnTypeId(garririaSystem, correctElementType.Id.IntegerValue, correctLod, app.ActiveUIDocument.Document);
                             tr.Commit();
                         }
                     }
@@ -272,11 +272,11 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
         return new GarririaSystemData()
         {
             garririaSystemCode = system.Code,
-            systemLayout = ConvertLayersToSytemLayout(layerdetail).ToList()
+            systemLayout = ConvertLayersToSystemLayout(layerdetail).ToList()
         };
     }
 
-    private IEnumerable<SystemLayout> ConvertLayersToSytemLayout(System.Collections.Generic.List<MdlLayer> layerdetail)
+    private IEnumerable<SystemLayout> ConvertLayersToSystemLayout(System.Collections.Generic.List<MdlLayer> layerdetail)
     {
         foreach (var layer in layerdetail)
         {
@@ -398,9 +398,9 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
     private List<GarririaSystemsData> GetUsedGarririaSystems(UIApplication app)
     {
         var serializer = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
-        var sytemToElementType = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
+        var systemToElementType = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
         var res = new List<GarririaSystemsData>();
-        var typesource = sytemToElementType.FetchAllGarririaElementTypes(app.ActiveUIDocument.Document);
+        var typesource = systemToElementType.FetchAllGarririaElementTypes(app.ActiveUIDocument.Document);
         // Only types that carry Garriria extensible storage can be turned back into a system.
         var zed = typesource.Where(X => X.IsExtended<GarririaElementStorage>())
             .Select(X => new Tuple<ElementType, GarririaElementStorage>(X, X.Extend<GarririaElementStorage>()))
@@ -415,7 +415,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
                 // Returning from the lambda skips only this type; the ForEach continues.
                 return;
             }
-            var usedByElements = sytemToElementType.FetchAllElementsUsingGarririaElementType(app.ActiveUIDocument.Document, z.Item1).Select<ElementId, long>(x => x.IntegerValue).ToList();
+            var usedByElements = systemToElementType.FetchAllElementsUsingGarririaElementType(app.ActiveUIDocument.Document, z.Item1).Select<ElementId, long>(x => x.IntegerValue).ToList();
             if (usedByElements.Count() == 0)
             {
                 return;
@@ -424,7 +424,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
             res.Add(new GarririaSystemsData()
             {
                 garririaSystemCode = sys.Code,
-                systemLayout = ConvertLayersToSytemLayout(layerdetail).ToList(),
+                systemLayout = ConvertLayersToSystemLayout(layerdetail).ToList(),
                 usedByElements = usedByElements
             });
         });
@@ -437,7 +437,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
     private object GetUsedGarririaSystems()
     {
         var serializer = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
-        var sytemToElementType = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
+        var systemToElementType = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
         var eventmanager = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
         var queueentry = new QueueItemFunction<List<GarririaSystemsData>>()
         {
@@ -454,11 +454,11 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
     /// Walks to the innermost exception so the page gets the root cause message instead of a
     /// wrapper.
     /// </summary>
-    private string GetInnerExecption(Exception ex)
+    private string GetInnerException(Exception ex)
     {
         if (ex.InnerException != null)
         {
-            return GetInnerExecption(ex.InnerException);
+            return GetInnerException(ex.InnerException);
         }
         return ex.Message;
     }
@@ -515,7 +515,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
             System.Diagnostics.Trace.TraceError(ex.StackTrace);
             if (!reject.IsDisposed && reject.CanExecute)
             {
-                await reject.ExecuteAsync(GetInnerExecption(ex));
+                await reject.ExecuteAsync(GetInnerException(ex));
             }
         }
     }

@@ -66,10 +66,10 @@ namespace Garriria.RevitPlugin.Ribbon
                         // A static resource property named after the button replaces the
                         // attribute's Text, which gives a localized label. Without one, Text is
                         // kept.
-                        var proprty = ResourceType.GetProperty(cmd.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
-                        if (proprty != null)
+                        var property = ResourceType.GetProperty(cmd.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+                        if (property != null)
                         {
-                            cmd.Text = (string)proprty.GetValue(null, null);
+                            cmd.Text = (string)property.GetValue(null, null);
                         }
 
                         // The button points to this assembly's file and the command class's full
@@ -98,7 +98,7 @@ namespace Garriria.RevitPlugin.Ribbon
                             button.Visible = cmd.Visible;
                         }
                     }
-                    else if (cmdType.Item1.GetCustomAttributes(true).OfType<RibbonSeperatorAttribute>().Count() > 0)
+                    else if (cmdType.Item1.GetCustomAttributes(true).OfType<RibbonSeparatorAttribute>().Count() > 0)
                     {
                         var panel = application.GetRibbonPanel(cmdType.Item2.TabName, cmdType.Item2.PanelName);
                         panel.AddSeparator();

@@ -3,9 +3,9 @@ using System;
 namespace Garriria.RevitPlugin.Ribbon;
 
 /// <summary>
-/// Indicates that the use of the class is to specify a ribbon seperator
+/// Indicates that the use of the class is to specify a ribbon separator
 /// </summary>
-public class RibbonSeperatorAttribute : Attribute, IRibbonMetaData
+public class RibbonSeparatorAttribute : Attribute, IRibbonMetaData
 {
 	#region Interface Implementations
 
