@@ -36,16 +36,16 @@ namespace Garriria.RevitPlugin.Commands
             }
             
             var context = ServiceLocator.Instance.Resolve<IThreadDispatcher>();
-            var iugs = ServiceLocator.Instance.GetInstance<IEntityGuard<GarririaMainSettings>>();
+            var settingsGuard = ServiceLocator.Instance.GetInstance<IEntityGuard<GarririaMainSettings>>();
             // The stored settings may be absent in a new project, so a default instance is used
             // and saved on first toggle.
-            var s = iugs.GetEntity(commandData.Application.ActiveUIDocument.Document);
+            var settings = settingsGuard.GetEntity(commandData.Application.ActiveUIDocument.Document);
             var log = ServiceLocator.Instance.Resolve<ILogger>();
-            if (s == null)
-                s = new GarririaMainSettings();
+            if (settings == null)
+                settings = new GarririaMainSettings();
             // The window is given the state from before the toggle, so it describes the mode being
             // left.
-            var curset = s.DisplayNonNeutral;
+            var displayNonNeutral = settings.DisplayNonNeutral;
             
             // Send blocks until the delegate has run on the dispatcher's context, so the
             // transaction below finishes before Execute returns.
@@ -60,22 +60,22 @@ namespace Garriria.RevitPlugin.Commands
                             new WindowController(() => new Garriria.RevitPlugin.View.ContentWindow()));
                     PluginApplication.Init();
                     var wc = ServiceLocator.Instance.Resolve<IWindowController>();
-                    var vm = new NeutralViewModel(curset);
+                    var vm = new NeutralViewModel(displayNonNeutral);
                     wc.ShowWindow(vm);
 
 
 
                     // The flag is flipped only after the window has been shown, and the ribbon is
                     // told whether neutral mode is now active.
-                    s.DisplayNonNeutral = !s.DisplayNonNeutral;
+                    settings.DisplayNonNeutral = !settings.DisplayNonNeutral;
                     GUIConfigurationChanges.ActivateDeactivateNeutral(commandData.Application,
-                        !s.DisplayNonNeutral);
+                        !settings.DisplayNonNeutral);
                     // Storing the entity changes the document, so it must run inside a started and
                     // committed transaction.
                     using (var t = new Transaction(commandData.Application.ActiveUIDocument.Document, "Garriria Settings stored"))
                     {
                         t.Start();
-                        iugs.SetEntity(s, commandData.Application.ActiveUIDocument.Document);
+                        settingsGuard.SetEntity(settings, commandData.Application.ActiveUIDocument.Document);
                         t.Commit();
                     }
                 }

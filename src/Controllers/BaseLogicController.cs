@@ -217,26 +217,26 @@ namespace Garriria.RevitPlugin.Controllers
                     Trace.TraceInformation("fetchng system 4FL");
                     logger.Information("fetchng system 4FL");
                     Model.ProjectInformation info = new Model.ProjectInformation();
-                    var Project = app.ActiveUIDocument.Document.ProjectInformation;
+                    var project = app.ActiveUIDocument.Document.ProjectInformation;
                     // ClientId is always set; the other project fields only when
                     // ProjectInformation exists.
                     info.ClientId = Properties.Settings.Default.UserCode;
-                    if (Project != null)
+                    if (project != null)
                     {
-                        info.Address = Project.Address;
-                        info.Author = Project.Author;
-                        info.BuildingName = Project.BuildingName;
-                        info.ClientName = Project.ClientName;
-                        info.IssueDate = Project.IssueDate;
-                        info.Name = Project.Name;
-                        info.Number = Project.Number;
-                        info.OrganizationDescription = Project.OrganizationDescription;
-                        info.OrganizationName = Project.OrganizationName;
-                        info.Status = Project.Status;
-                        var et = Autodesk.Revit.DB.Analysis.EnergyDataSettings.GetFromDocument(app.ActiveUIDocument.Document);
-                        if (et != null)
+                        info.Address = project.Address;
+                        info.Author = project.Author;
+                        info.BuildingName = project.BuildingName;
+                        info.ClientName = project.ClientName;
+                        info.IssueDate = project.IssueDate;
+                        info.Name = project.Name;
+                        info.Number = project.Number;
+                        info.OrganizationDescription = project.OrganizationDescription;
+                        info.OrganizationName = project.OrganizationName;
+                        info.Status = project.Status;
+                        var energySettings = Autodesk.Revit.DB.Analysis.EnergyDataSettings.GetFromDocument(app.ActiveUIDocument.Document);
+                        if (energySettings != null)
                         {
-                            info.BuildingType = et.BuildingType.ToString();
+                            info.BuildingType = energySettings.BuildingType.ToString();
                         }
                     }
                     var fourFlyingSystem = ServiceLocator.Instance.GetInstance<Model.GarririaApiDefinitions.FourFlying.IFourFlyingInterface>().GetSystem(garririaCode, token, info);
@@ -265,10 +265,9 @@ namespace Garriria.RevitPlugin.Controllers
                 {
                     var doc = app.ActiveUIDocument.Document;
 
-                    var cat = BuiltInCategory.OST_Walls;
-                    FilteredElementCollector col1 = new FilteredElementCollector(doc);
+                    FilteredElementCollector collector = new FilteredElementCollector(doc);
 
-                    List<Element> elements = col1.OfCategory(cat).WhereElementIsElementType().ToList();
+                    List<Element> elements = collector.OfCategory(BuiltInCategory.OST_Walls).WhereElementIsElementType().ToList();
                     var mapped = new List<ClassificationTarget>();
                     foreach (var element in elements)
                     {

@@ -167,11 +167,11 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
                             projectinfo.OrganizationDescription = revitProjectInfo.OrganizationDescription;
                             projectinfo.OrganizationName = revitProjectInfo.OrganizationName;
                             projectinfo.Status = revitProjectInfo.Status;
-                            EnergyDataSettings bt = EnergyDataSettings.GetFromDocument(doc);
+                            EnergyDataSettings energySettings = EnergyDataSettings.GetFromDocument(doc);
 
-                            if (bt != null)
+                            if (energySettings != null)
                             {
-                                projectinfo.BuildingType = bt.BuildingType.ToString();
+                                projectinfo.BuildingType = energySettings.BuildingType.ToString();
                             }
                         }
 
@@ -224,11 +224,11 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
     {
         await ProcessRequest(resolve, reject, () =>
         {
-            var constservice = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
+            var systemToElementType = ServiceLocator.Instance.GetInstance<IGarririaSystemToTargetElementType>();
             var eventmanager = ServiceLocator.Instance.GetInstance<IExternalEventManager>();
             var queueentry = new QueueItemFunction<GarririaSystemData>()
             {
-                FunctionToExecute = (app) => FetchSystemDataFromFourFlying(garririaSystemCode, 600, constservice, app.ActiveUIDocument.Document)
+                FunctionToExecute = (app) => FetchSystemDataFromFourFlying(garririaSystemCode, 600, systemToElementType, app.ActiveUIDocument.Document)
             };
             eventmanager.EnqueueItem(queueentry);
             // -1 means wait indefinitely.
@@ -239,7 +239,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
         }, "GetGarririaSystemData");
     }
 
-    private GarririaSystemData? FetchSystemDataFromFourFlying(string garririaCode, int lod, IGarririaSystemToTargetElementType constservice, Document document)
+    private GarririaSystemData? FetchSystemDataFromFourFlying(string garririaCode, int lod, IGarririaSystemToTargetElementType systemToElementType, Document document)
     {
 
         var jsonserial = ServiceLocator.Instance.GetInstance<IGarririaSystemAndMaterialJsonSerializer>();
@@ -249,16 +249,16 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
 
         Trace.TraceInformation("fetching system 4FL");
         // An empty ProjectInformation is sent because this call only reads the system definition.
-        var gyp = ServiceLocator.Instance.GetInstance<IFourFlyingInterface>().GetSystem(garririaCode, token, new ProjectInformation());
+        var fourFlyingSystem = ServiceLocator.Instance.GetInstance<IFourFlyingInterface>().GetSystem(garririaCode, token, new ProjectInformation());
 
-        if (gyp == null)
+        if (fourFlyingSystem == null)
         {
             return null;
         }
 
-        var system = FourFlyingToGarriria.ToSystem(gyp, (string y, IAttribute4FL[] atr) => gyp.FetchMaterial(y));
+        var system = FourFlyingToGarriria.ToSystem(fourFlyingSystem, (string y, IAttribute4FL[] atr) => fourFlyingSystem.FetchMaterial(y));
 
-        var cat = ServiceLocator.Instance.Resolve<IGarririaSystemToTargetElementType>().TranslateCategory(system);
+        var category = ServiceLocator.Instance.Resolve<IGarririaSystemToTargetElementType>().TranslateCategory(system);
         var lods = ServiceLocator.Instance.Resolve<ILodProvider>().GetAvailableLODsForLayoutTool();
         var realLod = lods.FirstOrDefault(z => z.LodNumber == lod);
         // Only LODs offered for the layout tool are accepted; any other number is rejected.
@@ -267,7 +267,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
             throw new ArgumentException($"LOD {lod} is not supported");
         }
 
-        var layerdetail = TypeLogic.GenerateLayerDetail(system, realLod, cat);
+        var layerdetail = TypeLogic.GenerateLayerDetail(system, realLod, category);
 
         return new GarririaSystemData()
         {
@@ -402,10 +402,10 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
         var res = new List<GarririaSystemsData>();
         var typesource = systemToElementType.FetchAllGarririaElementTypes(app.ActiveUIDocument.Document);
         // Only types that carry Garriria extensible storage can be turned back into a system.
-        var zed = typesource.Where(X => X.IsExtended<GarririaElementStorage>())
+        var storedTypes = typesource.Where(X => X.IsExtended<GarririaElementStorage>())
             .Select(X => new Tuple<ElementType, GarririaElementStorage>(X, X.Extend<GarririaElementStorage>()))
             .ToList();
-        zed.ForEach(z =>
+        storedTypes.ForEach(z =>
         {
             var sys = serializer.DeserializeToSystem(z.Item2.JsonObject, CancellationToken.None);
             var targetCat = ServiceLocator.Instance.Resolve<IGarririaSystemToTargetElementType>().TranslateCategory(sys);

@@ -47,26 +47,26 @@ namespace Garriria.RevitPlugin.Ribbon
 
             // Items are grouped by tab and panel. Within a panel they are added in ascending
             // PanelIndex order, because the ribbon shows items in the order they are added.
-            foreach (var i in classes.GroupBy(X => $"{X.Item2.TabName}_{X.Item2.PanelName}"))
+            foreach (var panelItems in classes.GroupBy(X => $"{X.Item2.TabName}_{X.Item2.PanelName}"))
             {
-                foreach (var cmdType in i.OrderBy(X => X.Item2.PanelIndex))
+                foreach (var ribbonItem in panelItems.OrderBy(X => X.Item2.PanelIndex))
                 {
                     // If a class carries several ribbon attributes, a button wins over a
                     // separator, and a separator wins over a combo box.
-                    if (cmdType.Item1.GetCustomAttributes(true).OfType<ButtonAttribute>().Count() > 0)
+                    if (ribbonItem.Item1.GetCustomAttributes(true).OfType<ButtonAttribute>().Count() > 0)
                     {
                         var fetchAssembly = asm;
-                        var cmdType2 = cmdType.Item1;
-                        var cmd = cmdType2.GetCustomAttributes(true).OfType<ButtonAttribute>().FirstOrDefault();
+                        var commandType = ribbonItem.Item1;
+                        var cmd = commandType.GetCustomAttributes(true).OfType<ButtonAttribute>().FirstOrDefault();
 
                         var panel = application.GetRibbonPanel(cmd.TabName, cmd.PanelName);
-                        var ResourceType = typeof(Garriria.RevitPlugin.Resources.Languages.Resources);
+                        var resourceType = typeof(Garriria.RevitPlugin.Resources.Languages.Resources);
 
 
                         // A static resource property named after the button replaces the
                         // attribute's Text, which gives a localized label. Without one, Text is
                         // kept.
-                        var property = ResourceType.GetProperty(cmd.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+                        var property = resourceType.GetProperty(cmd.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
                         if (property != null)
                         {
                             cmd.Text = (string)property.GetValue(null, null);
@@ -74,13 +74,13 @@ namespace Garriria.RevitPlugin.Ribbon
 
                         // The button points to this assembly's file and the command class's full
                         // name, which Revit uses to run the command.
-                        var button = panel.AddItem(new PushButtonData(cmd.Name, cmd.Text, fetchAssembly.Location, cmdType2.FullName)) as PushButton;
+                        var button = panel.AddItem(new PushButtonData(cmd.Name, cmd.Text, fetchAssembly.Location, commandType.FullName)) as PushButton;
 
                         // Only a command class that itself implements IExternalCommandAvailability
                         // becomes its own availability class.
-                        if (cmdType2.GetInterfaces().Any(Z => Z.Equals(typeof(IExternalCommandAvailability))))
+                        if (commandType.GetInterfaces().Any(Z => Z.Equals(typeof(IExternalCommandAvailability))))
                         {
-                            button.AvailabilityClassName = cmdType2.FullName;
+                            button.AvailabilityClassName = commandType.FullName;
                         }
 
                         if (button != null)
@@ -98,16 +98,16 @@ namespace Garriria.RevitPlugin.Ribbon
                             button.Visible = cmd.Visible;
                         }
                     }
-                    else if (cmdType.Item1.GetCustomAttributes(true).OfType<RibbonSeparatorAttribute>().Count() > 0)
+                    else if (ribbonItem.Item1.GetCustomAttributes(true).OfType<RibbonSeparatorAttribute>().Count() > 0)
                     {
-                        var panel = application.GetRibbonPanel(cmdType.Item2.TabName, cmdType.Item2.PanelName);
+                        var panel = application.GetRibbonPanel(ribbonItem.Item2.TabName, ribbonItem.Item2.PanelName);
                         panel.AddSeparator();
                     }
-                    else if (cmdType.Item1.GetCustomAttributes(true).OfType<ComboBoxAttribute>().Count() > 0)
+                    else if (ribbonItem.Item1.GetCustomAttributes(true).OfType<ComboBoxAttribute>().Count() > 0)
                     {
-                        var combobox = application.GetRibbonPanel(cmdType.Item2.TabName, cmdType.Item2.PanelName);
-                        var cmdType2 = cmdType.Item1;
-                        var cmd = cmdType2.GetCustomAttributes(true).OfType<ComboBoxAttribute>().FirstOrDefault();
+                        var panel = application.GetRibbonPanel(ribbonItem.Item2.TabName, ribbonItem.Item2.PanelName);
+                        var commandType = ribbonItem.Item1;
+                        var cmd = commandType.GetCustomAttributes(true).OfType<ComboBoxAttribute>().FirstOrDefault();
                         var comboboxData = new ComboBoxData(cmd.Name)
                         {
                             LongDescription = cmd.LongDescription,
@@ -120,19 +120,19 @@ namespace Garriria.RevitPlugin.Ribbon
                         comboboxData.Name = cmd.Name;
                         comboboxData.ToolTip = cmd.Tooltip;
 
-                        var comboBox = combobox.AddItem(comboboxData) as ComboBox;
+                        var comboBox = panel.AddItem(comboboxData) as ComboBox;
                         // CurrentChanged is looked up by name on every change. The class must
                         // declare it as a public static method taking the sender and event args.
-                        comboBox.CurrentChanged += (a, e) => cmdType.Item1.GetMethod("CurrentChanged")
+                        comboBox.CurrentChanged += (a, e) => ribbonItem.Item1.GetMethod("CurrentChanged")
                                                                     .Invoke(null, new object[] { a, e });
 
                         // Options() must return a List<string>. Each entry serves as both the
                         // member name and its displayed text.
-                        foreach (var i2 in cmdType.Item1.GetMethod("Options")
+                        foreach (var option in ribbonItem.Item1.GetMethod("Options")
                                        .Invoke(null, null) as List<string>)
                         {
-                            var md = new ComboBoxMemberData(i2, i2);
-                            var member = comboBox.AddItem(md);
+                            var memberData = new ComboBoxMemberData(option, option);
+                            var member = comboBox.AddItem(memberData);
                         }
                     }
                 }
