@@ -248,7 +248,7 @@ namespace Garriria.RevitPlugin.Controllers
             };
             externalEventManager.EnqueueItem(functionItem);
             // Waits without timeout; Completed is set on both success and failure.
-            functionItem.Completed.WaitOne(-1);
+            functionItem.Completed.WaitOne(Timeout.Infinite);
             functionItem.ReThrowIfNeeded();
             IGarririaSystem system = functionItem.Result;
             // A null system means nothing to map, so no window opens.
@@ -308,7 +308,7 @@ namespace Garriria.RevitPlugin.Controllers
                 },
             };
             externalEventManager.EnqueueItem(getSchemaPropertiesItem);
-            getSchemaPropertiesItem.Completed.WaitOne(-1);
+            getSchemaPropertiesItem.Completed.WaitOne(Timeout.Infinite);
             getSchemaPropertiesItem.ReThrowIfNeeded();
             var properties = getSchemaPropertiesItem.Result;
 

@@ -231,8 +231,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
                 FunctionToExecute = (app) => FetchSystemDataFromFourFlying(garririaSystemCode, 600, systemToElementType, app.ActiveUIDocument.Document)
             };
             eventmanager.EnqueueItem(queueentry);
-            // -1 means wait indefinitely.
-            queueentry.Completed.WaitOne(-1);
+            queueentry.Completed.WaitOne(Timeout.Infinite);
             queueentry.ReThrowIfNeeded();
             // May be null when the web service returns no system; the page then receives "null".
             return queueentry.Result;
@@ -444,7 +443,7 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
             FunctionToExecute = (app) => GetUsedGarririaSystems(app)
         };
         eventmanager.EnqueueItem(queueentry);
-        queueentry.Completed.WaitOne(-1);
+        queueentry.Completed.WaitOne(Timeout.Infinite);
         queueentry.ReThrowIfNeeded();
         var serialized = Newtonsoft.Json.JsonConvert.SerializeObject(queueentry.Result);
         return queueentry.Result;
