@@ -98,7 +98,7 @@ namespace Garriria.RevitPlugin.Controllers
             var logger = ServiceLocator.Instance.Resolve<ILogger>();
             logger.Information("Open website");
             Configuration.PluginConfiguration.IGarririaPluginConfigurationDatabase selectedDb = ServiceLocator.Instance.GetInstance<Configuration.PluginConfiguration.IGarririaConfigurationProvider>().GetSelectedDatabase();
-            if (selectedDb == null) { throw new InvalidOperationException(string.Format("Database not yet selected")); }
+            if (selectedDb == null) { throw new InvalidOperationException("Database not yet selected"); }
             string url = selectedDb.SystemSelectorUrl;
             if (string.IsNullOrWhiteSpace(url))
             {

@@ -59,7 +59,7 @@ namespace Garriria.RevitPlugin.EventManager
             {
                 // The item is taken under the lock but run outside it, so callers can keep
                 // enqueueing during a long item.
-                if (queueItems.Count(X => true) > 0)
+                if (queueItems.Count > 0)
                 {
                     item = queueItems.Dequeue();
                 }
@@ -79,7 +79,7 @@ namespace Garriria.RevitPlugin.EventManager
 
                 lock (syncLock)
                 {
-                    if (queueItems.Count(X => true) > 0)
+                    if (queueItems.Count > 0)
                     {
                         item = queueItems.Dequeue();
                     }

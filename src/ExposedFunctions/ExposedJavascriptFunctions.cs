@@ -445,7 +445,6 @@ public class ExposedJavascriptFunctions : IExposedJavascriptFunctions
         eventmanager.EnqueueItem(queueentry);
         queueentry.Completed.WaitOne(Timeout.Infinite);
         queueentry.ReThrowIfNeeded();
-        var serialized = Newtonsoft.Json.JsonConvert.SerializeObject(queueentry.Result);
         return queueentry.Result;
     }
 

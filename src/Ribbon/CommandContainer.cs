@@ -55,7 +55,6 @@ namespace Garriria.RevitPlugin.Ribbon
                     // separator, and a separator wins over a combo box.
                     if (ribbonItem.Item1.GetCustomAttributes(true).OfType<ButtonAttribute>().Count() > 0)
                     {
-                        var fetchAssembly = asm;
                         var commandType = ribbonItem.Item1;
                         var cmd = commandType.GetCustomAttributes(true).OfType<ButtonAttribute>().FirstOrDefault();
 
@@ -74,7 +73,7 @@ namespace Garriria.RevitPlugin.Ribbon
 
                         // The button points to this assembly's file and the command class's full
                         // name, which Revit uses to run the command.
-                        var button = panel.AddItem(new PushButtonData(cmd.Name, cmd.Text, fetchAssembly.Location, commandType.FullName)) as PushButton;
+                        var button = panel.AddItem(new PushButtonData(cmd.Name, cmd.Text, asm.Location, commandType.FullName)) as PushButton;
 
                         // Only a command class that itself implements IExternalCommandAvailability
                         // becomes its own availability class.
@@ -87,11 +86,11 @@ namespace Garriria.RevitPlugin.Ribbon
                         {
                             if (!string.IsNullOrEmpty(cmd.LargeImage))
                             {
-                                button.LargeImage = ImageUtil.GetEmbeddedImageShortName(fetchAssembly, cmd.LargeImage);
+                                button.LargeImage = ImageUtil.GetEmbeddedImageShortName(asm, cmd.LargeImage);
                             }
                             if (!string.IsNullOrEmpty(cmd.Image))
                             {
-                                button.Image = ImageUtil.GetEmbeddedImageShortName(fetchAssembly, cmd.Image);
+                                button.Image = ImageUtil.GetEmbeddedImageShortName(asm, cmd.Image);
                             }
 
                             button.Enabled = cmd.Enabled;
@@ -132,7 +131,7 @@ namespace Garriria.RevitPlugin.Ribbon
                                        .Invoke(null, null) as List<string>)
                         {
                             var memberData = new ComboBoxMemberData(option, option);
-                            var member = comboBox.AddItem(memberData);
+                            comboBox.AddItem(memberData);
                         }
                     }
                 }
