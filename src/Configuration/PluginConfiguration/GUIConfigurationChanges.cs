@@ -20,8 +20,8 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
         public static void EnableDisableNeutral(this UIApplication application, bool enable)
         {
             // The button is found by its ButtonAttribute Name "Neutraal", matched with case; if no
-            // type carries it, oneprop is null and the next line throws.
-            var oneprop = Assembly.GetAssembly(typeof(CommandContainer))
+            // type carries it, neutralCommand is null and the next line throws.
+            var neutralCommand = Assembly.GetAssembly(typeof(CommandContainer))
                      .GetTypes()
                      .Where(X => X.GetCustomAttributes(true)
                                      .OfType<ButtonAttribute>().Count() > 0)
@@ -30,17 +30,15 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
                      .Where(X => String.Equals(X.Item2.Name, "Neutraal"))
                      .FirstOrDefault();
 
-            Type prop = oneprop.Item1;
-
-            ButtonAttribute atr = oneprop.Item2;
+            ButtonAttribute attribute = neutralCommand.Item2;
 
             // Panel and button names match ignoring case. A missing panel makes GetItems throw,
             // and a missing button makes push null.
             PushButton push = application.GetRibbonPanels()
-                                              .FirstOrDefault(X => String.Equals(X.Name, atr.PanelName, StringComparison.OrdinalIgnoreCase))
+                                              .FirstOrDefault(X => String.Equals(X.Name, attribute.PanelName, StringComparison.OrdinalIgnoreCase))
                                               .GetItems()
                                               .OfType<PushButton>()
-                                              .FirstOrDefault(X => String.Equals(X.Name, atr.Name, StringComparison.OrdinalIgnoreCase));
+                                              .FirstOrDefault(X => String.Equals(X.Name, attribute.Name, StringComparison.OrdinalIgnoreCase));
 
             // Visible and Enabled always move together, so a hidden button can never still be
             // triggered.
@@ -60,7 +58,7 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
         /// </summary>
         public static void EnableDisableNeutral(this Autodesk.Revit.UI.UIControlledApplication application, bool enable)
         {
-            var oneprop = Assembly.GetAssembly(typeof(CommandContainer))
+            var neutralCommand = Assembly.GetAssembly(typeof(CommandContainer))
                                  .GetTypes()
                                  .Where(X => X.GetCustomAttributes(true)
                                                  .OfType<ButtonAttribute>().Count() > 0)
@@ -69,15 +67,13 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
                                  .Where(X => String.Equals(X.Item2.Name, "Neutraal"))
                                  .FirstOrDefault();
 
-            Type prop = oneprop.Item1;
-
-            ButtonAttribute atr = oneprop.Item2;
+            ButtonAttribute attribute = neutralCommand.Item2;
 
             PushButton push = application.GetRibbonPanels()
-                                              .FirstOrDefault(X => String.Equals(X.Name, atr.PanelName, StringComparison.OrdinalIgnoreCase))
+                                              .FirstOrDefault(X => String.Equals(X.Name, attribute.PanelName, StringComparison.OrdinalIgnoreCase))
                                               .GetItems()
                                               .OfType<PushButton>()
-                                              .FirstOrDefault(X => String.Equals(X.Name, atr.Name, StringComparison.OrdinalIgnoreCase));
+                                              .FirstOrDefault(X => String.Equals(X.Name, attribute.Name, StringComparison.OrdinalIgnoreCase));
 
             if (enable) {
                 push.Visible = true;
@@ -99,7 +95,7 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
             // so the resource names must exist there.
             Assembly assembly = Assembly.GetAssembly(typeof(CommandContainer));
 
-            var oneprop = assembly
+            var neutralCommand = assembly
                                  .GetTypes()
                                  .Where(X => X.GetCustomAttributes(true)
                                                  .OfType<ButtonAttribute>().Count() > 0)
@@ -108,26 +104,24 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
                                  .Where(X => String.Equals(X.Item2.Name, "Neutraal"))
                                  .FirstOrDefault();
 
-            Type prop = oneprop.Item1;
-
-            ButtonAttribute atr = oneprop.Item2;
+            ButtonAttribute attribute = neutralCommand.Item2;
 
             PushButton push = application.GetRibbonPanels()
-                                              .FirstOrDefault(X => String.Equals(X.Name, atr.PanelName, StringComparison.OrdinalIgnoreCase))
+                                              .FirstOrDefault(X => String.Equals(X.Name, attribute.PanelName, StringComparison.OrdinalIgnoreCase))
                                               .GetItems()
                                               .OfType<PushButton>()
-                                              .FirstOrDefault(X => String.Equals(X.Name, atr.Name, StringComparison.OrdinalIgnoreCase));
+                                              .FirstOrDefault(X => String.Equals(X.Name, attribute.Name, StringComparison.OrdinalIgnoreCase));
             if (!makeneutral) {
-                push.Image = ImageUtil.GetEmbeddedImageShortName(assembly, atr.Image);
-                push.LargeImage = ImageUtil.GetEmbeddedImageShortName(assembly, atr.LargeImage);
+                push.Image = ImageUtil.GetEmbeddedImageShortName(assembly, attribute.Image);
+                push.LargeImage = ImageUtil.GetEmbeddedImageShortName(assembly, attribute.LargeImage);
             }
             else {
                 // The 16 pixel image goes to Image and the 32 pixel one to LargeImage; swapping
                 // them would show the wrong size in the ribbon.
-                string jpgMerkloos32 = "Resources.Neutraal_Merkloos_3_32.png";
-                string jpgMerkloos16 = "Resources.Neutraal_Merkloos_3_16.png";
-                push.Image = ImageUtil.GetEmbeddedImageShortName(assembly, jpgMerkloos16);
-                push.LargeImage = ImageUtil.GetEmbeddedImageShortName(assembly, jpgMerkloos32);
+                string neutralLargeImage = "Resources.Neutraal_Merkloos_3_32.png";
+                string neutralImage = "Resources.Neutraal_Merkloos_3_16.png";
+                push.Image = ImageUtil.GetEmbeddedImageShortName(assembly, neutralImage);
+                push.LargeImage = ImageUtil.GetEmbeddedImageShortName(assembly, neutralLargeImage);
             }
         }
 
@@ -139,7 +133,7 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
         {
             // The combo is found through its ComboBoxAttribute Name "LOD" in the assembly holding
             // ComboBoxBase.
-            var oneprop = Assembly.GetAssembly(typeof(ComboBoxBase))
+            var lodCommand = Assembly.GetAssembly(typeof(ComboBoxBase))
                          .GetTypes()
                          .Where(X => X.GetCustomAttributes(true)
                                          .OfType<ComboBoxAttribute>().Count() > 0)
@@ -148,14 +142,13 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
                          .Where(X => String.Equals(X.Item2.Name, "LOD"))
                          .FirstOrDefault();
 
-            Type property = oneprop.Item1;
-            ComboBoxAttribute atr = oneprop.Item2;
+            ComboBoxAttribute attribute = lodCommand.Item2;
 
             ComboBox combo = application.GetRibbonPanels()
-                                              .FirstOrDefault(X => String.Equals(X.Name, atr.PanelName, StringComparison.OrdinalIgnoreCase))
+                                              .FirstOrDefault(X => String.Equals(X.Name, attribute.PanelName, StringComparison.OrdinalIgnoreCase))
                                               .GetItems()
                                               .OfType<ComboBox>()
-                                              .FirstOrDefault(X => String.Equals(X.Name, atr.Name, StringComparison.OrdinalIgnoreCase));
+                                              .FirstOrDefault(X => String.Equals(X.Name, attribute.Name, StringComparison.OrdinalIgnoreCase));
             // When no member matches, found is null and null is assigned to Current.
             ComboBoxMember found = combo.GetItems().OfType<ComboBoxMember>().FirstOrDefault(X => String.Equals(X.Name, String.Format("LOD {0}", lod), StringComparison.OrdinalIgnoreCase));
             combo.Current = found;
