@@ -35,13 +35,13 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
 
         public IGarririaPluginConfigurationDatabaseLanguage GetDefaultLanguage()
         {
-            IGarririaPluginConfigurationDatabase predetermined = this.GetDefaultDatabase();
+            IGarririaPluginConfigurationDatabase defaultDatabase = this.GetDefaultDatabase();
 
-            if (predetermined is null) {
+            if (defaultDatabase is null) {
                 return null;
             }
             else {
-                return predetermined.Languages.FirstOrDefault();
+                return defaultDatabase.Languages.FirstOrDefault();
             }
         }
 
@@ -58,15 +58,15 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
 
         public IGarririaPluginConfigurationDatabaseLanguage GetSelectedLanguage()
         {
-            IGarririaPluginConfigurationDatabase predetermined = this.GetSelectedDatabase();
+            IGarririaPluginConfigurationDatabase selectedDatabase = this.GetSelectedDatabase();
 
-            if (predetermined is null) {
+            if (selectedDatabase is null) {
                 return null;
             }
             else {
                 // The language is only looked up inside the selected database, so a saved language
                 // code from another database gives null.
-                return predetermined.Languages.FirstOrDefault(X => String.Equals(X.Code, Settings.Default.Language, StringComparison.OrdinalIgnoreCase));
+                return selectedDatabase.Languages.FirstOrDefault(X => String.Equals(X.Code, Settings.Default.Language, StringComparison.OrdinalIgnoreCase));
             }
         }
 
