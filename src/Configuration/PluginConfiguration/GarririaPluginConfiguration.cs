@@ -28,7 +28,7 @@ namespace Garriria.RevitPlugin.Configuration.PluginConfiguration
                 if (this.AvailableDatabases != null) {
                     // Items that are not GarririaPluginConfigurationDatabase are left out when
                     // writing.
-                    return this.AvailableDatabases.OfType<GarririaPluginConfigurationDatabase>().ToList().ToArray();
+                    return this.AvailableDatabases.OfType<GarririaPluginConfigurationDatabase>().ToArray();
                 }
                 else {
                     return null;
