@@ -42,11 +42,11 @@ namespace Garriria.RevitPlugin.Utils.EntityGuards
             AttachDocumentHandlers(addin);
 
             UpdaterRegistry.RegisterUpdater(this, true);
-            ElementClassFilter myFilter = new ElementClassFilter(revitTargetClass);
+            ElementClassFilter targetClassFilter = new ElementClassFilter(revitTargetClass);
 
             // Fires only when an element of the target class is deleted. Execute then checks
             // whether the tracked element was one of them.
-            UpdaterRegistry.AddTrigger(this.GetUpdaterId(), myFilter, Element.GetChangeTypeElementDeletion());
+            UpdaterRegistry.AddTrigger(this.GetUpdaterId(), targetClassFilter, Element.GetChangeTypeElementDeletion());
         }
 
         private void AttachDocumentHandlers(UIControlledApplication addin)
@@ -153,7 +153,7 @@ namespace Garriria.RevitPlugin.Utils.EntityGuards
             if (!this.targetElements.ContainsKey(doc))
             {
                 return;
-            };
+            }
             if (this.targetElements[doc] == null || this.targetElements[doc] == ElementId.InvalidElementId)
             {
                 //No entity exist in this Document
@@ -163,15 +163,15 @@ namespace Garriria.RevitPlugin.Utils.EntityGuards
             if (data.GetDeletedElementIds().Contains(this.targetElements[doc]))
             {
                 // Read before DisableEntityTracking, which removes this entry.
-                T1 buffer = this.activeEntities[doc];
+                T1 cachedEntity = this.activeEntities[doc];
                 DisableEntityTracking(doc);
                 // If no element of the target class is left, the document stays untracked and
                 // SetEntity below throws.
                 EnableEntityTracking(doc);
-                if (buffer != null)
+                if (cachedEntity != null)
                 {
-                    // A null buffer means nothing had been stored, so nothing is written.
-                    SetEntity(buffer, doc);
+                    // A null cachedEntity means nothing had been stored, so nothing is written.
+                    SetEntity(cachedEntity, doc);
                 }
             }
         }

@@ -9,6 +9,6 @@ namespace Garriria.RevitPlugin.Utils.EntityGuards
     {
         T GetEntity(Document doc);
 
-        void SetEntity(T Entity, Document doc);
+        void SetEntity(T entity, Document doc);
     }
 }
