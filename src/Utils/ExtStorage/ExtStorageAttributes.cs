@@ -55,7 +55,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
         {
             this.Name = name;
             this.Description = description;
-            this.GUID = guid.ToString();
+            this.GUID = guid;
         }
     }
 

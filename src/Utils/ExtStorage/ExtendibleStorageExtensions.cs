@@ -21,9 +21,9 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
             if (element == null) throw new ArgumentNullException();
 
-            Type piType = typeof(T1);
+            Type pocoType = typeof(T1);
 
-            Schema schema = Schema.Lookup(piType.GetRevitSchemaGuid());
+            Schema schema = Schema.Lookup(pocoType.GetRevitSchemaGuid());
             if (schema == null) return false;
 
             if (element.GetEntitySchemaGuids().Any(Z => { return (Z == schema.GUID); }) == false) return false;
@@ -40,13 +40,13 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
             if (element == null) throw new ArgumentNullException();
 
-            Type piType = typeof(T1);
+            Type pocoType = typeof(T1);
 
-            Schema schema = Schema.Lookup(piType.GetRevitSchemaGuid());
+            Schema schema = Schema.Lookup(pocoType.GetRevitSchemaGuid());
             if (schema == null)
             {
-                ExtendibleStoragePocoCache.Instance.EnsureSchema(piType);
-                schema = Schema.Lookup(piType.GetRevitSchemaGuid());
+                ExtendibleStoragePocoCache.Instance.EnsureSchema(pocoType);
+                schema = Schema.Lookup(pocoType.GetRevitSchemaGuid());
             }
 
             // Checked after the schema is ensured, because IsExtended returns false while the
@@ -73,17 +73,16 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
             if (element == null) throw new ArgumentNullException();
 
-            Type piType = typeof(T1);
+            Type pocoType = typeof(T1);
 
-            Schema schema = Schema.Lookup(piType.GetRevitSchemaGuid());
+            Schema schema = Schema.Lookup(pocoType.GetRevitSchemaGuid());
             if (schema == null)
             {
-                ExtendibleStoragePocoCache.Instance.EnsureSchema(piType);
-                schema = Schema.Lookup(piType.GetRevitSchemaGuid());
+                ExtendibleStoragePocoCache.Instance.EnsureSchema(pocoType);
+                schema = Schema.Lookup(pocoType.GetRevitSchemaGuid());
             }
 
             T1 poco;
-            poco = default(T1);
             if (element.IsExtended<T1>() == true)
             {
                 Entity entity = element.GetEntity(schema);
@@ -106,13 +105,13 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
         public static void UpdateExtend<T1>(this Element element, T1 poco) where T1 : class, new()
         {
 
-            Type piType = typeof(T1);
+            Type pocoType = typeof(T1);
 
-            Schema schema = Schema.Lookup(piType.GetRevitSchemaGuid());
+            Schema schema = Schema.Lookup(pocoType.GetRevitSchemaGuid());
             if (schema == null)
             {
-                ExtendibleStoragePocoCache.Instance.EnsureSchema(piType);
-                schema = Schema.Lookup(piType.GetRevitSchemaGuid());
+                ExtendibleStoragePocoCache.Instance.EnsureSchema(pocoType);
+                schema = Schema.Lookup(pocoType.GetRevitSchemaGuid());
             }
 
             Entity entity = ExtendibleStoragePocoCache.Instance.GetPoco2Entity<T1>().Invoke(poco);

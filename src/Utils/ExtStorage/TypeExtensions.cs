@@ -46,12 +46,12 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
         public static Guid GetRevitSchemaGuid(this Type targetType)
         {
             // If the object type is overriden the ExtensibleStorage GUID has been overriden and should be followed
-            RevitExtendedObjectAttribute support = targetType.GetCustomAttributes<RevitExtendedObjectAttribute>().FirstOrDefault();
+            RevitExtendedObjectAttribute objectAttribute = targetType.GetCustomAttributes<RevitExtendedObjectAttribute>().FirstOrDefault();
 
-            if (support == null) return Guid.Empty;
+            if (objectAttribute == null) return Guid.Empty;
 
-            if (string.IsNullOrWhiteSpace(support.GUID) == false)
-                return new Guid(support.GUID);
+            if (string.IsNullOrWhiteSpace(objectAttribute.GUID) == false)
+                return new Guid(objectAttribute.GUID);
 
             return targetType.GUID;
         }
@@ -67,9 +67,9 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
         /// </summary>
         public static String GetRevitEntityName(this PropertyInfo property)
         {
-            RevitExtendedAlternateFieldnameAttribute f  = property.GetCustomAttributes<RevitExtendedAlternateFieldnameAttribute>().FirstOrDefault();
-            if (f == null) return property.Name;
-            return f.RevitFieldname;
+            RevitExtendedAlternateFieldnameAttribute alternateFieldname = property.GetCustomAttributes<RevitExtendedAlternateFieldnameAttribute>().FirstOrDefault();
+            if (alternateFieldname == null) return property.Name;
+            return alternateFieldname.RevitFieldname;
         }
     }
 }
