@@ -322,8 +322,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 			// we're assuming that the schema has been pre-built (EnsureSchema())
 			Func<Entity> resultingEntityFactory = delegate()
 			{
-				Entity entityResult = new Entity(targetSchema);
-				return entityResult;
+				return new Entity(targetSchema);
 			};
 
 			// --
@@ -406,11 +405,11 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 				// parameters match (string, T, ForgeTypeId). A null result means the property type
 				// has no such overload, and the error is raised here at generation time rather
 				// than on every write.
-				MethodBase settersMeth = Type.DefaultBinder.SelectMethod(
+				MethodBase setterMethod = Type.DefaultBinder.SelectMethod(
 					BindingFlags.Public, 
 					setterMethods, new Type[] { typeof(string), property.PropertyType, typeof(ForgeTypeId) }, null);
 
-				if (settersMeth == null)
+				if (setterMethod == null)
 				{
 					throw new Exception(String.Format("Failed to generate entity setter for object type {0} using unit Type {1}", property.PropertyType, unitType));
 				}
@@ -434,7 +433,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 						// call the method
 						// generated code runs here:
 						// entity.Set(entityFieldname, returnTypedEntityFieldValue, unitTypeId);
-						settersMeth.Invoke(entity, new Object[] { entityFieldname, returnTypedEntityFieldValue, unitTypeId });
+						setterMethod.Invoke(entity, new Object[] { entityFieldname, returnTypedEntityFieldValue, unitTypeId });
 					}
 				};
 			}
@@ -450,14 +449,14 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 				// -
 				// case 1,2,3: set normal type
 				// -
-				MethodBase settersMeth = Type.DefaultBinder.SelectMethod(
+				MethodBase setterMethod = Type.DefaultBinder.SelectMethod(
 					BindingFlags.Public,
 					setterMethods,
 					new Type[] { typeof(string), property.PropertyType }, null);
 
 				// Here the overload matched is (string, T), without a unit. A property type that
 				// Entity.Set does not accept fails here, while the converter is built.
-				if (settersMeth == null)
+				if (setterMethod == null)
 				{
 					throw new Exception(String.Format("Failed to generate entity setter for object type {0} ", property.PropertyType));
 				}
@@ -479,7 +478,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 						// call the method
 						// generated code runs here:
 						// entity.Set(entityFieldname, returnTypedEntityFieldValue);
-						settersMeth.Invoke(entity, new Object[] { entityFieldname, returnTypedEntityFieldValue });
+						setterMethod.Invoke(entity, new Object[] { entityFieldname, returnTypedEntityFieldValue });
 					}
 				};
 			}
@@ -519,13 +518,13 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 				// IList<elementType> whatever concrete list or array type the property uses. The
 				// property value is passed straight through, so it must be assignable to
 				// IList<elementType>.
-				MethodBase settersMeth = Type.DefaultBinder.SelectMethod(
+				MethodBase setterMethod = Type.DefaultBinder.SelectMethod(
 					BindingFlags.Public,
 					setterMethods,
 					new Type[] { typeof(string), typeof(IList<>).MakeGenericType(new Type[] { elementType }) }, null);
 
 				// get a setter closure
-				if (settersMeth == null)
+				if (setterMethod == null)
 				{
 					throw new Exception(String.Format("Failed to generate entity setter for object type {0} ", property.PropertyType));
 				}
@@ -548,7 +547,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 						// call the method
 						// generated code runs here:
 						// entity.Set<>(entityFieldname, possibleEntityFieldValue)
-						settersMeth.Invoke(entity, new Object[] { entityFieldname, possibleEntityFieldValue });
+						setterMethod.Invoke(entity, new Object[] { entityFieldname, possibleEntityFieldValue });
 					}
 				};
 			}
@@ -565,13 +564,13 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
 				// Arrays of nested objects are written as IList<Entity>, matching the array field
 				// of type Entity that EnsureSchema declares for referring element types.
-				MethodBase settersMeth = Type.DefaultBinder.SelectMethod(
+				MethodBase setterMethod = Type.DefaultBinder.SelectMethod(
 					BindingFlags.Public,
 					setterMethods,
 					new Type[] { typeof(string), typeof(IList<>).MakeGenericType(new Type[] { typeof(Entity) }) }, null);
 
 				// get a setter closure
-				if (settersMeth == null)
+				if (setterMethod == null)
 				{
 					throw new Exception(String.Format("Failed to generate entity setter for object type {0} ", property.PropertyType));
 				}
@@ -619,7 +618,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 							// call the method
 							// generated code runs here:
 							// entity.Set<>(entityFieldname, childEntities)
-							settersMeth.Invoke(entity, new Object[] { entityFieldname, childEntities });
+							setterMethod.Invoke(entity, new Object[] { entityFieldname, childEntities });
 						}
 					}
 				};
@@ -663,13 +662,13 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
 			// A single nested object is stored as one Entity field whose sub-schema guid
 			// EnsureSchema has set.
-			MethodBase settersMeth = Type.DefaultBinder.SelectMethod(
+			MethodBase setterMethod = Type.DefaultBinder.SelectMethod(
 				BindingFlags.Public,
 				setterMethods,
 				new Type[] { typeof(string), typeof(Entity) }, null);
 
 			// get a setter closure
-			if (settersMeth == null)
+			if (setterMethod == null)
 			{
 				// Failing here keeps an unsupported property from surfacing only on the first
 				// write.
@@ -696,7 +695,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 					// call the method
 					// generated code runs here:
 					// entity.Set<>(entityFieldname, translator(possibleEntityFieldValue))
-					settersMeth.Invoke(entity, new Object[] { entityFieldname, translator(possibleEntityFieldValue) });
+					setterMethod.Invoke(entity, new Object[] { entityFieldname, translator(possibleEntityFieldValue) });
 				}
 			};
 		}
@@ -780,7 +779,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 				ForgeTypeId unitTypeId = new ForgeTypeId(unitType);
 
 				// look for a method matching: T Entity.Get<T>(field name, ForgeTypeId unitType) where ...
-				MethodBase[] gettersMethods = typeof(Entity).GetMethods()
+				MethodBase[] getterMethods = typeof(Entity).GetMethods()
 					.Where(X => X.Name == "Get")
 					.Where(X => X.GetGenericArguments().Length == 1)
 					.Select(X => X.MakeGenericMethod(new Type[] { property.PropertyType }))
@@ -788,11 +787,11 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
 				// Finds Get<T>(string, ForgeTypeId), which returns the stored value converted into
 				// the given unit.
-				MethodBase gettersMeth = Type.DefaultBinder.SelectMethod(
+				MethodBase getterMethod = Type.DefaultBinder.SelectMethod(
 					BindingFlags.Public,
-					gettersMethods, new Type[] { typeof(string), typeof(ForgeTypeId) }, null);
+					getterMethods, new Type[] { typeof(string), typeof(ForgeTypeId) }, null);
 
-				if (gettersMeth == null)
+				if (getterMethod == null)
 				{
 					throw new Exception(String.Format("Failed to generate entity getter for object type {0} using unit Type {1}", property.PropertyType, unitType));
 				}
@@ -803,7 +802,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 					// call the method
 					// generated code runs here:
 					// entity.Get(entityFieldname, unitTypeId);
-					object entityFieldValue = gettersMeth.Invoke(entity, new Object[] { entityFieldname, unitTypeId });
+					object entityFieldValue = getterMethod.Invoke(entity, new Object[] { entityFieldname, unitTypeId });
 					// Writes whatever Get returned. For a field that is not set this is the type's
 					// default, for example 0 for double or null for string.
 					property.SetValue(poco, entityFieldValue);
@@ -813,7 +812,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 			else
 			{
 				// look for a method matching StorageValue Get<T>(string fieldname)
-				MethodBase[] gettersMethods = typeof(Entity).GetMethods()
+				MethodBase[] getterMethods = typeof(Entity).GetMethods()
 					.Where(X => X.Name == "Get")
 					.Where(X => X.GetGenericArguments().Length == 1)
 					.Select(X => X.MakeGenericMethod(new Type[] { property.PropertyType }))
@@ -822,14 +821,14 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 				// -
 				// case 1,2,3: get normal type
 				// -
-				MethodBase gettersMeth = Type.DefaultBinder.SelectMethod(
+				MethodBase getterMethod = Type.DefaultBinder.SelectMethod(
 					BindingFlags.Public,
-					gettersMethods,
+					getterMethods,
 					new Type[] { typeof(string) }, null);
 
 				// Get<T>(string) for a property type that Entity does not support fails here while
 				// the converter is built.
-				if (gettersMeth == null)
+				if (getterMethod == null)
 				{
 					throw new Exception(String.Format("Failed to generate entity getter for object type {0}", property.PropertyType));
 				}
@@ -840,7 +839,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 					// call the method
 					// generated code runs here:
 					// entity.Get(entityFieldname);
-					object entityFieldValue = gettersMeth.Invoke(entity, new Object[] { entityFieldname });
+					object entityFieldValue = getterMethod.Invoke(entity, new Object[] { entityFieldname });
 					// Same rule as the unit case: an unset field yields the default value for T.
 					property.SetValue(poco, entityFieldValue);
 					property.GetValue(poco);
@@ -864,12 +863,10 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
 			// Picks Enumerable.ToArray<T>(IEnumerable<T>). It is invoked with a null target
 			// because it is a static extension method.
-			MethodBase toArrayMethod = Type.DefaultBinder.SelectMethod(
+			return Type.DefaultBinder.SelectMethod(
 				BindingFlags.Static,
 				toArrayMethods,
 				new Type[] { typeof(IEnumerable<>).MakeGenericType(new Type[] { elementType }) }, null);
-
-			return toArrayMethod;
 		}
 
 		/// <summary>
@@ -886,7 +883,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 			// wrong type therefore shows up as a null element.
 			var body = Expression.TypeAs(param, destinationType);
 			var lambda = Expression.Lambda(body, param);
-			var thefunction = lambda.Compile();
+			var castFunction = lambda.Compile();
 
 			// look for an extension method matching
 			// Func<T, R> Select<T, R>(IEnumerable<T> sequence, Func<T, R>) where T Object ... R ReferredType
@@ -907,7 +904,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 			{
 				// Select is lazy. The items are cast only when the caller enumerates the result,
 				// here inside ToArray or the list constructor.
-				return selectorMethod.Invoke(null, new Object[] { objectEnumerable, thefunction });
+				return selectorMethod.Invoke(null, new Object[] { objectEnumerable, castFunction });
 			};
 		}
 
@@ -931,13 +928,13 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
 				// Array fields are read back as IList<elementType>, mirroring how the setter
 				// writes them.
-				MethodBase gettersMeth = Type.DefaultBinder.SelectMethod(
+				MethodBase getterMethod = Type.DefaultBinder.SelectMethod(
 					BindingFlags.Public,
 					extensionMethods,
 					new Type[] { typeof(string) }, null);
 
 				// get a setter closure
-				if (gettersMeth == null)
+				if (getterMethod == null)
 				{
 					throw new Exception(String.Format("Failed to generate entity getter for object type {0}", property.PropertyType));
 				}
@@ -957,7 +954,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
 						// https://stackoverflow.com/a/33377835/12456907
 						// Convert enumerable IList<T> to array T[]
-						object entityFieldValue = gettersMeth.Invoke(entity, new object[] { entityFieldname });
+						object entityFieldValue = getterMethod.Invoke(entity, new object[] { entityFieldname });
 						// The null check is kept for safety. The stored list is converted only
 						// when Get returned one.
 						if (entityFieldValue == null)
@@ -991,7 +988,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
 						// https://stackoverflow.com/a/33377835/12456907
 						// Convert enumerable IList<T> to List<T>
-						object entityFieldValue = gettersMeth.Invoke(entity, new object[] { entityFieldname });
+						object entityFieldValue = getterMethod.Invoke(entity, new object[] { entityFieldname });
 						if (entityFieldValue == null)
 						{
 							property.SetValue(poco, null);
@@ -1017,13 +1014,13 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 
 				// Nested object arrays are read as IList<Entity>, matching the array field
 				// declared with sub-schema elements.
-				MethodBase gettersMeth = Type.DefaultBinder.SelectMethod(
+				MethodBase getterMethod = Type.DefaultBinder.SelectMethod(
 					BindingFlags.Public,
 					extensionMethods,
 					new Type[] { typeof(string) }, null);
 
 				// get a setter closure
-				if (gettersMeth == null)
+				if (getterMethod == null)
 				{
 					throw new Exception(String.Format("Failed to generate entity getter for object type {0}", property.PropertyType));
 				}
@@ -1051,7 +1048,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 						// generated code runs here:
 						// entity.Get<IList<Entity>>(entityFieldname);
 
-						object entityFieldValue = gettersMeth.Invoke(entity, new object[] { entityFieldname });
+						object entityFieldValue = getterMethod.Invoke(entity, new object[] { entityFieldname });
 						// Null from Get leaves the property null. An empty stored array gives an
 						// empty array or list.
 						if (entityFieldValue == null)
@@ -1090,7 +1087,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 						// generated code runs here:
 						// entity.Get<IList<Entity>>(entityFieldname);
 
-						object entityFieldValue = gettersMeth.Invoke(entity, new object[] { entityFieldname });
+						object entityFieldValue = getterMethod.Invoke(entity, new object[] { entityFieldname });
 						// Null from Get leaves the property null, as in the array branch.
 						if (entityFieldValue == null)
 						{
@@ -1133,13 +1130,13 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 			// from the cache.
 			Type referredType = property.PropertyType;
 
-			MethodBase gettersMeth = Type.DefaultBinder.SelectMethod(
+			MethodBase getterMethod = Type.DefaultBinder.SelectMethod(
 				BindingFlags.Public,
 				extensionMethods,
 				new Type[] { typeof(string) }, null);
 
 			// get a setter closure
-			if (gettersMeth == null)
+			if (getterMethod == null)
 			{
 				throw new Exception(String.Format("Failed to generate entity getter for object type {0}", property.PropertyType));
 			}
@@ -1156,7 +1153,7 @@ namespace Garriria.RevitPlugin.Utils.ExtStorage
 				// generated code runs here:
 				// entity.Get<Entity>(entityFieldname);
 
-				object entityFieldValue = gettersMeth.Invoke(entity, new object[] { entityFieldname });
+				object entityFieldValue = getterMethod.Invoke(entity, new object[] { entityFieldname });
 				if (entityFieldValue == null)
 				{
 					property.SetValue(poco, null);
