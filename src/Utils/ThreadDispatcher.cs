@@ -11,7 +11,6 @@ namespace Garriria.RevitPlugin.Utils
     /// </summary>
     class ThreadDispatcher : IThreadDispatcher, IDisposable
     {
-        #region Formatting
         private Thread dispatchedThread;
         private SynchronizationContext context;
 
@@ -42,9 +41,9 @@ namespace Garriria.RevitPlugin.Utils
 
                 dispatcher.BeginInvoke(new System.Action<object>(x =>
                 {
-                    var are = x as AutoResetEvent;
+                    var contextRead = x as AutoResetEvent;
                     this.Context = SynchronizationContext.Current;
-                    are.Set();
+                    contextRead.Set();
                 }), resetEvent);
 
                 resetEvent.WaitOne();
@@ -69,7 +68,5 @@ namespace Garriria.RevitPlugin.Utils
                 this.dispatchedThread = null;
             }
         }
-
-        #endregion formatting
     }
 }
