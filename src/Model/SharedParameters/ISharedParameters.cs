@@ -22,7 +22,7 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
         Definition RetrieveParameterDefinition(string name);
 
         /// <summary>
-        /// Removes the unused shared parameters in the current document.
+        /// Deletes the private shared-parameter file; the next call to GetDefinitions recreates it empty.
         /// </summary>
         void Reset();
     }

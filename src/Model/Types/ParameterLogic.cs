@@ -80,7 +80,6 @@ internal static class ParameterLogic
                         value = propertyValueMapping.Internal;
                 }
 
-
                 // The unit is passed only when one is present, so plain values take the overload
                 // without units.
                 if (string.IsNullOrWhiteSpace(property.GarririaProperty.Unit))
@@ -445,7 +444,6 @@ internal static class ParameterLogic
                             if (propertyValueMapping != null)
                                 value = propertyValueMapping.Internal;
                         }
-
 
                         if (string.IsNullOrWhiteSpace(property.Parameter.Unit))
                         {
