@@ -29,7 +29,7 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
         /// </summary>
         private static Dictionary<StorageType, Action<object, Parameter>> cached_ValueSetters = new Dictionary<StorageType, Action<object, Parameter>>();
 
-        private static Dictionary<StorageType, Func<Parameter, object>> cached_ValueGetters = new Dictionary<StorageType, Func<Parameter, object>>();
+        private static Dictionary<StorageType, Func<Parameter, string, object>> cached_ValueGetters = new Dictionary<StorageType, Func<Parameter, string, object>>();
 
         public static void SetParameterTypeBinding(this Category category, string sharedOrProjectParameter, ForgeTypeId parameterType, Document doc)
         {
@@ -274,13 +274,13 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                 return null;
             }
 
-            // The Double getter holds the unit it was made for, so it is made again for each read.
-            if (!cached_ValueGetters.ContainsKey(parameter.StorageType) || parameter.StorageType == StorageType.Double)
+            if (!cached_ValueGetters.ContainsKey(parameter.StorageType))
             {
-                CreateCachedGetterForStorageType(parameter.StorageType, unit);
+                CreateCachedGetterForStorageType(parameter.StorageType);
             }
-            // A text parameter without a value reads as null.
-            return cached_ValueGetters[parameter.StorageType](parameter)?.ToString();
+            // Each read passes its own unit to the cached getter. A text parameter without a value
+            // reads as null.
+            return cached_ValueGetters[parameter.StorageType](parameter, unit)?.ToString();
         }
 
         public static void SetInstanceParameterValue(this Element element, string sharedParameter, object value)
@@ -423,13 +423,13 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
             cached_ValueSetters.Add(storageType, cachedSetProcedure);
         }
 
-        private static void CreateCachedGetterForStorageType(StorageType storageType, string unit)
+        private static void CreateCachedGetterForStorageType(StorageType storageType)
         {
-            Func<Parameter, object> cachedGetProcedure;
+            Func<Parameter, string, object> cachedGetProcedure;
             switch (storageType)
             {
                 case StorageType.Double:
-                    cachedGetProcedure = (p) =>
+                    cachedGetProcedure = (p, unit) =>
                     {
                         DisplayUnitGenerator unitGenerator = new DisplayUnitGenerator();
                         var unitsList = unitGenerator.FetchSymbols(p.Definition.GetDataType());
@@ -447,13 +447,13 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                     };
                     break;
                 case StorageType.Integer:
-                    cachedGetProcedure = (p) =>
+                    cachedGetProcedure = (p, unit) =>
                     {
                         return p.AsInteger();
                     };
                     break;
                 case StorageType.String:
-                    cachedGetProcedure = (p) =>
+                    cachedGetProcedure = (p, unit) =>
                     {
                         return p.AsString();
                     };
@@ -461,7 +461,7 @@ namespace Garriria.RevitPlugin.Model.SharedParameters
                 default:
                     throw new NotImplementedException("Storage Type not yet implemented on parameter");
             }
-            cached_ValueGetters[storageType] = cachedGetProcedure;
+            cached_ValueGetters.Add(storageType, cachedGetProcedure);
         }
     }
 }
